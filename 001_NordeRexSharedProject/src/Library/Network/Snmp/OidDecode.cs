@@ -25,7 +25,7 @@ namespace Library.Network.Snmp {
             }
             tag = ch[pt.Position];
             pt.Position++;
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Library.Network.Snmp {
                 len = ch[pt.Position - 1];
             }
 
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         private static int BerDecOid(MemoryStream pt, out string oid, ushort len) {
@@ -75,7 +75,7 @@ namespace Library.Network.Snmp {
 
             if(len == 0) {
                 oid = string.Empty;
-                return OidDecodeConst.BerErrOk;
+                return SnmpErrors.NoError;
             }
 
             var c = ch[pt.Position];
@@ -115,7 +115,7 @@ namespace Library.Network.Snmp {
             // offset, so the stream stays aligned.
             pt.Position = pt.Position + len;
 
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Library.Network.Snmp {
                 // An empty string still resets the buffer so no bytes from earlier remain.
                 octstr.SetBuffer(0);
                 octstr.SetStringWithoutBuffer(string.Empty);
-                return OidDecodeConst.BerErrOk;
+                return SnmpErrors.NoError;
             }
 
             octstr.SetBuffer(len);
@@ -143,7 +143,7 @@ namespace Library.Network.Snmp {
             temp = Encoding.ASCII.GetString(pchTemp);
             octstr.SetStringWithoutBuffer(temp.Substring(0, len));
             pt.Position += len;
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace Library.Network.Snmp {
 
             pt.Position = pt.Position + len;
 
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         private static int BerDecInteger32(MemoryStream pt, out int integer, ushort len) {
@@ -251,7 +251,7 @@ namespace Library.Network.Snmp {
 
             pt.Position = pt.Position + len;
 
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         private static int BerDecUInteger64(MemoryStream pt, out ulong integer, ushort len) {
@@ -264,7 +264,7 @@ namespace Library.Network.Snmp {
             }
             pt.Position = pt.Position + len;
 
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -283,102 +283,102 @@ namespace Library.Network.Snmp {
                 byte tag;
 
                 // データ長のチェック
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerSequence) {
+                if(tag != SnmpConstants.Syntax.Sequence) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 ushort len;
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 // バージョン取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerInteger) {
+                if(tag != SnmpConstants.Syntax.Integer) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecUInteger32(st, out var work, len) != OidDecodeConst.BerErrOk) {
+                if(BerDecUInteger32(st, out var work, len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 snmp.Ver = (int) work;
                 // Version 3 messages are re-decoded from the start of the buffer by another
                 // decoder.
-                if(snmp.Ver == OidDecodeConst.BerVersion3) {
+                if(snmp.Ver == SnmpConstants.Version.V3) {
                     return OidDecodeV3.BerDecodeV3(snmp, data, pt);
                 }
 
                 // コミュニティ取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerOctStr) {
+                if(tag != SnmpConstants.Syntax.OctetString) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 OctStr octstr = new OctStr();
-                if(BerDecString(st, ref octstr, len) != OidDecodeConst.BerErrOk) {
+                if(BerDecString(st, ref octstr, len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 // オペレーション取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 // The PDU type is the context tag's low five bits.
                 snmp.RcvOperation = tag & 0x1f;
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 // The community is stored only after the PDU tag is read, because the operation
                 // decides which field it goes into.
-                if(OidDecodeConst.OpeSetRequest == snmp.RcvOperation) {
+                if(SnmpConstants.Operation.Set == snmp.RcvOperation) {
                     snmp.RcvWriteCommunity = octstr.GetString();
                 } else {
                     snmp.RcvReadCommunity = octstr.GetString();
                 }
 
                 // IDの取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerInteger) {
+                if(tag != SnmpConstants.Syntax.Integer) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecUInteger32(st, out work, len) != OidDecodeConst.BerErrOk) {
+                if(BerDecUInteger32(st, out work, len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 snmp.RcvRequestId = (int) work;
 
                 // エラーステータスの取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerInteger) {
+                if(tag != SnmpConstants.Syntax.Integer) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecUInteger32(st, out work, len) != OidDecodeConst.BerErrOk) {
+                if(BerDecUInteger32(st, out work, len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 // In a GetBulk PDU these two integer fields carry non-repeaters and
                 // max-repetitions instead of error status and index.
-                if(snmp.RcvOperation == OidDecodeConst.OpeGetBulk) {
+                if(snmp.RcvOperation == SnmpConstants.Operation.GetBulk) {
                     snmp.RcvNonRepeaters = (int) work;
                 }
                 else {
@@ -389,26 +389,26 @@ namespace Library.Network.Snmp {
                     }
                     // Only snmp.ErrSts is checked, so in the asynchronous path noSuchName stays in
                     // data and decoding continues.
-                    if(snmp.ErrSts == OidDecodeConst.IvNoSuchName) {
+                    if(snmp.ErrSts == SnmpConstants.ErrorStatus.NoSuchName) {
                         return OidDecodeConst.BerErrDecode;
                     }
                 }
 
                 // エラーインデックスの取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerInteger) {
+                if(tag != SnmpConstants.Syntax.Integer) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecUInteger32(st, out work, len) != OidDecodeConst.BerErrOk) {
+                if(BerDecUInteger32(st, out work, len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
-                if(snmp.RcvOperation == OidDecodeConst.OpeGetBulk) {
+                if(snmp.RcvOperation == SnmpConstants.Operation.GetBulk) {
                     snmp.RcvMaxRepetitions = (int) work;
                 }
                 else {
@@ -420,13 +420,13 @@ namespace Library.Network.Snmp {
                 }
 
                 // バインド変数上位シーケンス取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerSequence) {
+                if(tag != SnmpConstants.Syntax.Sequence) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
@@ -443,7 +443,7 @@ namespace Library.Network.Snmp {
             } catch(System.Exception) {
                 return OidDecodeConst.BerErrDecode;
             }
-            return OidDecodeConst.BerErrOk;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -483,31 +483,31 @@ namespace Library.Network.Snmp {
                 byte tag;
 
                 // 大きさチェック
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     // Returns 5, not -1, so BerDecode's -1 check does not catch these failures and
                     // they look like a count of five.
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerSequence) {
+                if(tag != SnmpConstants.Syntax.Sequence) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 ushort len;
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 // OID取得
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(tag != OidDecodeConst.BerOid) {
+                if(tag != SnmpConstants.Syntax.ObjectIdentifier) {
                     return OidDecodeConst.BerErrDecode;
                 }
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
-                if(BerDecOid(st, out var oid, len) != OidDecodeConst.BerErrOk
+                if(BerDecOid(st, out var oid, len) != SnmpErrors.NoError
                 ) {
                     return OidDecodeConst.BerErrDecode;
                 }
@@ -519,7 +519,7 @@ namespace Library.Network.Snmp {
                 }
 
                 // タグのチェック
-                if(BerDecTag(st, out tag) != OidDecodeConst.BerErrOk) {
+                if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
                 if(flag) {
@@ -530,15 +530,15 @@ namespace Library.Network.Snmp {
                 }
 
                 // サイズ取得
-                if(BerDecLen(st, out len) != OidDecodeConst.BerErrOk) {
+                if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
 
                 switch(tag) {
                     // Tag 1 (BOOLEAN) is decoded as an integer.
                     case 1:
-                    case OidDecodeConst.BerInteger:
-                        if(BerDecInteger32(st, out int work1, len) != OidDecodeConst.BerErrOk) {
+                    case SnmpConstants.Syntax.Integer:
+                        if(BerDecInteger32(st, out int work1, len) != SnmpErrors.NoError) {
                             return OidDecodeConst.BerErrDecode;
                         }
                         if(flag) {
@@ -550,10 +550,10 @@ namespace Library.Network.Snmp {
                         }
                         break;
 
-                    case OidDecodeConst.BerSnmpCounter:
-                    case OidDecodeConst.BerSnmpGuage:
-                    case OidDecodeConst.BerSnmpTimeTicks:
-                        if(BerDecUInteger32(st, out var work2, len) != OidDecodeConst.BerErrOk) {
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
+                        if(BerDecUInteger32(st, out var work2, len) != SnmpErrors.NoError) {
                             return OidDecodeConst.BerErrDecode;
                         }
                         if(flag) {
@@ -565,8 +565,8 @@ namespace Library.Network.Snmp {
                         }
                         break;
 
-                    case OidDecodeConst.BerSnmpCounter64:
-                        if(BerDecUInteger64(st, out ulong work3, len) != OidDecodeConst.BerErrOk) {
+                    case SnmpConstants.Syntax.Counter64:
+                        if(BerDecUInteger64(st, out ulong work3, len) != SnmpErrors.NoError) {
                             return OidDecodeConst.BerErrDecode;
                         }
                         if(flag) {
@@ -578,13 +578,13 @@ namespace Library.Network.Snmp {
                         }
                         break;
 
-                    case OidDecodeConst.BerOctStr:
-                    case OidDecodeConst.BerIpAddress:
-                    case OidDecodeConst.BerOpaque:
+                    case SnmpConstants.Syntax.OctetString:
+                    case SnmpConstants.Syntax.IpAddress:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                         // Decodes into the binding's OctStr even in the asynchronous path, so a
                         // reused binding from the sent list is overwritten.
                         if(BerDecString(st, ref varBinding.RcvOctetString, len) !=
-                           OidDecodeConst.BerErrOk) {
+                           SnmpErrors.NoError) {
                             return OidDecodeConst.BerErrDecode;
                         }
                         if(flag) {
@@ -597,8 +597,8 @@ namespace Library.Network.Snmp {
                         }
                         break;
 
-                    case OidDecodeConst.BerOid:
-                        if(BerDecOid(st, out oid, len) != OidDecodeConst.BerErrOk) {
+                    case SnmpConstants.Syntax.ObjectIdentifier:
+                        if(BerDecOid(st, out oid, len) != SnmpErrors.NoError) {
                             return OidDecodeConst.BerErrDecode;
                         }
                         if(flag) {
@@ -613,7 +613,7 @@ namespace Library.Network.Snmp {
 
                     // Null and exception markers carry no content; the length is not consumed,
                     // which is fine when it is zero.
-                    case OidDecodeConst.BerNull:
+                    case SnmpConstants.Syntax.NullTag:
                         if(flag) {
                             data.Add(childData);
                         } else {
@@ -621,9 +621,9 @@ namespace Library.Network.Snmp {
                         }
                         break;
 
-                    case OidDecodeConst.BerSnmpNoSuchObject:
-                    case OidDecodeConst.BerSnmpNoSuchInstance:
-                    case OidDecodeConst.BerSnmpEndOfMibView:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.EndofMibView:
                         if(flag) {
                             data.Add(childData);
                         } else {

@@ -28,82 +28,82 @@ namespace Library.Network.Snmp
                 ushort len;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_CONS | ASN1_SEQ)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint ver;
                 if (BerDecUInteger32(snmpStream, out ver, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_CONS | ASN1_SEQ)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint msgid;
                 if (BerDecUInteger32(snmpStream, out msgid, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3GlobalDataMsgid = (int)msgid;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint maxSize;
                 if (BerDecUInteger32(snmpStream, out maxSize, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 byte flag = octStr.ToArray()[0];
                 snmp.RcvV3GlobalDataMsgFlag = flag;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint secModel;
                 if (BerDecUInteger32(snmpStream, out secModel, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3GlobalDataSecurityModel = (int)secModel;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_CONS | ASN1_SEQ)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3AuthEngineId, 0, (int)len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint boots;
                 if (BerDecUInteger32(snmpStream, out boots, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3AuthEngineBoots = (int)boots;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint time;
                 if (BerDecUInteger32(snmpStream, out time, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3AuthEngineTime = (int)time;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3UserName = octStr.GetString();
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (len == 12)
@@ -119,14 +119,14 @@ namespace Library.Network.Snmp
                         return (int)SNMPSTS.SNMPSTS_ERROR;
                     }
                 }
-                else if ((flag & (0x01 | (byte)SnmpMessageFlag.privFlag)) != 0)
+                else if ((flag & (0x01 | (byte)Snmpv3Constants.SnmpV3PrivFlag)) != 0)
                 {
                     // authFlag(0x01)またはprivFlagが立っている場合は認証パラメータが必須
                     return (int)SNMPSTS.SNMPSTS_ERROR;
                 }
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (len == 8)
@@ -134,10 +134,10 @@ namespace Library.Network.Snmp
                     Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3PrivacyParameters, 0, 8);
                 }
 
-                if ((flag & (byte)SnmpMessageFlag.privFlag) != 0)
+                if ((flag & (byte)Snmpv3Constants.SnmpV3PrivFlag) != 0)
                 {
                     if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                    if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                    if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                     if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                     decrypt_scoped_pdu(snmpStream, unencScopedPduStream, snmp);
                     snmpStream.Close();
@@ -147,17 +147,17 @@ namespace Library.Network.Snmp
                 }
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_CONS | ASN1_SEQ)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3ContextEngineId, 0, (int)len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_OCT_STR)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvV3ContextName = octStr.GetString();
@@ -167,18 +167,18 @@ namespace Library.Network.Snmp
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint reqid;
                 if (BerDecUInteger32(snmpStream, out reqid, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 snmp.RcvRequestId = (int)reqid;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint errsts;
                 if (BerDecUInteger32(snmpStream, out errsts, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (snmp.RcvOperation == SnmpBase.V3PDU_TYPE_BULKGET)
+                if (snmp.RcvOperation == SnmpConstants.Operation.GetBulk)
                 {
                     snmp.RcvNonRepeaters = (int)errsts;
                 }
@@ -192,18 +192,18 @@ namespace Library.Network.Snmp
                     {
                         snmp.ErrSts = (int)errsts;
                     }
-                    if (snmp.ErrSts == (int)PDU_Type.GENERR)
+                    if (snmp.ErrSts == SnmpConstants.ErrorStatus.GenErr)
                     {
                         return (int)SNMPSTS.SNMPSTS_ERROR;
                     }
                 }
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_PRIM | ASN1_INTEGER)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 uint erridx;
                 if (BerDecUInteger32(snmpStream, out erridx, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (snmp.RcvOperation == SnmpBase.V3PDU_TYPE_BULKGET)
+                if (snmp.RcvOperation == SnmpConstants.Operation.GetBulk)
                 {
                     snmp.RcvMaxRepetitions = (int)erridx;
                 }
@@ -221,7 +221,7 @@ namespace Library.Network.Snmp
                 }
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                if (tag != (BER_TAG_CLASS_UNIV | BER_TAG_CONS | ASN1_SEQ)) return (int)SNMPSTS.SNMPSTS_ERROR;
+                if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
 
@@ -231,7 +231,7 @@ namespace Library.Network.Snmp
                 {
                     snmp.RcvVariableBindingsCount = rcvVariableBindingsCount;
                 }
-                return (int)SNMPSTS.SNMPSTS_SUCCESS;
+                return SnmpErrors.NoError;
             }
             catch (Exception)
             {
@@ -247,14 +247,14 @@ namespace Library.Network.Snmp
         #region decrypt_scoped_pdu
         private static void decrypt_scoped_pdu(MemoryStream encPdu, MemoryStream unencPdu, SnmpBase snmp)
         {
-            if (snmp.V3PrivacyProto == (int)SnmpV3Privacy.SNMPV3_DES)
+            if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpDesProtocol)
             {
                 int i;
                 byte[] iv = new byte[8];
                 byte[] des_key = new byte[8];
                 byte[] privKey = new byte[32];
 
-                V3Util.UsmGetKey(ref privKey, (int)SnmpKey.PRIVACY_KEY, snmp);
+                V3Util.UsmGetKey(ref privKey, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(privKey, 0, des_key, 0, 8);
                 for (i = 0; i < 8; i++)
@@ -285,7 +285,7 @@ namespace Library.Network.Snmp
                 ct.Dispose();
 
             }
-            else if (snmp.V3PrivacyProto == (int)SnmpV3Privacy.SNMPV3_AES128)
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAesProtocol)
             {
                 byte[] iv = new byte[16];
                 long encLen = encPdu.Length - encPdu.Position;
@@ -295,7 +295,7 @@ namespace Library.Network.Snmp
                 Buffer.BlockCopy(buffUInt, 0, iv, 4, 4);
                 Buffer.BlockCopy(snmp.RcvV3PrivacyParameters, 0, iv, 8, 8);
                 byte[] privKey = new byte[32];
-                V3Util.UsmGetKey(ref privKey, (int)SnmpKey.PRIVACY_KEY, snmp);
+                V3Util.UsmGetKey(ref privKey, Snmpv3Constants.SnmpPrivKey, snmp);
                 byte[] aes_key = new byte[16];
                 Buffer.BlockCopy(privKey, 0, aes_key, 0, 16);
                 RijndaelManaged aes = new RijndaelManaged();
@@ -324,7 +324,7 @@ namespace Library.Network.Snmp
                     unencPdu.Write(buff, 0, (int)encLen);
                 }
             }
-            else if (snmp.V3PrivacyProto == (int)SnmpV3Privacy.SNMPV3_AES192)
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol)
             {
                 byte[] iv = new byte[16];
                 long encLen = encPdu.Length - encPdu.Position;
@@ -334,7 +334,7 @@ namespace Library.Network.Snmp
                 Buffer.BlockCopy(buffUInt, 0, iv, 4, 4);
                 Buffer.BlockCopy(snmp.RcvV3PrivacyParameters, 0, iv, 8, 8);
                 byte[] privKey = new byte[32];
-                V3Util.UsmGetKey(ref privKey, (int)SnmpKey.PRIVACY_KEY, snmp);
+                V3Util.UsmGetKey(ref privKey, Snmpv3Constants.SnmpPrivKey, snmp);
                 byte[] aes_key = new byte[24];
                 Buffer.BlockCopy(privKey, 0, aes_key, 0, 24);
                 RijndaelManaged aes = new RijndaelManaged();
@@ -363,7 +363,7 @@ namespace Library.Network.Snmp
                     unencPdu.Write(buff, 0, (int)encLen);
                 }
             }
-            else if (snmp.V3PrivacyProto == (int)SnmpV3Privacy.SNMPV3_AES256)
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol)
             {
                 byte[] iv = new byte[16];
                 long encLen = encPdu.Length - encPdu.Position;
@@ -373,7 +373,7 @@ namespace Library.Network.Snmp
                 Buffer.BlockCopy(buffUInt, 0, iv, 4, 4);
                 Buffer.BlockCopy(snmp.RcvV3PrivacyParameters, 0, iv, 8, 8);
                 byte[] privKey = new byte[32];
-                V3Util.UsmGetKey(ref privKey, (int)SnmpKey.PRIVACY_KEY, snmp);
+                V3Util.UsmGetKey(ref privKey, Snmpv3Constants.SnmpPrivKey, snmp);
                 byte[] aes_key = new byte[32];
                 Buffer.BlockCopy(privKey, 0, aes_key, 0, 32);
                 RijndaelManaged aes = new RijndaelManaged();
@@ -402,14 +402,14 @@ namespace Library.Network.Snmp
                     unencPdu.Write(buff, 0, (int)encLen);
                 }
             }
-            else if (snmp.V3PrivacyProto == (int)SnmpV3Privacy.SNMPV3_AES)
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol)
             {
                 int i;
                 byte[] iv = new byte[8];
                 byte[] des_key = new byte[24];
                 byte[] privKey = new byte[32];
 
-                V3Util.UsmGetKey(ref privKey, (int)SnmpKey.PRIVACY_KEY, snmp);
+                V3Util.UsmGetKey(ref privKey, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(privKey, 0, des_key, 0, 24);
                 for (i = 0; i < 8; i++)

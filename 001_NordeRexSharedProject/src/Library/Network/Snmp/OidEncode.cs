@@ -66,7 +66,7 @@ namespace Library.Network.Snmp
 
             string[] numbers = oid.Split('.');
 
-            pt.WriteByte((byte)BerTags.Oid);
+            pt.WriteByte((byte)SnmpConstants.Syntax.ObjectIdentifier);
             /*oid = 0 zum Erstellen eines Dummy Varbinds im GetBulk Request Packet.*/
             if (string.Equals(oid, "0"))
             {
@@ -518,7 +518,7 @@ namespace Library.Network.Snmp
                 VariableBindings varBind = snmp.GetVariableBindings(i);
                 len = BerEncOid(tmpStr, varBind.InstanceOid);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
                 sequenceLen = len;
 
                 /*Switch für Tag des Value Varbind durchlaufen.*/
@@ -526,44 +526,44 @@ namespace Library.Network.Snmp
                 tag = (byte)varBind.Syntax;
                 switch (tag)
                 {
-                    case (byte)BerTags.Integer:
+                    case (byte)SnmpConstants.Syntax.Integer:
                     case (byte)BerTags.Enum:
                         len = BerEncInteger(tmpStr, (int)varBind.IntVal, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.IpAddress:
-                    case (byte)BerTags.Counter32:
-                    case (byte)BerTags.Gauge32:
+                    case (byte)SnmpConstants.Syntax.IpAddress:
+                    case (byte)SnmpConstants.Syntax.Counter:
+                    case (byte)SnmpConstants.Syntax.Gauge:
                         // These types are unsigned on the wire but go through the signed encoder;
                         // values at or above 2^31 come out as negative integers of 4 bytes or
                         // fewer.
                         var tmp32 = (uint)varBind.IntVal;
                         len = BerEncInteger(tmpStr, (int)tmp32, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Counter64:
+                    case (byte)SnmpConstants.Syntax.Counter64:
                         len = BerEncUInteger64(tmpStr, (ulong)varBind.IntVal, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.OctetString:
-                    case (byte)BerTags.Opaque:
+                    case (byte)SnmpConstants.Syntax.OctetString:
+                    case (byte)SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len = BerEncOctetString(tmpStr, varBind.OctetString, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Oid:
+                    case (byte)SnmpConstants.Syntax.ObjectIdentifier:
                         len = BerEncOid(tmpStr, varBind.ValueOid);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Null:
+                    case (byte)SnmpConstants.Syntax.NullTag:
                         len = BerEncNull(tmpStr);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
                     // Ber and Unsigned32 write no value, so len keeps the instance-identifier
                     // length and is counted twice in sequenceLen; the second pass writes nothing
@@ -572,12 +572,12 @@ namespace Library.Network.Snmp
                         break;
                     case (byte)BerTags.Unsigned32:
                         break;
-                    case (byte)BerExceps.NoSuchInst:
-                    case (byte)BerExceps.NoSuchObj:
-                    case (byte)BerExceps.EndOfMib:
+                    case (byte)SnmpConstants.NoSuchInstance:
+                    case (byte)SnmpConstants.NoSuchObject:
+                    case (byte)SnmpConstants.EndofMibView:
                         len = BerEncException(tmpStr, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
                 }
 
@@ -613,27 +613,27 @@ namespace Library.Network.Snmp
             len = BerEncLen(tmpStr, totalBinds);
             bindsLen += len;
 
-            len = BerEncInteger(tmpStr, snmp.RequestId, (int)BerTags.Integer);
+            len = BerEncInteger(tmpStr, snmp.RequestId, SnmpConstants.Syntax.Integer);
             bindsLen += len;
 
             /*GetBulk benutzt NonRepeaters und MaxRepetitions variable für sein Error Absenden/Resultat.*/
 
-            if (snmp.Operation == (int)BerOperation.GetBulkRequest)
+            if (snmp.Operation == SnmpConstants.Operation.GetBulk)
             {
                 /*Non Repeaters*/
                 
-                len = BerEncInteger(tmpStr, snmp.NonRepeaters, (int)BerTags.Integer);
+                len = BerEncInteger(tmpStr, snmp.NonRepeaters, SnmpConstants.Syntax.Integer);
                 bindsLen += len;
                 /*Max Repetitons*/
 
-                len = BerEncInteger(tmpStr, snmp.MaxRepetitions, (int)BerTags.Integer);
+                len = BerEncInteger(tmpStr, snmp.MaxRepetitions, SnmpConstants.Syntax.Integer);
                 bindsLen += len;
             }
             else
             {
-                len = BerEncInteger(tmpStr, snmp.ErrSts, (int)BerTags.Integer);
+                len = BerEncInteger(tmpStr, snmp.ErrSts, SnmpConstants.Syntax.Integer);
                 bindsLen += len;
-                len = BerEncInteger(tmpStr, snmp.ErrIdx, (int)BerTags.Integer);
+                len = BerEncInteger(tmpStr, snmp.ErrIdx, SnmpConstants.Syntax.Integer);
                 bindsLen += len;
             }
 
@@ -645,21 +645,21 @@ namespace Library.Network.Snmp
              Add community name for outgoing packet
             */
 
-            if (((int)BerOperation.SetRequest == snmp.Operation) || (-1 == snmp.Operation))
+            if ((SnmpConstants.Operation.Set == snmp.Operation) || (-1 == snmp.Operation))
             {
                 /*Set WriteCommunity*/
 
-                len = BerEncOctetString(tmpStr, snmp.WriteCommunity, (byte)BerTags.OctetString);
+                len = BerEncOctetString(tmpStr, snmp.WriteCommunity, (byte)SnmpConstants.Syntax.OctetString);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
             }
             else
             {
                 /*Set ReadCommunity*/
 
-                len = BerEncOctetString(tmpStr, snmp.ReadCommunity, (byte)BerTags.OctetString);
+                len = BerEncOctetString(tmpStr, snmp.ReadCommunity, (byte)SnmpConstants.Syntax.OctetString);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
             }
 
             // Outer message length is community + PDU contents + PDU length bytes, plus the PDU
@@ -683,30 +683,30 @@ namespace Library.Network.Snmp
 
             len = BerEncTag(encPt, 0x30);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add 'Length' of 'Global Message'.*/
 
             len += BerEncLen(encPt, sequenceLen);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add 'Message version' of 'Global Message'.*/
 
-            len += BerEncInteger(encPt, snmp.Ver, (int)BerTags.Integer);
+            len += BerEncInteger(encPt, snmp.Ver, SnmpConstants.Syntax.Integer);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add 'Community' of 'Global Message'.*/
 
             /*==========Create the outgoing=========*/
 
             /*Add write community for outgoing packet*/
-            if (((int)BerOperation.SetRequest == snmp.Operation) || (-1 == snmp.Operation))
+            if ((SnmpConstants.Operation.Set == snmp.Operation) || (-1 == snmp.Operation))
             {
                 /* Add Set WriteCommunity.
                  */
 
-                len += BerEncOctetString(encPt, snmp.WriteCommunity, (byte)BerTags.OctetString);
+                len += BerEncOctetString(encPt, snmp.WriteCommunity, (byte)SnmpConstants.Syntax.OctetString);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
                 /*Wenn die Operation nicht definiert ist, Operation = GetResponse.*/
 
                 if (-1 == snmp.Operation)
@@ -718,9 +718,9 @@ namespace Library.Network.Snmp
             {
                 /*Set ReadCommunity*/
 
-                len += BerEncOctetString(encPt, snmp.ReadCommunity, (byte)BerTags.OctetString);
+                len += BerEncOctetString(encPt, snmp.ReadCommunity, (byte)SnmpConstants.Syntax.OctetString);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
             }
 
             /*Add 'PDU' of 'Global Message' pt, from snmp operation.*/
@@ -729,59 +729,59 @@ namespace Library.Network.Snmp
 
             len += BerEncTag(encPt, berOperation);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add 'Length' of 'PDU'.*/
 
             len += BerEncLen(encPt, bindsLen);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add 'RequestId' of 'PDU'.*/
 
-            len += BerEncInteger(encPt, snmp.RequestId, (int)BerTags.Integer);
+            len += BerEncInteger(encPt, snmp.RequestId, SnmpConstants.Syntax.Integer);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*GetBulk Operation verwendet NonRepeaters und MaxRepetitions variable für error signalisierung.*/
 
-            if (snmp.Operation == (int)BerOperation.GetBulkRequest)
+            if (snmp.Operation == SnmpConstants.Operation.GetBulk)
             {
                 /*Add 'Non Repeaters' of 'PDU'.*/
 
-                len += BerEncInteger(encPt, snmp.NonRepeaters, (int)BerTags.Integer);
+                len += BerEncInteger(encPt, snmp.NonRepeaters, SnmpConstants.Syntax.Integer);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
 
                 /*Add 'Max Repetitons' of 'PDU'.*/
 
-                len += BerEncInteger(encPt, snmp.MaxRepetitions, (int)BerTags.Integer);
+                len += BerEncInteger(encPt, snmp.MaxRepetitions, SnmpConstants.Syntax.Integer);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
             }
             else
             {
                 /*Add 'Error Code' of 'PDU'.*/
 
-                len += BerEncInteger(encPt, snmp.ErrSts, (int)BerTags.Integer);
+                len += BerEncInteger(encPt, snmp.ErrSts, SnmpConstants.Syntax.Integer);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
 
                 /*Add 'Error Index' of 'PDU'.*/
 
-                len += BerEncInteger(encPt, snmp.ErrIdx, (int)BerTags.Integer);
+                len += BerEncInteger(encPt, snmp.ErrIdx, SnmpConstants.Syntax.Integer);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
             }
 
             /*Add 'Variable Bindings Sequence' of 'PDU'.*/
 
             len += BerEncTag(encPt, 0x30);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
 
             /*Add 'Variable Bindings Sequence' length.*/
 
             len += BerEncLen(encPt, totalBinds);
             if (len == -1)
-                return (int)BerErrors.EncodingError;
+                return SnmpErrors.EncodeError;
             /*Add all partial SEQUENCES/Variablen Binding for PDU*/
 
             for( var i = 0; i < snmp.GetVariableBindingsCount(); i++)
@@ -790,19 +790,19 @@ namespace Library.Network.Snmp
                 VariableBindings varBind = snmp.GetVariableBindings(i);
                 len += BerEncTag(encPt, 0x30);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
 
                 /*Add 'Sequence' length.*/
 
                 len += BerEncLen(encPt, varBind.MessLen);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
 
                 /*Add 'Instance OID'.*/
 
                 len += BerEncOid(encPt, varBind.InstanceOid);
                 if (len == -1)
-                    return (int)BerErrors.EncodingError;
+                    return SnmpErrors.EncodeError;
 
                 /*Switch für Tag des Value Varbind durchlaufen.*/
 
@@ -812,54 +812,54 @@ namespace Library.Network.Snmp
                     case ((byte)BerTags.Ber):
                     case ((byte)BerTags.Unsigned32):
                         continue;
-                    case (byte)BerTags.Integer:
+                    case (byte)SnmpConstants.Syntax.Integer:
                     case (byte)BerTags.Enum:
                         len += BerEncInteger(encPt, (int)varBind.IntVal, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.IpAddress:
-                    case (byte)BerTags.Counter32:
-                    case (byte)BerTags.Gauge32:
+                    case (byte)SnmpConstants.Syntax.IpAddress:
+                    case (byte)SnmpConstants.Syntax.Counter:
+                    case (byte)SnmpConstants.Syntax.Gauge:
                         uint tmp32 = (uint)varBind.IntVal;
                         len += BerEncInteger(encPt, (int)tmp32, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Counter64:
+                    case (byte)SnmpConstants.Syntax.Counter64:
                         len += BerEncUInteger64(encPt, (ulong)varBind.IntVal, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.OctetString:
-                    case (byte)BerTags.Opaque:
+                    case (byte)SnmpConstants.Syntax.OctetString:
+                    case (byte)SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len += BerEncOctetString(encPt, varBind.OctetString, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Oid:
+                    case (byte)SnmpConstants.Syntax.ObjectIdentifier:
                         len += BerEncOid(encPt, varBind.ValueOid);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerTags.Null:
+                    case (byte)SnmpConstants.Syntax.NullTag:
                         len += BerEncNull(encPt);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
-                    case (byte)BerExceps.NoSuchInst:
-                    case (byte)BerExceps.NoSuchObj:
-                    case (byte)BerExceps.EndOfMib:
+                    case (byte)SnmpConstants.NoSuchInstance:
+                    case (byte)SnmpConstants.NoSuchObject:
+                    case (byte)SnmpConstants.EndofMibView:
                         len += BerEncException(encPt, tag);
                         if (len == -1)
-                            return (int)BerErrors.EncodingError;
+                            return SnmpErrors.EncodeError;
                         break;
                 }
             }
 
             /*Berechnungen bestanden - gebe 0 - Done an Aufruferfunktion zurück.*/
-            return (int)BerErrors.Done;
+            return SnmpErrors.NoError;
         }
     }
 }

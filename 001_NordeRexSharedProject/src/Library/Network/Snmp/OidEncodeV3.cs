@@ -79,13 +79,13 @@ namespace Library.Network.Snmp
                         encLength1 += BerEncUInteger64(encBuf, (ulong)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case Define.OCTET_STRING:
-                    case Define.IPADDRESS:
+                    case SnmpConstants.Syntax.OctetString:
+                    case SnmpConstants.Syntax.IpAddress:
                     case 68:
                         encLength1 += BerEncOctetString(encBuf, vb.OctetString, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case Define.OBJECT_IDENTIFIER:
+                    case SnmpConstants.Syntax.ObjectIdentifier:
                         encLength1 += BerEncOid(encBuf, vb.ValueOid);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -94,7 +94,7 @@ namespace Library.Network.Snmp
                     case 3:
                     case 69:
                         break;
-                    case Define.NULL:
+                    case SnmpConstants.Syntax.NullTag:
                         encLength1 += BerEncNull(encBuf);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -113,7 +113,7 @@ namespace Library.Network.Snmp
                 encBuf.Close();
                 encBuf = new MemoryStream();
 
-                no += BerEncTag(encBufInt, Define.SEQUENCE);
+                no += BerEncTag(encBufInt, SnmpConstants.Syntax.Sequence);
                 if (no == -1) return ERR;
 
                 no += BerEncLen(encBufInt, encLength1);
@@ -140,17 +140,17 @@ namespace Library.Network.Snmp
                         no += BerEncUInteger64(encBufInt, (ulong)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case Define.OCTET_STRING:
-                    case Define.IPADDRESS:
+                    case SnmpConstants.Syntax.OctetString:
+                    case SnmpConstants.Syntax.IpAddress:
                     case 68:
                         no += BerEncOctetString(encBufInt, vb.OctetString, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case Define.OBJECT_IDENTIFIER:
+                    case SnmpConstants.Syntax.ObjectIdentifier:
                         no += BerEncOid(encBufInt, vb.ValueOid);
                         if (no == -1) return ERR;
                         break;
-                    case Define.NULL:
+                    case SnmpConstants.Syntax.NullTag:
                         no += BerEncNull(encBufInt);
                         if (no == -1) return ERR;
                         break;
@@ -169,7 +169,7 @@ namespace Library.Network.Snmp
             }
 
             // Wraps all bindings in one SEQUENCE. With no bindings this is a SEQUENCE of length 0.
-            pduLength += BerEncTag(encSbuf, Define.SEQUENCE);
+            pduLength += BerEncTag(encSbuf, SnmpConstants.Syntax.Sequence);
             if (pduLength == -1) return ERR;
 
             pduLength += BerEncLen(encSbuf, (int)encBufInt.Length);
@@ -215,15 +215,15 @@ namespace Library.Network.Snmp
             encBufInt.Close();
             encBufInt = new MemoryStream();
 
-            buflength += BerEncString(encBufInt, snmp.V3ContextEngineId, Define.OCTET_STRING);
+            buflength += BerEncString(encBufInt, snmp.V3ContextEngineId, SnmpConstants.Syntax.OctetString);
             if (buflength == -1) return ERR;
 
-            buflength += BerEncOctetString(encBufInt, snmp.V3ContextName, Define.OCTET_STRING);
+            buflength += BerEncOctetString(encBufInt, snmp.V3ContextName, SnmpConstants.Syntax.OctetString);
             if (buflength == -1) return ERR;
 
             // The scoped PDU is contextEngineID, then contextName, then the PDU. The declared
             // length counts all three parts, so the write order below must stay the same.
-            encLength = BerEncTag(gBCE0, Define.SEQUENCE);
+            encLength = BerEncTag(gBCE0, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE0, (int)encBufInt.Length + (int)gBCE1D0.Length + (int)encSbuf.Length);
@@ -241,7 +241,7 @@ namespace Library.Network.Snmp
             {
                 encrypt_scoped_pdu(gBCE0, gBCE1, snmp);
 
-                encLength = BerEncTag(gBCE1D1, Define.OCTET_STRING);
+                encLength = BerEncTag(gBCE1D1, SnmpConstants.Syntax.OctetString);
                 if (encLength == -1) return ERR;
 
                 encLength += BerEncLen(gBCE1D1, (int)gBCE1.Length);
@@ -253,7 +253,7 @@ namespace Library.Network.Snmp
 
             // First build of the security parameters. The authentication field is a zero
             // placeholder when flag bit 1 is set, and empty otherwise.
-            encIDsum += BerEncString(encBufInt, snmp.V3AuthEngineId, Define.OCTET_STRING);
+            encIDsum += BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
             encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
@@ -262,24 +262,24 @@ namespace Library.Network.Snmp
             encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
             if (encIDsum == -1) return ERR;
 
-            encIDsum += BerEncOctetString(encBufInt, snmp.V3UserName, Define.OCTET_STRING);
+            encIDsum += BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
             if((snmp.V3GlobalDataMsgFlag & 1) > 0)
             {
-                encIDsum += BerEncString(encBufInt, tmpPkt, Define.OCTET_STRING);
+                encIDsum += BerEncString(encBufInt, tmpPkt, SnmpConstants.Syntax.OctetString);
                 if (encIDsum == -1) return ERR;
             }
             else
             {
-                encIDsum += BerEncString(encBufInt, zeroOct, Define.OCTET_STRING);
+                encIDsum += BerEncString(encBufInt, zeroOct, SnmpConstants.Syntax.OctetString);
                 if (encIDsum == -1) return ERR;
             }
 
-            encIDsum += BerEncString(encBufInt, snmp.V3PrivacyParameters, Define.OCTET_STRING);
+            encIDsum += BerEncString(encBufInt, snmp.V3PrivacyParameters, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encLength = BerEncTag(gBCE2D1BCE1, Define.SEQUENCE);
+            encLength = BerEncTag(gBCE2D1BCE1, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE2D1BCE1, (int)encBufInt.Length);
@@ -290,7 +290,7 @@ namespace Library.Network.Snmp
             encBufInt = new MemoryStream();
 
             // The security-parameters SEQUENCE is carried inside an OCTET STRING.
-            encLength = BerEncTag(gBCE2D1, Define.OCTET_STRING);
+            encLength = BerEncTag(gBCE2D1, SnmpConstants.Syntax.OctetString);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE2D1, (int)gBCE2D1BCE1.Length);
@@ -308,13 +308,13 @@ namespace Library.Network.Snmp
 
             // The flag byte is reused as a one-byte OCTET STRING.
             zeroArray[0] = snmp.V3GlobalDataMsgFlag;
-            globalLength	+= BerEncString(encBufInt, zeroArray, Define.OCTET_STRING);
+            globalLength	+= BerEncString(encBufInt, zeroArray, SnmpConstants.Syntax.OctetString);
             if (globalLength == -1) return ERR;
 
             globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataSecurityModel, 2);
             if (globalLength == -1) return ERR;
 
-            encLength = BerEncTag(gBCE2D1D1, Define.SEQUENCE);
+            encLength = BerEncTag(gBCE2D1D1, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE2D1D1, (int)encBufInt.Length);
@@ -340,7 +340,7 @@ namespace Library.Network.Snmp
             {
                 snmpLength = (int)(encBufInt.Length + gBCE2D1D1.Length + gBCE2D1.Length + gBCE0.Length);
             }
-            encLength = BerEncTag(gBCE, Define.SEQUENCE);
+            encLength = BerEncTag(gBCE, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE, snmpLength);
@@ -377,7 +377,7 @@ namespace Library.Network.Snmp
             {
                 snmpLength = (int)(encBufInt.Length + gBCE2D1D1.Length + gBCE2D1.Length + gBCE0.Length);
             }
-            encLength = BerEncTag(encPt, Define.SEQUENCE);
+            encLength = BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(encPt, snmpLength);
@@ -394,7 +394,7 @@ namespace Library.Network.Snmp
             gBCE2D1.Close();
             gBCE2D1 = new MemoryStream();
             
-            encIDsum	+= BerEncString(encBufInt, snmp.V3AuthEngineId, Define.OCTET_STRING);
+            encIDsum	+= BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
             encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
@@ -403,18 +403,18 @@ namespace Library.Network.Snmp
             encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncOctetString(encBufInt, snmp.V3UserName, Define.OCTET_STRING);
+            encIDsum	+= BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
             // Same fields as the first build, except that V3AuthParameters takes the placeholder's
             // place. This read comes after GenerateHmac.
-            encIDsum	+= BerEncString(encBufInt, snmp.V3AuthParameters, Define.OCTET_STRING);
+            encIDsum	+= BerEncString(encBufInt, snmp.V3AuthParameters, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncString(encBufInt, snmp.V3PrivacyParameters, Define.OCTET_STRING);
+            encIDsum	+= BerEncString(encBufInt, snmp.V3PrivacyParameters, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encLength = BerEncTag(gBCE2D1BCE1, Define.SEQUENCE);
+            encLength = BerEncTag(gBCE2D1BCE1, SnmpConstants.Syntax.Sequence);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE2D1BCE1, (int)encBufInt.Length);
@@ -423,7 +423,7 @@ namespace Library.Network.Snmp
             gBCE2D1BCE1.Write(encBufInt.ToArray(), 0, (int)encBufInt.Length);
             encBufInt.Close();
 
-            encLength = BerEncTag(gBCE2D1, Define.OCTET_STRING);
+            encLength = BerEncTag(gBCE2D1, SnmpConstants.Syntax.OctetString);
             if (encLength == -1) return ERR;
 
             encLength += BerEncLen(gBCE2D1, (int)gBCE2D1BCE1.Length);
@@ -606,7 +606,7 @@ namespace Library.Network.Snmp
             MemoryStream gBCE = new MemoryStream();
 
              // ReportPDU
-            if (OidEncode.BerEncTag(unit, Define.SEQUENCE) == -1) return ERR;
+            if (OidEncode.BerEncTag(unit, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             // unit holds an empty binding-list SEQUENCE (length 0). It is counted in the PDU
             // length and appended after the PDU integers.
             if (OidEncode.BerEncLen(unit, 0) == -1) return ERR;
@@ -620,10 +620,10 @@ namespace Library.Network.Snmp
             gBCE0D0.Close();
             gBCE0D0 = new MemoryStream();
 
-            if (OidEncode.BerEncString(gBCE0D0, zeroOct, Define.OCTET_STRING) == -1) return ERR;
-            if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3ContextName, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
+            if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3ContextName, SnmpConstants.Syntax.OctetString) == -1) return ERR;
 
-            if (OidEncode.BerEncTag(gBCE0, Define.SEQUENCE) == -1) return ERR;
+            if (OidEncode.BerEncTag(gBCE0, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE0, (int)gBCE0D0.Length + (int)buf.Length + (int)unit.Length) == -1) return ERR;
 
             gBCE0.Write(gBCE0D0.ToArray(), 0, (int)gBCE0D0.Length);
@@ -633,23 +633,23 @@ namespace Library.Network.Snmp
             gBCE0D0.Close();
             gBCE0D0 = new MemoryStream();
 
-            if (OidEncode.BerEncString(gBCE0D0, zeroOct, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
             if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
             if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
-            if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3UserName, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3UserName, SnmpConstants.Syntax.OctetString) == -1) return ERR;
 
-            if (OidEncode.BerEncString(gBCE0D0, zeroOct, Define.OCTET_STRING) == -1) return ERR;
-            if (OidEncode.BerEncString(gBCE0D0, zeroOct, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
+            if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
 
             //BERシーケンスで囲む
-            if (OidEncode.BerEncTag(gBCE2D1BCE1, Define.SEQUENCE) == -1) return ERR;
+            if (OidEncode.BerEncTag(gBCE2D1BCE1, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE2D1BCE1, (int)gBCE0D0.Length) == -1) return ERR;
             gBCE2D1BCE1.Write(gBCE0D0.ToArray(), 0, (int)gBCE0D0.Length);
 
             gBCE0D0.Close();
             gBCE0D0 = new MemoryStream();
 
-            if (OidEncode.BerEncTag(gBCE2D1, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncTag(gBCE2D1, SnmpConstants.Syntax.OctetString) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE2D1, (int)gBCE2D1BCE1.Length) == -1) return ERR;
             gBCE2D1.Write(gBCE2D1BCE1.ToArray(), 0, (int)gBCE2D1BCE1.Length);
             gBCE2D1BCE1.Close();
@@ -659,10 +659,10 @@ namespace Library.Network.Snmp
             if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, 2) == -1) return ERR;
 
             flagData[0] = 4;
-            if (OidEncode.BerEncString(gBCE0D0, flagData, Define.OCTET_STRING) == -1) return ERR;
+            if (OidEncode.BerEncString(gBCE0D0, flagData, SnmpConstants.Syntax.OctetString) == -1) return ERR;
             if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, 2) == -1) return ERR;
 
-            if (OidEncode.BerEncTag(gBCE, Define.SEQUENCE) == -1) return ERR;
+            if (OidEncode.BerEncTag(gBCE, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE, (int)gBCE0D0.Length) == -1) return ERR;
             gBCE.Write(gBCE0D0.ToArray(), 0, (int)gBCE0D0.Length);
 
@@ -675,7 +675,7 @@ namespace Library.Network.Snmp
             //全長
             int totalLength = (int)(gBCE0D0.Length + gBCE.Length + gBCE2D1.Length + gBCE0.Length);
 
-            if (OidEncode.BerEncTag(encPt, Define.SEQUENCE) == -1) return ERR;
+            if (OidEncode.BerEncTag(encPt, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(encPt, totalLength) == -1) return ERR;
 
             encPt.Write(gBCE0D0.ToArray(), 0, (int)gBCE0D0.Length);

@@ -24,7 +24,7 @@ namespace Library.Network.Snmp
 
             switch(Syntax)
             {
-                case Define.OCTET_STRING: 
+                case SnmpConstants.Syntax.OctetString: 
                     // A non-empty HexValue takes precedence over Ostring.
                     if(string.IsNullOrEmpty(data.HexValue))
                     {
@@ -35,8 +35,8 @@ namespace Library.Network.Snmp
                         Str.SetHex(data.HexValue);
                     }
                     break;
-                case Define.OBJECT_IDENTIFIER: StrDoid = data.Ostring;	break;
-                case Define.IPADDRESS:
+                case SnmpConstants.Syntax.ObjectIdentifier: StrDoid = data.Ostring;	break;
+                case SnmpConstants.Syntax.IpAddress:
                     Str.SetBuffer(4);
 
                     if(data.Size != 4)
@@ -64,7 +64,7 @@ namespace Library.Network.Snmp
                 // Only these integer syntaxes copy IntValue. Syntax 1 is left unset here.
                 case 70: IntVal = data.IntValue;		break;
                 case 3:
-                case Define.NULL:
+                case SnmpConstants.Syntax.NullTag:
                 case 68:
                 case 69:
                 case 130:					break;
@@ -83,12 +83,12 @@ namespace Library.Network.Snmp
             data.Syntax = RetSyntax;
             switch(RetSyntax)
             {
-                case Define.OCTET_STRING:
+                case SnmpConstants.Syntax.OctetString:
                     data.Size = RetStr.Length;
                     data.Ostring = RetStr.GetString();
                     data.OstringByte = RetStr.ToArray();
                     break;
-                case Define.IPADDRESS:
+                case SnmpConstants.Syntax.IpAddress:
                     data.Ostring = string.Empty;
                     // A received address that is not exactly 4 bytes yields an empty string and
                     // Size 0.
@@ -118,13 +118,13 @@ namespace Library.Network.Snmp
                     data.IntValue = RetIntVal;
                     data.Ostring = string.Empty;
                     break;
-                case Define.OBJECT_IDENTIFIER:
+                case SnmpConstants.Syntax.ObjectIdentifier:
                     data.Ostring = StrRetDoid;
                     // Size is the length of the dotted OID text.
                     data.Size = data.Ostring.Length;
                     break;
                 case 3:			break;
-                case Define.NULL:		break;
+                case SnmpConstants.Syntax.NullTag:		break;
                 case 68:		break;
                 case 69:	break;
                 default:

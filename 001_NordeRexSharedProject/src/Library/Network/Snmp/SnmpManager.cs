@@ -467,7 +467,7 @@ namespace Library.Network.Snmp
             _snmp.Operation = ope;
             if (_snmp.GetVariableBindingsCount() == 0)
                 return Define.SNMP_ERR_PARAMETER;
-            if (_snmp.Ver != Define.SNMP_VERSION_3)
+            if (_snmp.Ver != SnmpConstants.Version.V3)
                 SnmpInit();
             else
             {
@@ -478,7 +478,7 @@ namespace Library.Network.Snmp
                 if (_snmp.V3AuthEngineId.SequenceEqual(_snmp.V3AuthInitEngineId))
                 {
                     var err = V3Negotiate();
-                    if (err != Define.SNMP_ERR_SUCCESS)
+                    if (err != SnmpErrors.NoError)
                         return err;
                 }
                 // This runs after the negotiation step, so _snmp already holds the received engine
@@ -486,7 +486,7 @@ namespace Library.Network.Snmp
                 // password, no key hash is generated.
                 if (_snmp.V3AuthPassword != string.Empty)
                 {
-                    if (V3Util.GenerateKeyedHash(_snmp) != Define.SNMP_ERR_SUCCESS)
+                    if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
                         return Define.SNMP_ERR_PASSWORD;
                 }
             }
@@ -494,11 +494,11 @@ namespace Library.Network.Snmp
             // through Setmain.
             switch (_snmp.Operation)
             {
-                case Define.SnmpGetRequest:
+                case SnmpConstants.Operation.Get:
                     return Getmain();                                               // 特定オブジェクトの読み出し用処理(GetRequest)
-                case Define.SnmpGetNextRequest:
+                case SnmpConstants.Operation.GetNext:
                     return Getmain();                                               // OID階層順序で指定したオブジェクトの次オブジェクトの読み出しための処理(GetNextRequest)
-                case Define.SnmpGetBulkRequest:
+                case SnmpConstants.Operation.GetBulk:
                     return Getmain();                                               // 指定したOIDから連続(合計GET要求数分)したオブジェクトのまとめて読み出しの処理(GetBulkRequest)
                 default:
                     return Setmain();                                               // 特定オブジェクトへの書き込みのための処理(SetRequest)
@@ -514,7 +514,7 @@ namespace Library.Network.Snmp
             if (_snmp.GetVariableBindingsCount() == 0)
                 return Define.SNMP_ERR_PARAMETER;
 
-            if (_snmp.Ver != Define.SNMP_VERSION_3)
+            if (_snmp.Ver != SnmpConstants.Version.V3)
                 SnmpInit();
             else
             {
@@ -522,23 +522,23 @@ namespace Library.Network.Snmp
                 if (_snmp.V3AuthEngineId.SequenceEqual(_snmp.V3AuthInitEngineId))
                 {
                     var err = V3Negotiate();
-                    if (err != Define.SNMP_ERR_SUCCESS)
+                    if (err != SnmpErrors.NoError)
                         return err;
                 }
                 if (_snmp.V3AuthPassword != string.Empty)
                 {
-                    if (V3Util.GenerateKeyedHash(_snmp) != Define.SNMP_ERR_SUCCESS)
+                    if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
                         return Define.SNMP_ERR_PASSWORD;
                 }
             }
 
             switch (_snmp.Operation)
             {
-                case Define.SnmpGetRequest:
+                case SnmpConstants.Operation.Get:
                     return Getmain();                                               // 特定オブジェクトの読み出し用処理(GetRequest)
-                case Define.SnmpGetNextRequest:
+                case SnmpConstants.Operation.GetNext:
                     return Getmain();                                               // OID階層順序で指定したオブジェクトの次オブジェクトの読み出しための処理(GetNextRequest)
-                case Define.SnmpGetBulkRequest:
+                case SnmpConstants.Operation.GetBulk:
                     return Getmain();                                               // 指定したOIDから連続(合計GET要求数分)したオブジェクトのまとめて読み出しの処理(GetBulkRequest)
                 default:
                     return Setmain();                                               // 特定オブジェクトへの書き込みのための処理(SetRequest)
@@ -568,7 +568,7 @@ namespace Library.Network.Snmp
         {
             var data = new OidData();
             // Returns null instead of a partly filled object when GetValue fails.
-            return _snmp.GetValue(i, ref data) != Define.SNMP_ERR_SUCCESS ? null : data;
+            return _snmp.GetValue(i, ref data) != SnmpErrors.NoError ? null : data;
         }
         #endregion
 
@@ -582,7 +582,7 @@ namespace Library.Network.Snmp
             _snmp.IncrementRequestId();
             //送受処理
             int reVal = Manager();                    
-            if (reVal != Define.SNMP_ERR_SUCCESS)
+            if (reVal != SnmpErrors.NoError)
                 return reVal;
 
             //SNMP取得成功
@@ -603,7 +603,7 @@ namespace Library.Network.Snmp
 
             //送受処理
             int reVal = Manager();
-            if (reVal != Define.SNMP_ERR_SUCCESS)
+            if (reVal != SnmpErrors.NoError)
                 return reVal;
 
             if (_snmp.ErrSts != 0)
@@ -616,9 +616,9 @@ namespace Library.Network.Snmp
                 // A set counts as successful only if every binding came back with the same syntax
                 // it was sent with. The first mismatch returns SNMP_ERR_TLV_INVALID.
                 if (wkbind.Syntax != wkbind.RcvSyntax)
-                    return SnmpDefine.SNMP_ERR_TLV_INVALID;
+                    return SnmpErrors.TypeMismatchError;
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -631,16 +631,16 @@ namespace Library.Network.Snmp
             int snmpPort = SnmpPort;
 
             //要求データに変換
-            if (_snmp.Ver == Define.SNMP_VERSION_3)
+            if (_snmp.Ver == SnmpConstants.Version.V3)
             {
-                if (OidEncodeV3.BerEncodeV3(_snmp, send) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_ENCODE;
+                if (OidEncodeV3.BerEncodeV3(_snmp, send) != SnmpErrors.NoError)
+                    return SnmpErrors.EncodeError;
             }
             else
             {
                 var enc = new OidEncode();
-                if (enc.BerEncode(_snmp, send) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_ENCODE;
+                if (enc.BerEncode(_snmp, send) != SnmpErrors.NoError)
+                    return SnmpErrors.EncodeError;
             }
 
             //要求送信
@@ -672,7 +672,7 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答受信
@@ -688,20 +688,20 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答を解析
             if (buf.Length != 0)
             {
-                if (OidDecode.BerDecode(_snmp, null, buf) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_DECODE;
+                if (OidDecode.BerDecode(_snmp, null, buf) != SnmpErrors.NoError)
+                    return SnmpErrors.DecodeError;
             }
             else
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
         #endregion
 
@@ -730,8 +730,8 @@ namespace Library.Network.Snmp
             var enc = new OidEncode();
             // Broadcast always encodes with OidEncode, so it never uses the v3 encoder.
             var reVal = enc.BerEncode(_snmp, send);
-            if (reVal != Define.SNMP_ERR_SUCCESS)
-                return Define.SNMP_ERR_ENCODE;
+            if (reVal != SnmpErrors.NoError)
+                return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
             UdpClient udpClientBroadcast;
@@ -763,7 +763,7 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             // 時間取得(応答受信用)
@@ -833,7 +833,7 @@ namespace Library.Network.Snmp
                 if (Environment.TickCount - time >= waitTime)    // 待ち時間経過の場合while文脱出
                     break;
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -849,8 +849,8 @@ namespace Library.Network.Snmp
              //要求データに変換
             var enc = new OidEncode();
             var reVal = enc.BerEncode(_snmp, send);
-            if (reVal != Define.SNMP_ERR_SUCCESS)
-                return Define.SNMP_ERR_ENCODE;
+            if (reVal != SnmpErrors.NoError)
+                return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
             UdpClient udpClientBroadcast;
@@ -876,7 +876,7 @@ namespace Library.Network.Snmp
             }
             catch 
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             // 応答受信
@@ -913,7 +913,7 @@ namespace Library.Network.Snmp
                             {
                                 var oidData = new OidData();
                                 var reVal4 = _snmp.GetValue(i, ref oidData);
-                                if (reVal4 == Define.SNMP_ERR_SUCCESS)
+                                if (reVal4 == SnmpErrors.NoError)
                                 {
                                     data.Add(oidData);
                                 }
@@ -925,7 +925,7 @@ namespace Library.Network.Snmp
                 }
             }
 
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -959,7 +959,7 @@ namespace Library.Network.Snmp
         public int BroadCastLoadSet(string address, int waitTime)
         {
             // 書き込みの場合だけOperationを書き込みにして、Broadcast関数へジャンプ
-            _snmp.Operation = SnmpDefine.SnmpSetRequest;
+            _snmp.Operation = SnmpConstants.Operation.Set;
             return BroadCastLoad(address, waitTime);
         }
 
@@ -990,7 +990,7 @@ namespace Library.Network.Snmp
         public int BroadCastLoadSet(string address)
         {
             // 書き込みの場合だけOperationを書き込みにして、Broadcast関数へジャンプ
-            _snmp.Operation = SnmpDefine.SnmpSetRequest;
+            _snmp.Operation = SnmpConstants.Operation.Set;
             return BroadCastLoad(address);
         }
 
@@ -1024,13 +1024,13 @@ namespace Library.Network.Snmp
                 }
             }
 
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         public int BroadCastAllIfLoadSet(string address)
         {
             // 書き込みの場合だけOperationを書き込みにして、Broadcast関数へジャンプ
-            _snmp.Operation = SnmpDefine.SnmpSetRequest;
+            _snmp.Operation = SnmpConstants.Operation.Set;
             return BroadCastAllIfLoad(address);
         }
 
@@ -1063,13 +1063,13 @@ namespace Library.Network.Snmp
                     ip_broadcast(address, waitTime * 1000);
                 }
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         public int BroadCastAllIfLoadSet(string address, int waitTime)
         {
             // 書き込みの場合だけOperationを書き込みにして、Broadcast関数へジャンプ
-            _snmp.Operation = SnmpDefine.SnmpSetRequest;
+            _snmp.Operation = SnmpConstants.Operation.Set;
             return BroadCastAllIfLoad(address, waitTime);
         }
 
@@ -1087,7 +1087,7 @@ namespace Library.Network.Snmp
                 return -1;
             else
                 data = _asyncList[i];
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -1175,7 +1175,7 @@ namespace Library.Network.Snmp
             //要求データに変換
             var enc = new OidEncode();
             var result = enc.BerEncode(_snmp, send);
-            if (result != Define.SNMP_ERR_SUCCESS)
+            if (result != SnmpErrors.NoError)
                 return;
 
             //指定したポートに送信する
@@ -1227,7 +1227,7 @@ namespace Library.Network.Snmp
                 if (result2.Length != 0)
                 {
                     var data = new AsyncOidData();
-                    if (OidDecode.BerDecode(_snmp, data, result2) != Define.SNMP_ERR_SUCCESS)
+                    if (OidDecode.BerDecode(_snmp, data, result2) != SnmpErrors.NoError)
                         return;
 
                     data.Address = remoteEP.Address.ToString();
@@ -1356,7 +1356,7 @@ namespace Library.Network.Snmp
             if (_snmp.GetVariableBindingsCount() == 0)
                 return Define.SNMP_ERR_PARAMETER;
 
-            if (_snmp.Ver != Define.SNMP_VERSION_3)
+            if (_snmp.Ver != SnmpConstants.Version.V3)
                 SnmpInit();
             else
             {
@@ -1366,12 +1366,12 @@ namespace Library.Network.Snmp
                 if (_snmp.V3AuthEngineId.SequenceEqual(_snmp.V3AuthInitEngineId))
                 {
                     var err = V3Negotiate();
-                    if (err != Define.SNMP_ERR_SUCCESS)
+                    if (err != SnmpErrors.NoError)
                         return err;
                 }
                 if (_snmp.V3AuthPassword != string.Empty)
                 {
-                    if (V3Util.GenerateKeyedHash(_snmp) != Define.SNMP_ERR_SUCCESS)
+                    if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
                         return Define.SNMP_ERR_PASSWORD;
                 }
             }
@@ -1392,16 +1392,16 @@ namespace Library.Network.Snmp
             MemoryStream send = new MemoryStream();
 
             //要求データに変換
-            if (_snmp.Ver == Define.SNMP_VERSION_3)
+            if (_snmp.Ver == SnmpConstants.Version.V3)
             {
-                if (OidEncodeV3.BerEncodeV3(_snmp, send) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_ENCODE;
+                if (OidEncodeV3.BerEncodeV3(_snmp, send) != SnmpErrors.NoError)
+                    return SnmpErrors.EncodeError;
             }
             else
             {
                 var enc = new OidEncode();
-                if (enc.BerEncode(_snmp, send) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_ENCODE;
+                if (enc.BerEncode(_snmp, send) != SnmpErrors.NoError)
+                    return SnmpErrors.EncodeError;
             }
 
 
@@ -1430,7 +1430,7 @@ namespace Library.Network.Snmp
             }
             catch 
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答受信
@@ -1450,9 +1450,9 @@ namespace Library.Network.Snmp
                 // This undoes the increment above when receiving could not start. The timer has
                 // already been started by this point.
                 _async2SendCount--;   // 送信回数を一つ減らす
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
       }
 
 
@@ -1476,7 +1476,7 @@ namespace Library.Network.Snmp
                 if (buf.Length != 0)
                 {
                     var data = new AsyncOidData();
-                    if (OidDecode.BerDecode(_snmp, data, buf) != Define.SNMP_ERR_SUCCESS)
+                    if (OidDecode.BerDecode(_snmp, data, buf) != SnmpErrors.NoError)
                     {
                         udp.Close();
                         return;
@@ -1549,7 +1549,7 @@ namespace Library.Network.Snmp
             if (_asyncList.Count <= i)
                 return -1;
             data = _asyncList[i];
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -1591,8 +1591,8 @@ namespace Library.Network.Snmp
             // This is a report request whose only purpose is to obtain the engine IDs, boots and
             // time copied at the end.
             var reval = OidEncodeV3.BerEncodev3Report(_snmp, send);
-            if (reval!=Define.SNMP_ERR_SUCCESS)
-                return Define.SNMP_ERR_ENCODE;
+            if (reval!=SnmpErrors.NoError)
+                return SnmpErrors.EncodeError;
 
             byte[] buf;
 
@@ -1619,7 +1619,7 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答受信
@@ -1631,18 +1631,18 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答を解析
             if (buf.Length != 0)
             {
-                if (OidDecodeV3.BerDecodeV3(_snmp, null, buf) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_DECODE;
+                if (OidDecodeV3.BerDecodeV3(_snmp, null, buf) != SnmpErrors.NoError)
+                    return SnmpErrors.DecodeError;
             }
             else
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
 
             //処理終了
@@ -1655,7 +1655,7 @@ namespace Library.Network.Snmp
             _snmp.V3AuthEngineBoots = _snmp.RcvV3AuthEngineBoots;
             _snmp.V3AuthEngineTime = _snmp.RcvV3AuthEngineTime;
 
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
 
         /// <summary>
@@ -1669,7 +1669,7 @@ namespace Library.Network.Snmp
             if (_snmp.V3AuthEngineId.SequenceEqual(_snmp.V3AuthInitEngineId))
             {
                 var err = V3Negotiate();
-                if (err != Define.SNMP_ERR_SUCCESS)
+                if (err != SnmpErrors.NoError)
                     return err;
             }
 
@@ -1693,8 +1693,8 @@ namespace Library.Network.Snmp
             //要求データに変換
             _snmp.IncrementRequestId();
             var err = OidEncodeV3.BerEncodeV3(_snmp, send);
-            if (err != Define.SNMP_ERR_SUCCESS)
-                return Define.SNMP_ERR_ENCODE;
+            if (err != SnmpErrors.NoError)
+                return SnmpErrors.EncodeError;
 
             //要求送信
 
@@ -1722,7 +1722,7 @@ namespace Library.Network.Snmp
             }
             catch 
             {
-                return Define.SNMP_ERR_SAT_SEND;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答受信
@@ -1735,20 +1735,20 @@ namespace Library.Network.Snmp
             }
             catch
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
 
             //応答を解析
             if (buf.Length != 0)
             {
-                if (OidDecodeV3.BerDecodeV3(_snmp, null, buf) != Define.SNMP_ERR_SUCCESS)
-                    return Define.SNMP_ERR_DECODE;
+                if (OidDecodeV3.BerDecodeV3(_snmp, null, buf) != SnmpErrors.NoError)
+                    return SnmpErrors.DecodeError;
             }
             else
             {
-                return Define.SNMP_ERR_SAT_REV;
+                return SnmpErrors.ConnectionError;
             }
-            return Define.SNMP_ERR_SUCCESS;
+            return SnmpErrors.NoError;
         }
         #endregion
    }

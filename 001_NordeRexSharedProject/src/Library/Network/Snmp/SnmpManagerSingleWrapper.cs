@@ -522,7 +522,7 @@ namespace Library.Network.Snmp
                     var oidData = asyncData.GetValue(i);
                     while (oidData != null)
                     {
-                        if (Mng.GetRcvOperation() == (int)ESnmpManagerStatus.V3Report)
+                        if (Mng.GetRcvOperation() == SnmpConstants.Operation.Report)
                         {
                             return new Tuple<int, List<OidData>>(CheckReport(oidData.Oid), null);
                         }
@@ -742,27 +742,27 @@ namespace Library.Network.Snmp
             var hexValue = string.Empty;
             switch (data.Syntax)
             {
-                case (int)ESnmpMibDataType.Integer:
+                case SnmpConstants.Syntax.Integer:
                 case (int)ESnmpMibDataType.Integer32:
-                case (int)ESnmpMibDataType.Counter:
-                case (int)ESnmpMibDataType.Gauge:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
                 case (int)ESnmpMibDataType.Unsigned32:
                     strValue = data.IntValue.ToString();
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
-                case (int)ESnmpMibDataType.OctetString:
+                case SnmpConstants.Syntax.OctetString:
                     // Bytes 0x0A, 0xFF give HexValue "0AFF".
                     hexValue = BitConverter.ToString(data.OstringByte).Replace("-", string.Empty);
                     strValue = data.Ostring;
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
-                case (int)ESnmpMibDataType.ObjectIdentifier:
+                case SnmpConstants.Syntax.ObjectIdentifier:
                     strValue = (data.Size == 4) ? string.Join(".", data.OstringByte) : data.Ostring;
                     data.Ostring = strValue;
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
                 // Status is not set here, so it keeps whatever the binding already held.
-                case (int)ESnmpMibDataType.TimeTicks:
+                case SnmpConstants.Syntax.Timeticks:
                     // TimeTicks count hundredths of a second, so 8640000 is one day, 360000 one
                     // hour and 6000 one minute. 9006100 gives "1 days 1h:1m:1s.", and hundredths
                     // below a second are dropped.
@@ -776,18 +776,18 @@ namespace Library.Network.Snmp
                     var secs = tmpTicks / 100;
                     strValue = $"{timeTicks} days {hours}h:{mins}m:{secs}s.";
                     break;
-                case (int)ESnmpMibDataType.NoSuchObject:
+                case SnmpConstants.NoSuchObject:
                     data.Status = (int)ESnmpMibStatus.NoSuchObject;
                     break;
-                case (int)ESnmpMibDataType.NoSuchInstance:
+                case SnmpConstants.NoSuchInstance:
                     data.Status = (int)ESnmpMibStatus.NoSuchInstance;
                     break;
-                case (int)ESnmpMibDataType.EndOfMibView:
+                case SnmpConstants.EndofMibView:
                     data.Status = (int)ESnmpMibStatus.EndOfMibView;
                     break;
                 // A Sequence gets the IpAddress status, which the result builders treat like the
                 // not-found statuses.
-                case (int)ESnmpMibDataType.Sequence:
+                case SnmpConstants.Syntax.Sequence:
                     data.Status = (int)ESnmpMibStatus.IpAddress;
                     break;
                 default:
@@ -815,7 +815,7 @@ namespace Library.Network.Snmp
                 var oidData = Mng.GetValue(i);
                 while (oidData != null)
                 {
-                    if (Mng.GetRcvOperation() == (int)ESnmpManagerStatus.V3Report)
+                    if (Mng.GetRcvOperation() == SnmpConstants.Operation.Report)
                     {
                         return new Tuple<int, List<OidData>>(CheckReport(oidData.Oid), null);
                     }
@@ -863,7 +863,7 @@ namespace Library.Network.Snmp
                     {
                         // The report check comes before conversion, so a report returns the mapped
                         // status with a null binding.
-                        if (Mng.GetRcvOperation() == (int)ESnmpManagerStatus.V3Report)
+                        if (Mng.GetRcvOperation() == SnmpConstants.Operation.Report)
                         {
                             return new Tuple<int, OidData>(CheckReport(oidData.Oid), null);
                         }

@@ -179,7 +179,7 @@ namespace Library.Network.Snmp
                     p.AsyncListClear();
                     p.Async2SendInit(_config.Timeout);
 
-                    var iRet = await p.AsyncLoad((int)LoadType.GET);
+                    var iRet = await p.AsyncLoad(SnmpConstants.Operation.Get);
                     if (iRet != (int)ReturnType.ERROR_STS_OK)
                     {
                         mibResult.Add(new OidData { Oid = oid, Status = (int)ReturnType.ERROR_VALUE });
@@ -442,7 +442,7 @@ namespace Library.Network.Snmp
                 oids.ForEach(x => { p.SetWant2GetVariableBindings(x); });
 
                 SnmpInit(p);
-                var ret = await p.AsyncLoad((int)LoadType.GET);
+                var ret = await p.AsyncLoad(SnmpConstants.Operation.Get);
                 if (ret != (int)ReturnType.ERROR_STS_OK)
                 {
                     return new Tuple<int, List<OidData>>(ret, mibResult);
@@ -743,7 +743,7 @@ namespace Library.Network.Snmp
                     {
                         // A report reply is judged by its first binding, and no results are
                         // returned for it.
-                        if (p.GetRcvOperation() == (int)LoadType.Report)
+                        if (p.GetRcvOperation() == SnmpConstants.Operation.Report)
                         {
                             return new Tuple<int, List<OidData>>(CheckReport(p, data.Oid), null);
                         }
@@ -1011,17 +1011,17 @@ namespace Library.Network.Snmp
 
             switch (data.Syntax)
             {
-                case (int)ValueType.BOOLEAN:
-                case (int)ValueType.INTEGER:
-                case (int)ValueType.COUNTER:
-                case (int)ValueType.NUMBER:
-                case (int)ValueType.COUNTER64:
+                case SnmpConstants.Syntax.Boolean:
+                case SnmpConstants.Syntax.Integer:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
+                case SnmpConstants.Syntax.Counter64:
                     {
                         s = data.IntValue.ToString();
                         data.Status = (int)ReturnType.ERROR_STS_OK;
                     }
                     break;
-                case (int)ValueType.OSTRING:
+                case SnmpConstants.Syntax.OctetString:
                     {
                         // Upper-case hex without separators: bytes 0x0A, 0xFF give "0AFF".
                         h = BitConverter.ToString(data.OstringByte).Replace("-", string.Empty);
@@ -1029,14 +1029,14 @@ namespace Library.Network.Snmp
                         data.Status = (int)ReturnType.ERROR_STS_OK;
                     }
                     break;
-                case (int)ValueType.IPADDRESS:
+                case SnmpConstants.Syntax.IpAddress:
                     {
                         s = data.Size == 4 ? string.Join(".", data.OstringByte) : data.Ostring;
                         data.Ostring = s;
                         data.Status = (int)ReturnType.ERROR_STS_OK;
                     }
                     break;
-                case (int)ValueType.TIMETICKS:
+                case SnmpConstants.Syntax.Timeticks:
                     {
                         // Timeticks are hundredths of a second: a day is 8640000, an hour 360000,
                         // a minute 6000 and a second 100. For example, 9000000 gives "1 days
@@ -1049,17 +1049,17 @@ namespace Library.Network.Snmp
                         s = day + " days " + hour + "h:" + minute + "m:" + second + "s.";
                     }
                     break;
-                case (int)ValueType.NOSUCHOBJECT:
+                case SnmpConstants.NoSuchObject:
                     {
                         data.Status = (int)ReturnType.NO_SUCH_OBJECT;
                     }
                     break;
-                case (int)ValueType.NOSUCHINSTANCE:
+                case SnmpConstants.NoSuchInstance:
                     {
                         data.Status = (int)ReturnType.NO_SUCH_INSTANCE;
                     }
                     break;
-                case (int)ValueType.ENDOFMIBVIEW:
+                case SnmpConstants.EndofMibView:
                     {
                         data.Status = (int)ReturnType.END_OF_MIB_VIEW;
                     }
@@ -1093,7 +1093,7 @@ namespace Library.Network.Snmp
                 var data = p.GetValue(i);
                 while (data != null)
                 {
-                    if (p.GetRcvOperation() == (int)LoadType.Report)
+                    if (p.GetRcvOperation() == SnmpConstants.Operation.Report)
                     {
                         return new Tuple<int, List<OidData>>(CheckReport(p, data.Oid), null);
                     }
@@ -1141,7 +1141,7 @@ namespace Library.Network.Snmp
                     var ri = snmpExceptionResult.GetValue(id);
                     if (ri != null)
                     {
-                        if (p.GetRcvOperation() == (int)LoadType.Report)
+                        if (p.GetRcvOperation() == SnmpConstants.Operation.Report)
                         {
                             return new Tuple<int, OidData>(CheckReport(p, ri.Oid), null);
                         }
@@ -1577,7 +1577,7 @@ namespace Library.Network.Snmp
                 p.AsyncCallback = false;
                 SnmpInit(p);
                 oids.ForEach(x => { p.SetVariableBindings(x); });
-                var ret = await p.AsyncLoad((int)LoadType.SET);
+                var ret = await p.AsyncLoad(SnmpConstants.Operation.Set);
 
                 if (ret != (int)ReturnType.ERROR_STS_OK)
                 {
@@ -1628,7 +1628,7 @@ namespace Library.Network.Snmp
                     p.AsyncCallback = false;
                     p.SetVariableBindings(oid);
                     SnmpInit(p);
-                    var iRet = await p.AsyncLoad((int)LoadType.SET);
+                    var iRet = await p.AsyncLoad(SnmpConstants.Operation.Set);
                     if (iRet != (int)ReturnType.ERROR_STS_OK)
                     {
                         // A failed send records ERROR_VALUE for that OID and goes on to the next

@@ -31,7 +31,7 @@ namespace Library.Network.Snmp
             int v3_privacy_proto = snmp.V3PrivacyProto;
             switch (v3_privacy_proto)
             {
-                case SnmpConst.SNMP_V3PRIVACY_PROTO_DES:
+                case Snmpv3Constants.EncryptProtocol.SnmpDesProtocol:
                     // The first 4 bytes are the engine boots in network byte order;
                     // HostToNetworkOrder is applied before GetBytes so the bytes come out
                     // big-endian on a little-endian device.
@@ -49,7 +49,7 @@ namespace Library.Network.Snmp
                     System.Buffer.BlockCopy(ivPtr, 0, snmp.V3PrivacyParameters, 0, 8);
 
                     byte[] usm_key = new byte[32];
-                    UsmGetKey(ref usm_key, SnmpConst.SNMP_USMKEY_TYPE_PRIVKEY, snmp);
+                    UsmGetKey(ref usm_key, Snmpv3Constants.SnmpPrivKey, snmp);
 
                     // Perform Exclusive OR with pre-IV
                     for (int i = 0; i < 8; i++)
@@ -63,7 +63,7 @@ namespace Library.Network.Snmp
                     // same boots value share an IV.
                     snmp.V3SnmpDesSaltInteger++;
                     break;
-                case SnmpConst.SNMP_V3PRIVACY_PROTO_3DES:
+                case Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol:
                     iv_int = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(snmp.V3AuthEngineBoots));
                     System.Buffer.BlockCopy(iv_int, 0, ivPtr, 0, 4);
                     int snmp_3des_salt_int = (int)snmp.V3SnmpDesSaltInteger;
@@ -73,7 +73,7 @@ namespace Library.Network.Snmp
                     System.Buffer.BlockCopy(ivPtr, 0, snmp.V3PrivacyParameters, 0, 8);
 
                     byte[] usm3_key = new byte[32];
-                    UsmGetKey(ref usm3_key, SnmpConst.SNMP_USMKEY_TYPE_PRIVKEY, snmp);
+                    UsmGetKey(ref usm3_key, Snmpv3Constants.SnmpPrivKey, snmp);
 
                     // Perform Exclusive OR with pre-IV
                     for (int i = 0; i < 8; i++)
@@ -84,9 +84,9 @@ namespace Library.Network.Snmp
                     }
                     snmp.V3SnmpDesSaltInteger++;
                     break;
-                case SnmpConst.SNMP_V3PRIVACY_PROTO_AES128:
-                case SnmpConst.SNMP_V3PRIVACY_PROTO_AES192:
-                case SnmpConst.SNMP_V3PRIVACY_PROTO_AES256:
+                case Snmpv3Constants.EncryptProtocol.SnmpAesProtocol:
+                case Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol:
+                case Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol:
                     iv_int = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(snmp.V3AuthEngineBoots));
                     System.Buffer.BlockCopy(iv_int, 0, ivPtr, 0, 4);
                     // AES builds a 16-byte IV from boots, engine time and a 64-bit salt, all
@@ -136,42 +136,42 @@ namespace Library.Network.Snmp
             int key_len = 0;
             switch (keyType)
             {
-                case SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY:
+                case Snmpv3Constants.SnmpAuthKey:
 
                     // An unlisted auth protocol leaves key_len at 0, so nothing is copied and
                     // keyPtr is left unchanged.
                     switch (snmp.V3AuthProto)
                     {
-                        case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
-                            key_len = SnmpConst.SNMP_USMKEY_MD5_KEY;
+                        case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
+                            key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5KeyLen;
                             break;
-                        case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
-                            key_len = SnmpConst.SNMP_USMKEY_SHA_KEY;
+                        case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
+                            key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1KeyLen;
                             break;
-                        case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
-                            key_len = SnmpConst.SNMP_USMKEY_SHA256_KEY;
+                        case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
+                            key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256KeyLen;
                             break;
-                        case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
-                            key_len = SnmpConst.SNMP_USMKEY_SHA384_KEY;
+                        case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
+                            key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384KeyLen;
                             break;
-                        case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
-                            key_len = SnmpConst.SNMP_USMKEY_SHA512_KEY;
+                        case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
+                            key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512KeyLen;
                             break;
                     }
                     // keyPtr must hold at least key_len bytes, or BlockCopy throws.
                     System.Buffer.BlockCopy(snmp.V3SuutAuthKey, 0, keyPtr, 0, key_len);
                     break;
 
-                case SnmpConst.SNMP_USMKEY_TYPE_PRIVKEY:
+                case Snmpv3Constants.SnmpPrivKey:
 
                     int v3_privacy_proto = snmp.V3PrivacyProto;
                     switch (v3_privacy_proto)
                     {
-                        case SnmpConst.SNMP_V3PRIVACY_PROTO_DES:
-                        case SnmpConst.SNMP_V3PRIVACY_PROTO_3DES:
-                        case SnmpConst.SNMP_V3PRIVACY_PROTO_AES128:
-                        case SnmpConst.SNMP_V3PRIVACY_PROTO_AES192:
-                        case SnmpConst.SNMP_V3PRIVACY_PROTO_AES256:
+                        case Snmpv3Constants.EncryptProtocol.SnmpDesProtocol:
+                        case Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol:
+                        case Snmpv3Constants.EncryptProtocol.SnmpAesProtocol:
+                        case Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol:
+                        case Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol:
                             // Every privacy protocol copies 32 bytes, so V3SuutPrivacyKey must be
                             // at least that long even when the derived key is shorter; MD5 yields
                             // 16 bytes and SHA-1 yields 20.
@@ -193,20 +193,20 @@ namespace Library.Network.Snmp
             int ksize;
             switch (snmp.V3AuthProto)
             {
-                case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
-                    ksize = SnmpConst.SNMP_USMKEY_MD5_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
+                    ksize = Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
-                    ksize = SnmpConst.SNMP_USMKEY_SHA_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
+                    ksize = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
-                    ksize = SnmpConst.SNMP_USMKEY_SHA256_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
+                    ksize = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
-                    ksize = SnmpConst.SNMP_USMKEY_SHA384_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
+                    ksize = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
-                    ksize = SnmpConst.SNMP_USMKEY_SHA512_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
+                    ksize = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512KeyLen;
                     break;
                 default:
                     return -1;
@@ -257,9 +257,9 @@ namespace Library.Network.Snmp
 
             switch (protocol)
             {
-                case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
-                    byte[] key_md5 = new byte[SnmpConst.SNMP_USMKEY_MD5_KEY];
-                    UsmGetKey(ref key_md5, SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY, snmp);
+                case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
+                    byte[] key_md5 = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5KeyLen];
+                    UsmGetKey(ref key_md5, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACMD5 hmacmd5 = new System.Security.Cryptography.HMACMD5(key_md5);
                     byte[] crypt_md5 = hmacmd5.ComputeHash(data);
                     // Only the first 12 bytes of the MAC are kept. The field widths per protocol
@@ -268,33 +268,33 @@ namespace Library.Network.Snmp
                     System.Buffer.BlockCopy(crypt_md5, 0, snmp.V3AuthParameters, 0, 12);
                     hmacmd5.Clear();
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
-                    byte[] key_sha = new byte[SnmpConst.SNMP_USMKEY_SHA_KEY];
-                    UsmGetKey(ref key_sha, SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY, snmp);
+                case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
+                    byte[] key_sha = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1KeyLen];
+                    UsmGetKey(ref key_sha, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA1 hmacsha1 = new System.Security.Cryptography.HMACSHA1(key_sha);
                     byte[] crypt_sha = hmacsha1.ComputeHash(data);
                     System.Buffer.BlockCopy(crypt_sha, 0, snmp.V3AuthParameters, 0, 12);
                     hmacsha1.Clear();
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
-                    byte[] key_sha256 = new byte[SnmpConst.SNMP_USMKEY_SHA256_KEY];
-                    UsmGetKey(ref key_sha256, SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY, snmp);
+                case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
+                    byte[] key_sha256 = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256KeyLen];
+                    UsmGetKey(ref key_sha256, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA256 hmacsha256 = new System.Security.Cryptography.HMACSHA256(key_sha256);
                     byte[] sha256_container = hmacsha256.ComputeHash(data);
                     System.Buffer.BlockCopy(sha256_container, 0, snmp.V3AuthParameters, 0, 24);
                     hmacsha256.Clear();
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
-                    byte[] key_sha384 = new byte[SnmpConst.SNMP_USMKEY_SHA384_KEY];
-                    UsmGetKey(ref key_sha384, SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY, snmp);
+                case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
+                    byte[] key_sha384 = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384KeyLen];
+                    UsmGetKey(ref key_sha384, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA384 hmacsha384 = new System.Security.Cryptography.HMACSHA384(key_sha384);
                     byte[] sha384_container = hmacsha384.ComputeHash(data);
                     System.Buffer.BlockCopy(sha384_container, 0, snmp.V3AuthParameters, 0, 32);
                     hmacsha384.Clear();
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
-                    byte[] key_sha512 = new byte[SnmpConst.SNMP_USMKEY_SHA512_KEY];
-                    UsmGetKey(ref key_sha512, SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY, snmp);
+                case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
+                    byte[] key_sha512 = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512KeyLen];
+                    UsmGetKey(ref key_sha512, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA512 hmacsha512 = new System.Security.Cryptography.HMACSHA512(key_sha512);
                     byte[] sha512_container = hmacsha512.ComputeHash(data);
                     System.Buffer.BlockCopy(sha512_container, 0, snmp.V3AuthParameters, 0, 48);
@@ -316,20 +316,20 @@ namespace Library.Network.Snmp
             int key_len;
             switch (snmp.V3AuthProto)
             {
-                case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
-                    key_len = SnmpConst.SNMP_USMKEY_MD5_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
+                    key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
-                    key_len = SnmpConst.SNMP_USMKEY_SHA_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
+                    key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
-                    key_len = SnmpConst.SNMP_USMKEY_SHA256_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
+                    key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
-                    key_len = SnmpConst.SNMP_USMKEY_SHA384_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
+                    key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
-                    key_len = SnmpConst.SNMP_USMKEY_SHA512_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
+                    key_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512KeyLen;
                     break;
                 default:
                     return;
@@ -346,7 +346,7 @@ namespace Library.Network.Snmp
                 return;
             }
 
-            if (authPrivFlag == SnmpConst.SNMP_USMKEY_TYPE_AUTHKEY)
+            if (authPrivFlag == Snmpv3Constants.SnmpAuthKey)
             {
                 System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutAuthKey, 0, kulId.Length);
             }
@@ -388,7 +388,7 @@ namespace Library.Network.Snmp
             // calculation
             switch (authProto)
             {
-                case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
+                case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
                     var md5 =
                         new System.Security.Cryptography.MD5CryptoServiceProvider();
                     using (var stream = new System.IO.MemoryStream())
@@ -413,7 +413,7 @@ namespace Library.Network.Snmp
                     }
                     break;
 
-                case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
+                case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
                     var sha =
                         new System.Security.Cryptography.SHA1CryptoServiceProvider();
                     using (var stream = new System.IO.MemoryStream())
@@ -434,7 +434,7 @@ namespace Library.Network.Snmp
                     }
                     break;
 
-                case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
+                case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
                     var sha256 =
                         new System.Security.Cryptography.SHA256CryptoServiceProvider();
                     using (var stream = new System.IO.MemoryStream())
@@ -455,7 +455,7 @@ namespace Library.Network.Snmp
                     }
                     break;
 
-                case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
+                case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
                     var sha384 =
                         new System.Security.Cryptography.SHA384CryptoServiceProvider();
                     using (var stream = new System.IO.MemoryStream())
@@ -476,7 +476,7 @@ namespace Library.Network.Snmp
                     }
                     break;
 
-                case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
+                case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
                     var sha512 =
                         new System.Security.Cryptography.SHA512CryptoServiceProvider();
                     using (var stream = new System.IO.MemoryStream())
@@ -518,20 +518,20 @@ namespace Library.Network.Snmp
             uint ku_len = 0;
             switch (authProto)
             {
-                case SnmpConst.SNMP_V3AUTH_HMAC_MD5:
-                    ku_len = SnmpConst.SNMP_USMKEY_MD5_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpMd5Protocol:
+                    ku_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC_SHA:
-                    ku_len = SnmpConst.SNMP_USMKEY_SHA_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
+                    ku_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC192SHA256:
-                    ku_len = SnmpConst.SNMP_USMKEY_SHA256_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
+                    ku_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC256SHA384:
-                    ku_len = SnmpConst.SNMP_USMKEY_SHA384_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
+                    ku_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384KeyLen;
                     break;
-                case SnmpConst.SNMP_V3AUTH_HMAC384SHA512:
-                    ku_len = SnmpConst.SNMP_USMKEY_SHA512_KEY;
+                case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
+                    ku_len = Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512KeyLen;
                     break;
                 default:
                     return -1;
@@ -548,35 +548,35 @@ namespace Library.Network.Snmp
             total += (uint)engineId.Length;
             System.Buffer.BlockCopy(ku, 0, data, (int)total, (int)ku_len);
 
-            if (authProto == SnmpConst.SNMP_V3AUTH_HMAC_MD5)
+            if (authProto == Snmpv3Constants.AuthProtocol.SnmpMd5Protocol)
             {
                 System.Security.Cryptography.MD5CryptoServiceProvider md5 =
                     new System.Security.Cryptography.MD5CryptoServiceProvider();
                 kul = md5.ComputeHash(data);
                 md5.Clear();
             }
-            else if (authProto == SnmpConst.SNMP_V3AUTH_HMAC_SHA)
+            else if (authProto == Snmpv3Constants.AuthProtocol.SnmpSha1Protocol)
             {
                 System.Security.Cryptography.SHA1CryptoServiceProvider sha =
                     new System.Security.Cryptography.SHA1CryptoServiceProvider();
                 kul = sha.ComputeHash(data);
                 sha.Clear();
             }
-            else if (authProto == SnmpConst.SNMP_V3AUTH_HMAC192SHA256)
+            else if (authProto == Snmpv3Constants.AuthProtocol.SnmpSha256Protocol)
             {
                 System.Security.Cryptography.SHA256CryptoServiceProvider sha256 =
                     new System.Security.Cryptography.SHA256CryptoServiceProvider();
                 kul = sha256.ComputeHash(data);
                 sha256.Clear();
             }
-            else if (authProto == SnmpConst.SNMP_V3AUTH_HMAC256SHA384)
+            else if (authProto == Snmpv3Constants.AuthProtocol.SnmpSha384Protocol)
             {
                 System.Security.Cryptography.SHA384CryptoServiceProvider sha384 =
                     new System.Security.Cryptography.SHA384CryptoServiceProvider();
                 kul = sha384.ComputeHash(data);
                 sha384.Clear();
             }
-            else if (authProto == SnmpConst.SNMP_V3AUTH_HMAC384SHA512)
+            else if (authProto == Snmpv3Constants.AuthProtocol.SnmpSha512Protocol)
             {
                 System.Security.Cryptography.SHA512CryptoServiceProvider sha512 =
                     new System.Security.Cryptography.SHA512CryptoServiceProvider();

@@ -43,7 +43,7 @@ namespace Library.Network.Snmp
 
             switch (Syntax)
             {
-                case SnmpConst.SNMP_SYNTAX_OCTETSTRING:
+                case SnmpConstants.Syntax.OctetString:
                     // A non-empty HexValue takes precedence over Ostring. A null Ostring is
                     // replaced with an empty string, and that replacement is also written back
                     // into data.
@@ -57,10 +57,10 @@ namespace Library.Network.Snmp
                         OctetString.SetHex(data.HexValue);
                     }
                     break;
-                case SnmpConst.SNMP_SYNTAX_OID:
+                case SnmpConstants.Syntax.ObjectIdentifier:
                     ValueOid = data.Ostring;
                     break;
-                case SnmpConst.SNMP_SYNTAX_IPADDR:
+                case SnmpConstants.Syntax.IpAddress:
                     OctetString.SetBuffer(SnmpConst.SNMP_SIZE_SYNTAX_IPADDR);
                     // When data.Size already equals the IP address size, the dotted string is not
                     // parsed and the buffer keeps only what SetBuffer put there.
@@ -84,22 +84,21 @@ namespace Library.Network.Snmp
                         buf[end] = byte.Parse(tmpStr2);
                     }
                     break;
-                case SnmpConst.SNMP_SYNTAX_CNTR:
-                case SnmpConst.SNMP_SYNTAX_GAUGE:
-                case SnmpConst.SNMP_SYNTAX_TIMETICKS:
+                case SnmpConstants.Syntax.Integer:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
+                case SnmpConstants.Syntax.Timeticks:
                 case SnmpConst.SNMP_SYNTAX_UINT32:
-                case SnmpConst.SNMP_SYNTAX_CNTR64:
+                case SnmpConstants.Syntax.Counter64:
                     IntVal = data.IntValue;
                     break;
-                case SnmpConst.SNMP_SYNTAX_INT32:
-                    break;
-                case SnmpConst.SNMP_SYNTAX_OPAQUE:
+                case SnmpConstants.Syntax.SnmpOpaque:
                     break;
                 case SnmpConst.SNMP_SYNTAX_INT64:
                     break;
                 case SnmpConst.SNMP_SYNTAX_UINT64:
                     break;
-                case SnmpConst.SNMP_SYNTAX_NULL:
+                case SnmpConstants.Syntax.NullTag:
                     break;
                 default:
                     break;
@@ -113,12 +112,12 @@ namespace Library.Network.Snmp
             data.Syntax = RcvSyntax;
             switch (RcvSyntax)
             {
-                case SnmpConst.SNMP_SYNTAX_OCTETSTRING:
+                case SnmpConstants.Syntax.OctetString:
                     data.Size = RcvOctetString.Length;
                     data.Ostring = RcvOctetString.GetString();
                     data.OstringByte = RcvOctetString.ToArray();
                     break;
-                case SnmpConst.SNMP_SYNTAX_IPADDR:
+                case SnmpConstants.Syntax.IpAddress:
                     data.Ostring = string.Empty;
                     // A received address of the wrong length is reported as Size 0 with an empty
                     // string.
@@ -139,27 +138,26 @@ namespace Library.Network.Snmp
                     data.Size = data.Ostring.Length;
                     data.OstringByte = RcvOctetString.ToArray();
                     break;
-                case SnmpConst.SNMP_SYNTAX_CNTR:
-                case SnmpConst.SNMP_SYNTAX_GAUGE:
-                case SnmpConst.SNMP_SYNTAX_TIMETICKS:
+                case SnmpConstants.Syntax.Integer:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
+                case SnmpConstants.Syntax.Timeticks:
                 case SnmpConst.SNMP_SYNTAX_UINT32:
-                case SnmpConst.SNMP_SYNTAX_CNTR64:
+                case SnmpConstants.Syntax.Counter64:
                     data.IntValue = RcvIntVal;
                     data.Ostring = string.Empty;
                     break;
-                case SnmpConst.SNMP_SYNTAX_OID:
+                case SnmpConstants.Syntax.ObjectIdentifier:
                     data.Ostring = RcvValueOid;
                     data.Size = data.Ostring.Length;
                     break;
-                case SnmpConst.SNMP_SYNTAX_INT32:
-                    break;
-                case SnmpConst.SNMP_SYNTAX_OPAQUE:
+                case SnmpConstants.Syntax.SnmpOpaque:
                     break;
                 case SnmpConst.SNMP_SYNTAX_INT64:
                     break;
                 case SnmpConst.SNMP_SYNTAX_UINT64:
                     break;
-                case SnmpConst.SNMP_SYNTAX_NULL:
+                case SnmpConstants.Syntax.NullTag:
                     break;
                 default:
                     break;
