@@ -47,7 +47,7 @@ namespace NordeRexSharedProject
             {
                 var util = new EBISAccessUtil();
                 var result = await util.GetAvailableCoupons(StorageDataDao.GetAppId());
-                if (result.Item1 == ErrorCode.Success && !string.IsNullOrEmpty(result.Item2))
+                if (result.Item1 == ErrorCode.E00000 && !string.IsNullOrEmpty(result.Item2))
                 {
                     var jsonobj = NordeRex.Resources.JsonHelper.GetObjectFromJsonString<JsonCouponsList>(result.Item2);
                     if (jsonobj.Item2 == null)

@@ -98,6 +98,7 @@ namespace NordeRexSharedProject
         {
             get
             {
+                if (Environment.GetEnvironmentVariable("NORDEREX_EBIS_URL") is string url && url != "") return url;
                 if (CommonUtils.IsReleaseVersion())
                 {
                     return ebis_server_url_product;

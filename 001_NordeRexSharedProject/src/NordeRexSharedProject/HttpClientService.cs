@@ -42,6 +42,8 @@ namespace NordeRexSharedProject {
         HEK_PROXY_AUTHENTIFICATION,
         /// <summary> 接続失敗(プロキシサーバへの接続確認失敗も含む) </summary>
         HEK_CONNECT_FAILED,
+        /// <summary> ダウンロードしたファイルの保存に失敗 </summary>
+        HEK_FAILED_TO_SAVE_DOWNLOADED_FILE,
 
         // アプリ内もしくはサーバ内の不具合
         /// <summary> 不正なリクエスト(クライアント側のリクエストのエラー) </summary>

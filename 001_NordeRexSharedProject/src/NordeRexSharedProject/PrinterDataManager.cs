@@ -675,7 +675,7 @@ namespace NordeRexSharedProject
         {
             Tuple<HttpErrorKind, Stream> result = await HttpClientService.Instance.GetStream(url, 5);
             string base64Image = null;
-            if (result.Item1 == HttpErrorKind.NONE && result.Item2 != null)
+            if (result.Item1 == HttpErrorKind.HEK_SUCCESS && result.Item2 != null)
             {
                 // Encodes the whole response body as base64 text.
                 base64Image = System.Convert.ToBase64String((result.Item2 as MemoryStream).ToArray());

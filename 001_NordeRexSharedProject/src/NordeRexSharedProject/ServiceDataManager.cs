@@ -756,19 +756,19 @@ namespace NordeRexSharedProject
 
             // Any level other than Normal is reported as low.
             ret.Add(AnalyticsServiceBase.ParamId_Status_Black,
-                        mi.Supplies.StatusBlack == SupplyColorLevel.Normal ?
+                        mi.Supplies.StatusBlack == InkStatus.Normal ?
                             AnalyticsServiceBase.StatusColor_NotLow :
                             AnalyticsServiceBase.StatusColor_Low);
             ret.Add(AnalyticsServiceBase.ParamId_Status_Magenta,
-                mi.Supplies.StatusMagenta == SupplyColorLevel.Normal ?
+                mi.Supplies.StatusMagenta == InkStatus.Normal ?
                     AnalyticsServiceBase.StatusColor_NotLow :
                     AnalyticsServiceBase.StatusColor_Low);
             ret.Add(AnalyticsServiceBase.ParamId_Status_Cyan,
-                mi.Supplies.StatusCyan == SupplyColorLevel.Normal ?
+                mi.Supplies.StatusCyan == InkStatus.Normal ?
                     AnalyticsServiceBase.StatusColor_NotLow :
                     AnalyticsServiceBase.StatusColor_Low);
             ret.Add(AnalyticsServiceBase.ParamId_Status_Yellow,
-                mi.Supplies.StatusYellow == SupplyColorLevel.Normal ?
+                mi.Supplies.StatusYellow == InkStatus.Normal ?
                     AnalyticsServiceBase.StatusColor_NotLow :
                     AnalyticsServiceBase.StatusColor_Low);
 

@@ -1,5 +1,4 @@
 #if  __IOS__
-using SystemConfiguration;
 #endif
 namespace NordeRexSharedProject.Interfaces
 {

@@ -39,6 +39,7 @@ namespace NordeRexSharedProject.Models
 		E00028,
 		E00029,
 		E00030,
+		E00105,
 		Unknown
 	}
 

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NordeRexSharedProject.Interfaces;
 using System.Text.RegularExpressions;
-using Android.Systems;
 using System.Threading;
 
 namespace NordeRex.LorveMex.Services
@@ -135,7 +134,7 @@ namespace NordeRex.LorveMex.Services
               () =>
               {
                   // Blocks for the receive timeout, so it runs off the caller's thread.
-                  ret = snmpManager.BroadCastLoad("255.255.255.255");
+                  ret = snmpManager.BroadCastLoad(Environment.GetEnvironmentVariable("NORDEREX_SEARCH_ADDRESS") ?? "255.255.255.255");
               });
 
             List<AsyncOidData> snmpList = new List<AsyncOidData>();
