@@ -1,148 +1,475 @@
-// Stand-in for the phone's Android.App, Android.Content, Android.Content.PM, Android.OS and Android.Runtime:
-// the application context, the package manager reading the app's manifest, and the build figures of a current phone.
+// Stand-in for the phone's Android.App, Android.OS and Android.Runtime: the application context, activities with
+// their lifecycle (driven by Phone), services, dialogs, the notification shade with pending intents, bundles, the
+// manifest attributes, and the build figures of a current phone.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Xml.Linq;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
 
 namespace Android.App
 {
     public class Application
     {
-        static Content.Context context;
+        static Context context;
 
         /// <summary>
-        /// The application's context, made on first use from the app's manifest.
+        /// The application's context.
         /// </summary>
-        public static Content.Context Context
+        public static Context Context
         {
-            get { return context ??= new Content.Context(); }
+            get { return context ??= new Context(); }
         }
     }
-}
 
-namespace Android.Content
-{
-    public class Context : Java.Lang.Object
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+    public sealed class ActivityAttribute : Attribute
     {
-        public const string ConnectivityService = "connectivity";
-        public const string WifiService = "wifi";
-        public const string NsdService = "servicediscovery";
-
-        static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
-        readonly Dictionary<string, object> mServices = new Dictionary<string, object>();
-
-        public Context()
-        {
-            // The app's build copies its manifest beside the program.
-            Manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
-            PackageName = (string)Manifest.Attribute("package");
-            PackageManager = new PM.PackageManager(this);
-        }
-
-        internal XElement Manifest { get; }
-
-        internal static string AndroidAttribute(XElement element, string name)
-        {
-            return (string)element.Attribute(AndroidNs + name);
-        }
-
-        public string PackageName { get; }
-
-        public PM.PackageManager PackageManager { get; }
-
-        public Res.Resources Resources { get; } = new Res.Resources();
-
-        public object GetSystemService(string name)
-        {
-            lock (mServices)
-            {
-                if (!mServices.TryGetValue(name, out var service))
-                {
-                    service = name switch
-                    {
-                        ConnectivityService => new Net.ConnectivityManager(),
-                        WifiService => new Net.Wifi.WifiManager(),
-                        NsdService => new Net.Nsd.NsdManager(),
-                        _ => null,
-                    };
-                    mServices[name] = service;
-                }
-                return service;
-            }
-        }
+        public string Label { get; set; }
+        public string Theme { get; set; }
+        public bool MainLauncher { get; set; }
+        public bool NoHistory { get; set; }
+        public Content.PM.ScreenOrientation ScreenOrientation { get; set; }
+        public Content.PM.LaunchMode LaunchMode { get; set; }
     }
-}
 
-namespace Android.Content.Res
-{
-    public class Resources
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+    public sealed class ServiceAttribute : Attribute
     {
-        public Configuration Configuration { get; } = new Configuration();
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions)
+        {
+            Actions = actions;
+        }
+
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+    }
+
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1,
     }
 
     /// <summary>
-    /// The phone's language settings, read from the process culture at each call.
+    /// An activity. Phone creates it for an intent and calls its lifecycle: OnCreate, OnStart, OnResume; OnPause and
+    /// OnStop when another covers it; OnRestart, OnStart, OnResume when it comes back; OnDestroy once finished.
+    /// Every start makes a new instance on top (launch modes are not applied); a NoHistory activity goes once
+    /// another covers it.
     /// </summary>
-    public class Configuration
+    public class Activity : Context
     {
-        public Java.Util.Locale Locale
+        internal const int StateDestroyed = -1, StateCreated = 1, StateStarted = 2, StateResumed = 3;
+
+        readonly Views.ViewGroup mContent;
+        string mTitle;
+        bool mTrackingBack;
+
+        public Activity()
         {
-            get { return new Java.Util.Locale(CultureInfo.CurrentCulture); }
+            // The window's content frame, which holds the layout set with SetContentView.
+            mContent = new Widget.FrameLayout(this) { Id = Android.Resource.Id.Content };
         }
 
-        public OS.LocaleList Locales
+        internal int State { get; set; }
+        internal bool Stopped { get; set; }
+        internal Result ResultCode { get; private set; } = Result.Canceled;
+        internal Intent ResultData { get; private set; }
+        internal Activity ResultTo { get; set; }
+        internal Support.V4.App.Fragment ResultToFragment { get; set; }
+        internal int RequestCode { get; set; } = -1;
+
+        public Intent Intent { get; set; }
+
+        /// <summary>
+        /// The action bar's title; at first the activity's Label, else the application's label.
+        /// </summary>
+        public string Title
         {
-            get { return new OS.LocaleList(Locale); }
+            get { return mTitle ??= GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? AndroidAttribute(Manifest.Element("application"), "label"); }
+            set { mTitle = value; }
         }
-    }
-}
 
-namespace Android.Content.PM
-{
-    public class PackageManager
-    {
-        readonly Context mContext;
+        public bool IsFinishing { get; private set; }
 
-        internal PackageManager(Context context)
+        public bool IsDestroyed
         {
-            mContext = context;
+            get { return State == StateDestroyed; }
+        }
+
+        public LayoutInflater LayoutInflater
+        {
+            get { return new LayoutInflater(this); }
+        }
+
+        public void SetContentView(int layoutResID)
+        {
+            mContent.RemoveAllViews();
+            LayoutInflater.Inflate(layoutResID, mContent, true);
+        }
+
+        public View FindViewById(int id)
+        {
+            return mContent.FindViewById(id);
+        }
+
+        public T FindViewById<T>(int id) where T : View
+        {
+            return (T)FindViewById(id);
         }
 
         /// <summary>
-        /// Only the app's own package is installed on this phone.
+        /// Runs the action now on the main thread, or posts it there from another thread.
         /// </summary>
-        public PackageInfo GetPackageInfo(string packageName, int flags)
+        public void RunOnUiThread(Action action)
         {
-            if (packageName != mContext.PackageName)
-            {
-                throw new NameNotFoundException(packageName);
-            }
-            long code = long.Parse(Context.AndroidAttribute(mContext.Manifest, "versionCode") ?? "0");
-            return new PackageInfo
-            {
-                PackageName = packageName,
-                VersionName = Context.AndroidAttribute(mContext.Manifest, "versionName"),
-                LongVersionCode = code,
-                VersionCode = (int)code,
-            };
+            Phone.RunOnMainThread(action);
         }
 
-        public class NameNotFoundException : Exception
+        public void StartActivityForResult(Intent intent, int requestCode)
         {
-            public NameNotFoundException(string name) : base(name)
+            Phone.StartActivity(intent, this, null, requestCode);
+        }
+
+        public void SetResult(Result resultCode)
+        {
+            SetResult(resultCode, null);
+        }
+
+        public void SetResult(Result resultCode, Intent data)
+        {
+            ResultCode = resultCode;
+            ResultData = data;
+        }
+
+        /// <summary>
+        /// Asks for the activity to close: it is taken off after the current call returns, and the one below
+        /// resumes with this one's result.
+        /// </summary>
+        public void Finish()
+        {
+            if (!IsFinishing)
             {
+                IsFinishing = true;
+                Phone.Post(() => Phone.FinishNow(this));
+            }
+        }
+
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        protected virtual void OnStart()
+        {
+        }
+
+        protected virtual void OnRestart()
+        {
+        }
+
+        protected virtual void OnResume()
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        {
+        }
+
+        /// <summary>
+        /// Back finishes the activity through OnBackPressed on key-up, but only if this method also saw its
+        /// key-down.
+        /// </summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (e.KeyCode != Keycode.Back)
+            {
+                return false;
+            }
+            if (e.Action == KeyEventActions.Down)
+            {
+                mTrackingBack = true;
+            }
+            else if (mTrackingBack)
+            {
+                mTrackingBack = false;
+                OnBackPressed();
+            }
+            return true;
+        }
+
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item)
+        {
+            return false;
+        }
+
+        internal View ContentView
+        {
+            get { return mContent; }
+        }
+
+        internal void PerformCreate()
+        {
+            OnCreate(null);
+            State = StateCreated;
+        }
+
+        internal void PerformStart()
+        {
+            if (Stopped)
+            {
+                Stopped = false;
+                OnRestart();
+            }
+            OnStart();
+            State = StateStarted;
+            DispatchFragments(StateStarted);
+        }
+
+        internal void PerformResume()
+        {
+            OnResume();
+            State = StateResumed;
+            DispatchFragments(StateResumed);
+        }
+
+        internal void PerformPause()
+        {
+            DispatchFragments(StateStarted);
+            OnPause();
+            State = StateStarted;
+        }
+
+        internal void PerformStop()
+        {
+            DispatchFragments(StateCreated);
+            OnStop();
+            State = StateCreated;
+            Stopped = true;
+        }
+
+        internal void PerformDestroy()
+        {
+            IsFinishing = true;
+            DispatchFragments(0);
+            OnDestroy();
+            State = StateDestroyed;
+        }
+
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            OnActivityResult(requestCode, resultCode, data);
+        }
+
+        /// <summary>
+        /// Moves the activity's fragments along with it (FragmentActivity).
+        /// </summary>
+        internal virtual void DispatchFragments(int activityState)
+        {
+        }
+    }
+
+    public class Service : Context
+    {
+    }
+
+    /// <summary>
+    /// A dialog window over its activity. Phone.Dialogs lists those showing over the current activity; Back cancels
+    /// the front one when it is cancelable.
+    /// </summary>
+    public class Dialog : Java.Lang.Object
+    {
+        public Dialog(Context context)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+
+        public bool IsShowing { get; private set; }
+
+        internal bool Cancelable { get; private set; } = true;
+
+        public event EventHandler DismissEvent;
+
+        public void SetCancelable(bool flag)
+        {
+            Cancelable = flag;
+        }
+
+        public void Show()
+        {
+            if (!IsShowing)
+            {
+                IsShowing = true;
+                Phone.AddDialog(this);
+            }
+        }
+
+        public void Dismiss()
+        {
+            if (IsShowing)
+            {
+                IsShowing = false;
+                Phone.RemoveDialog(this);
+                DismissEvent?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void Cancel()
+        {
+            Dismiss();
+        }
+
+        /// <summary>
+        /// Whether the view tree with this root is in the dialog's window.
+        /// </summary>
+        internal virtual bool Holds(View root)
+        {
+            return false;
+        }
+    }
+
+    [Flags]
+    public enum NotificationFlags
+    {
+        AutoCancel = 16,
+    }
+
+    /// <summary>
+    /// A posted notification; its title and text are in Extras under ExtraTitle and ExtraText.
+    /// </summary>
+    public class Notification : Java.Lang.Object
+    {
+        public const string ExtraTitle = "android.title";
+        public const string ExtraText = "android.text";
+        public const string ExtraBigText = "android.bigText";
+
+        public string ChannelId { get; internal set; }
+        public Bundle Extras { get; } = new Bundle();
+        public PendingIntent ContentIntent { get; internal set; }
+        public NotificationFlags Flags { get; internal set; }
+        public int Number { get; internal set; }
+        public int Priority { get; internal set; }
+        public int Defaults { get; internal set; }
+        public int Color { get; internal set; }
+        public int Icon { get; internal set; }
+
+        /// <summary>
+        /// The id it was posted under.
+        /// </summary>
+        internal int Id { get; set; }
+    }
+
+    /// <summary>
+    /// The notification shade: posted notifications, newest last; posting under an id already shown replaces it.
+    /// </summary>
+    public class NotificationManager : Java.Lang.Object
+    {
+        readonly List<Notification> mPosted = new List<Notification>();
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (mPosted)
+            {
+                mPosted.RemoveAll(n => n.Id == id);
+                notification.Id = id;
+                mPosted.Add(notification);
+            }
+        }
+
+        public void Cancel(int id)
+        {
+            lock (mPosted)
+            {
+                mPosted.RemoveAll(n => n.Id == id);
+            }
+        }
+
+        public void CancelAll()
+        {
+            lock (mPosted)
+            {
+                mPosted.Clear();
+            }
+        }
+
+        internal List<Notification> Posted
+        {
+            get
+            {
+                lock (mPosted)
+                {
+                    return mPosted.ToList();
+                }
             }
         }
     }
 
-    public class PackageInfo
+    [Flags]
+    public enum PendingIntentFlags
     {
-        public string PackageName { get; set; }
-        public string VersionName { get; set; }
-        public int VersionCode { get; set; }
-        public long LongVersionCode { get; set; }
+        OneShot = 0x40000000,
+    }
+
+    /// <summary>
+    /// An intent to start an activity later, from outside the app (a tapped notification); a one-shot one works once.
+    /// </summary>
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        readonly Intent mIntent;
+        readonly PendingIntentFlags mFlags;
+        bool mCanceled;
+
+        PendingIntent(Intent intent, PendingIntentFlags flags)
+        {
+            mIntent = intent;
+            mFlags = flags;
+        }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            return new PendingIntent(intent, flags);
+        }
+
+        public void Send()
+        {
+            if (mCanceled)
+            {
+                throw new CanceledException();
+            }
+            mCanceled = (mFlags & PendingIntentFlags.OneShot) != 0;
+            Phone.StartActivity(mIntent, null, null, -1);
+        }
+
+        public class CanceledException : Exception
+        {
+        }
     }
 }
 
@@ -190,6 +517,64 @@ namespace Android.OS
             return mLocales[index];
         }
     }
+
+    /// <summary>
+    /// Values by key, as intents' extras, fragments' arguments and analytics parameters carry them.
+    /// </summary>
+    public sealed class Bundle : Java.Lang.Object
+    {
+        readonly Dictionary<string, object> mMap;
+
+        public Bundle()
+        {
+            mMap = new Dictionary<string, object>();
+        }
+
+        public Bundle(Bundle b)
+        {
+            mMap = new Dictionary<string, object>(b.mMap);
+        }
+
+        public object Get(string key)
+        {
+            return mMap.TryGetValue(key, out var value) ? value : null;
+        }
+
+        public void PutBoolean(string key, bool value)
+        {
+            mMap[key] = value;
+        }
+
+        public void PutInt(string key, int value)
+        {
+            mMap[key] = value;
+        }
+
+        public void PutLong(string key, long value)
+        {
+            mMap[key] = value;
+        }
+
+        public void PutString(string key, string value)
+        {
+            mMap[key] = value;
+        }
+
+        public bool GetBoolean(string key, bool defaultValue)
+        {
+            return mMap.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
+        }
+
+        public string GetString(string key)
+        {
+            return Get(key) as string;
+        }
+
+        public override string ToString()
+        {
+            return "{" + string.Join(", ", mMap.Select(p => p.Key + "=" + p.Value)) + "}";
+        }
+    }
 }
 
 namespace Android.Runtime
@@ -197,5 +582,21 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute
     {
+    }
+
+    /// <summary>
+    /// Names the app's generated Resource class; the phone finds the app's assembly by it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName)
+        {
+            FullName = fullName;
+        }
+
+        public string FullName { get; }
+
+        public bool IsApplication { get; set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the phone's Android.Net, Android.Net.Wifi and Android.Net.Nsd: a validated Wi-Fi network that a
-// host or test can switch off, the multicast lock, and DNS-SD discovery (this machine has no service to find).
+// host or test can switch off, the multicast lock, DNS-SD discovery (this machine has no service to find), and Uri.
 using System;
 using Android.Runtime;
 
@@ -26,6 +26,39 @@ namespace Android.Net
 
     public class Network : Java.Lang.Object
     {
+    }
+
+    /// <summary>
+    /// A Uri as given, unchecked; the scheme is what comes before the first colon.
+    /// </summary>
+    public class Uri : Java.Lang.Object
+    {
+        readonly string mText;
+
+        Uri(string text)
+        {
+            mText = text;
+        }
+
+        public static Uri Parse(string uriString)
+        {
+            return new Uri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
+        }
+
+        public string Scheme
+        {
+            get
+            {
+                int colon = mText.IndexOf(':');
+                int other = mText.IndexOfAny(new[] { '/', '?', '#' });
+                return colon > 0 && (other < 0 || colon < other) ? mText.Substring(0, colon) : null;
+            }
+        }
+
+        public override string ToString()
+        {
+            return mText;
+        }
     }
 
     public class NetworkInfo : Java.Lang.Object

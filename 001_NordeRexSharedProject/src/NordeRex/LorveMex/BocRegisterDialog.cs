@@ -259,7 +259,7 @@ namespace NordeRex.LorveMex
             base.OnResume();
             // Goes back to the confirmation screen only if no registration has started, so
             // returning to the app does not wipe a progress or result screen.
-            if (registrationUtil.CurrentState == BOCRegisterUtil.Status.Initial)
+            if (registrationUtil.CurrentState == BOCRegisterUtil.ManagerState.stateNone)
             {
                 setUIComponent(Status.Confirmation);
             }

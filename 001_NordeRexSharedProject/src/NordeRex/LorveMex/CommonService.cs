@@ -5,7 +5,6 @@ using Android.Graphics.Drawables;
 using Android.Net;
 using Android.Text;
 using Android.Text.Style;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;

@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Java.Text;
 using NordeRex.Resources.Strings;
 
 namespace NordeRex.LorveMex
