@@ -183,6 +183,23 @@ namespace NordeRex.Tests
         }
 
         [Fact]
+        public void HomeWithoutWifiShowsTheSavedPrintersAndTheWifiError()
+        {
+            // The printer and the app version were seen on an earlier run.
+            Agreed();
+            StorageDataDao.SetHoldDevices(new List<MachineInformation> { Test_ServiceDataManager.ColourPrinter() });
+            Assert.Equal(ErrorCode.E00000, new AppVersionManager(mStandIns.Network).CheckAppVersion().GetAwaiter().GetResult());
+            ConnectivityManager.WifiConnected = false;
+            Phone.Launch();
+
+            On<MainActivity>();
+            var error = Message();
+            Assert.Equal((ErrorCode.E00003.GetTitle(), ErrorCode.E00003.GetMessage()), (error.Title, error.Message));
+            Assert.Single(Phone.Dialogs);
+            Assert.Equal(ColourModel, Text(Id.Main_ModelNameText, Assert.Single(Rows(Id.Main_ListView))));
+        }
+
+        [Fact]
         public void GuideLeadsFromItsMainPageThroughTheOfferAndItsPolicyToTheWifiPage()
         {
             StorageDataDao.SetEulaAgree();

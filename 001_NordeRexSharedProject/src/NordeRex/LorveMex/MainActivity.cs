@@ -144,13 +144,20 @@ namespace NordeRex.LorveMex
         {
             PrinterDataManager.LoadHoldDevices();
             mSearchingLayout.Visibility = ViewStates.Visible;
-            await mPrinterManager.SearchDevice(MachineSearchService.Instance);
+            var result = await mPrinterManager.SearchDevice(MachineSearchService.Instance);
             mSearchingLayout.Visibility = ViewStates.Gone;
 
             PrinterDataManager.UpdateSnmpDevice();
             PrinterDataManager.UpdateRegisteredInfo();
             PrinterDataManager.SaveHoldDevices();
             mDeviceAdapter.NotifyDataSetChanged();
+
+            // Wi-Fi未接続の場合はエラーを表示する
+            if (result == ErrorCode.E00003)
+            {
+                MessageDialogService.ShowSimpleError(this, result);
+                return;
+            }
 
             // プリンタが見つからない場合は再検索を促す
             if (PrinterDataManager.NumberOfDisplayDevices == 0)
