@@ -22,7 +22,7 @@ namespace NordeRex.PhoneHost
         const string Help =
             "tap <id or text> [row]   tap a view (in list row n; a list's own id with n taps that row)\n" +
             "toggle <id> [row]        toggle a switch or check box\n" +
-            "button <ok|cancel|neutral|text>  press a button of the dialog in front\n" +
+            "button <ok|cancel|text>  press a button of the dialog in front\n" +
             "back                     the Back key\n" +
             "up                       the action bar's up arrow\n" +
             "open <uri>               open a link from outside the app, e.g. open examplesupplies://open\n" +
@@ -121,8 +121,8 @@ namespace NordeRex.PhoneHost
                     var button = Phone.Run(() =>
                     {
                         var dialog = Phone.Dialogs.LastOrDefault() as AlertDialog ?? throw new ArgumentException("no dialog is shown");
-                        int which = arg == "ok" ? -1 : arg == "cancel" ? -2 : arg == "neutral" ? -3 : 0;
-                        return which != 0 ? dialog.GetButton(which) : new[] { -1, -2, -3 }.Select(dialog.GetButton).FirstOrDefault(b => b?.Text == arg);
+                        int which = arg == "ok" ? -1 : arg == "cancel" ? -2 : 0;
+                        return which != 0 ? dialog.GetButton(which) : new[] { -1, -2 }.Select(dialog.GetButton).FirstOrDefault(b => b?.Text == arg);
                     }) ?? throw new ArgumentException("the dialog has no such button");
                     Phone.Tap(button);
                     break;
@@ -185,7 +185,7 @@ namespace NordeRex.PhoneHost
                 return activity == null ? new View[0] : new[] { activity.FindViewById(Android.Resource.Id.Content) };
             }
             var alert = dialog as AlertDialog;
-            return new[] { alert?.View }.Concat(new[] { -1, -2, -3 }.Select(b => alert?.GetButton(b))).Where(v => v != null);
+            return new[] { alert?.View }.Concat(new[] { -1, -2 }.Select(b => alert?.GetButton(b))).Where(v => v != null);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace NordeRex.PhoneHost
                 {
                     PrintView(text, alert.View, 1);
                 }
-                var buttons = new[] { (-1, "ok"), (-2, "cancel"), (-3, "neutral") }.Where(b => alert?.GetButton(b.Item1) != null)
+                var buttons = new[] { (-1, "ok"), (-2, "cancel") }.Where(b => alert?.GetButton(b.Item1) != null)
                     .Select(b => "[" + b.Item2 + "] " + alert.GetButton(b.Item1).Text).ToList();
                 if (buttons.Count > 0)
                 {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 
 namespace Android.App
@@ -61,9 +60,9 @@ namespace Android.App
     }
 
     /// <summary>
-    /// An activity. Phone creates it for an intent and calls its lifecycle: OnCreate, OnStart, OnResume; OnPause and
-    /// OnStop when another covers it; OnRestart, OnStart, OnResume when it comes back; OnDestroy once finished.
-    /// Every start makes a new instance on top (launch modes are not applied); a NoHistory activity goes once
+    /// An activity. Phone creates it for an intent and moves it through its lifecycle (created, started, resumed, and
+    /// back down when another covers it or it finishes); the app hooks OnCreate, and OnResume each time it comes to
+    /// the front. Every start makes a new instance on top (launch modes are not applied); a NoHistory activity goes once
     /// another covers it.
     /// </summary>
     public class Activity : Context
@@ -81,10 +80,8 @@ namespace Android.App
         }
 
         internal int State { get; set; }
-        internal bool Stopped { get; set; }
         internal Result ResultCode { get; private set; } = Result.Canceled;
         internal Intent ResultData { get; private set; }
-        internal Activity ResultTo { get; set; }
         internal Support.V4.App.Fragment ResultToFragment { get; set; }
         internal int RequestCode { get; set; } = -1;
 
@@ -127,19 +124,6 @@ namespace Android.App
             return (T)FindViewById(id);
         }
 
-        /// <summary>
-        /// Runs the action now on the main thread, or posts it there from another thread.
-        /// </summary>
-        public void RunOnUiThread(Action action)
-        {
-            Phone.RunOnMainThread(action);
-        }
-
-        public void StartActivityForResult(Intent intent, int requestCode)
-        {
-            Phone.StartActivity(intent, this, null, requestCode);
-        }
-
         public void SetResult(Result resultCode)
         {
             SetResult(resultCode, null);
@@ -168,31 +152,7 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnRestart()
-        {
-        }
-
         protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
-        protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
         }
 
@@ -241,12 +201,6 @@ namespace Android.App
 
         internal void PerformStart()
         {
-            if (Stopped)
-            {
-                Stopped = false;
-                OnRestart();
-            }
-            OnStart();
             State = StateStarted;
             DispatchFragments(StateStarted);
         }
@@ -261,29 +215,20 @@ namespace Android.App
         internal void PerformPause()
         {
             DispatchFragments(StateStarted);
-            OnPause();
             State = StateStarted;
         }
 
         internal void PerformStop()
         {
             DispatchFragments(StateCreated);
-            OnStop();
             State = StateCreated;
-            Stopped = true;
         }
 
         internal void PerformDestroy()
         {
             IsFinishing = true;
             DispatchFragments(0);
-            OnDestroy();
             State = StateDestroyed;
-        }
-
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data)
-        {
-            OnActivityResult(requestCode, resultCode, data);
         }
 
         /// <summary>
@@ -374,11 +319,6 @@ namespace Android.App
         public Bundle Extras { get; } = new Bundle();
         public PendingIntent ContentIntent { get; internal set; }
         public NotificationFlags Flags { get; internal set; }
-        public int Number { get; internal set; }
-        public int Priority { get; internal set; }
-        public int Defaults { get; internal set; }
-        public int Color { get; internal set; }
-        public int Icon { get; internal set; }
 
         /// <summary>
         /// The id it was posted under.
@@ -464,7 +404,7 @@ namespace Android.App
                 throw new CanceledException();
             }
             mCanceled = (mFlags & PendingIntentFlags.OneShot) != 0;
-            Phone.StartActivity(mIntent, null, null, -1);
+            Phone.StartActivity(mIntent, null, -1);
         }
 
         public class CanceledException : Exception
@@ -478,13 +418,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         LollipopMr1 = 22,
-        M = 23,
-        N = 24,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
-        Tiramisu = 33,
         UpsideDownCake = 34,
     }
 

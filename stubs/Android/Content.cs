@@ -86,15 +86,14 @@ namespace Android.Content
         /// </summary>
         public virtual void StartActivity(Intent intent)
         {
-            App.Phone.StartActivity(intent, this as App.Activity, null, -1);
+            App.Phone.StartActivity(intent, null, -1);
         }
 
         /// <summary>
-        /// Nothing on this phone listens for broadcasts: they are recorded (Phone.Broadcasts).
+        /// Nothing on this phone listens for broadcasts.
         /// </summary>
         public void SendBroadcast(Intent intent)
         {
-            App.Phone.RecordBroadcast(intent);
         }
     }
 
@@ -222,19 +221,12 @@ namespace Android.Content
 
     public enum DialogButtonType
     {
-        Neutral = -3,
         Negative = -2,
         Positive = -1,
     }
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     /// <summary>
@@ -352,7 +344,6 @@ namespace Android.Content.PM
             long code = long.Parse(Context.AndroidAttribute(Context.Manifest, "versionCode") ?? "0");
             return new PackageInfo
             {
-                PackageName = packageName,
                 VersionName = Context.AndroidAttribute(Context.Manifest, "versionName"),
                 LongVersionCode = code,
                 VersionCode = (int)code,
@@ -408,7 +399,6 @@ namespace Android.Content.PM
 
     public class PackageInfo
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
         public long LongVersionCode { get; set; }

@@ -23,11 +23,8 @@ namespace Java.Util
     {
         public Locale(System.Globalization.CultureInfo culture)
         {
-            Language = culture.TwoLetterISOLanguageName;
             Country = culture.IsNeutralCulture || culture.Name.Length == 0 ? "" : new System.Globalization.RegionInfo(culture.Name).TwoLetterISORegionName;
         }
-
-        public string Language { get; }
 
         public string Country { get; }
     }
@@ -37,11 +34,6 @@ namespace Java.Net
 {
     public class InetAddress : Java.Lang.Object
     {
-        public InetAddress(string hostAddress)
-        {
-            HostAddress = hostAddress;
-        }
-
         public string HostAddress { get; }
     }
 }

@@ -7,7 +7,6 @@ namespace Android.Net
 {
     public enum ConnectivityType
     {
-        Mobile = 0,
         Wifi = 1,
         Dummy = 8,
     }
@@ -20,7 +19,6 @@ namespace Android.Net
 
     public enum TransportType
     {
-        Cellular = 0,
         Wifi = 1,
     }
 
@@ -121,11 +119,6 @@ namespace Android.Net.Wifi
             bool mReferenceCounted = true;
             int mCount;
 
-            public bool IsHeld
-            {
-                get { return mCount > 0; }
-            }
-
             public void SetReferenceCounted(bool value)
             {
                 mReferenceCounted = value;
@@ -158,16 +151,14 @@ namespace Android.Net.Nsd
     public enum NsdFailure
     {
         InternalError = 0,
-        AlreadyActive = 3,
-        MaxLimit = 4,
     }
 
     public class NsdServiceInfo : Java.Lang.Object
     {
-        public string ServiceName { get; set; }
-        public string ServiceType { get; set; }
-        public Java.Net.InetAddress Host { get; set; }
-        public System.Collections.Generic.IDictionary<string, byte[]> Attributes { get; set; } = new System.Collections.Generic.Dictionary<string, byte[]>();
+        public string ServiceName { get; }
+        public string ServiceType { get; }
+        public Java.Net.InetAddress Host { get; }
+        public System.Collections.Generic.IDictionary<string, byte[]> Attributes { get; } = new System.Collections.Generic.Dictionary<string, byte[]>();
     }
 
     /// <summary>

@@ -2,8 +2,8 @@
 // the system shows and records, and the entry through which a host or a test uses the app as a person would.
 //
 // Threading. The phone has one main (UI) thread with a message queue and a SynchronizationContext, started on first
-// use. Lifecycle calls, clicks, keys and fragment transactions run on it; an `await` begun there comes back to it;
-// RunOnUiThread posts to it from other threads. As on a phone, StartActivity, Finish, fragment commits and
+// use. Lifecycle calls, clicks, keys and fragment transactions run on it; an `await` begun there comes back to it.
+// As on a phone, StartActivity, Finish, fragment commits and
 // PopBackStack are posted, so they take effect after the current call returns. Work the app starts elsewhere
 // (Task.Run, the thread pool, sockets) runs on those threads until it comes back; a push message is handed to the
 // app's messaging service on a worker thread, as the messaging client does.
@@ -13,7 +13,7 @@
 // An exception that escapes a message on the main thread is a crash: it is printed and thrown from the next Phone
 // call.
 //
-// What the phone records is printed to Phone.Out as it happens, one line each: "[browser] <url>",
+// What the phone records is printed to standard output as it happens, one line each: "[browser] <url>",
 // "[clipboard] <text>", "[analytics] <event> {<parameters>}".
 using System;
 using System.Collections.Generic;
@@ -38,14 +38,8 @@ namespace Android.App
         static readonly List<Activity> sActivities = new List<Activity>();
         static readonly List<Dialog> sDialogs = new List<Dialog>();
         static readonly List<string> sBrowserUrls = new List<string>();
-        static readonly List<Intent> sBroadcasts = new List<Intent>();
         static readonly List<KeyValuePair<string, OS.Bundle>> sAnalytics = new List<KeyValuePair<string, OS.Bundle>>();
         static readonly Lazy<Assembly> sApp = new Lazy<Assembly>(FindApp);
-
-        /// <summary>
-        /// Where the phone prints what it records; Console.Out unless set.
-        /// </summary>
-        public static TextWriter Out { get; set; } = Console.Out;
 
         /// <summary>
         /// The app: the assembly beside the program whose Resource class is marked IsApplication.
@@ -67,7 +61,7 @@ namespace Android.App
             {
                 if (sActivities.Count == 0)
                 {
-                    StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher), null, null, -1);
+                    StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher), null, -1);
                 }
             });
             return CurrentActivity;
@@ -280,7 +274,7 @@ namespace Android.App
         /// </summary>
         public static void OpenLink(string uri)
         {
-            Run(() => StartActivity(new Intent(Intent.ActionView, Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable), null, null, -1));
+            Run(() => StartActivity(new Intent(Intent.ActionView, Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable), null, -1));
         }
 
         /// <summary>
@@ -332,20 +326,6 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Broadcasts the app sent, oldest first.
-        /// </summary>
-        public static IReadOnlyList<Intent> Broadcasts
-        {
-            get
-            {
-                lock (sBroadcasts)
-                {
-                    return sBroadcasts.ToList();
-                }
-            }
-        }
-
-        /// <summary>
         /// The name of a view id in the app's Resource.Id, or null.
         /// </summary>
         public static string IdName(int id)
@@ -378,10 +358,6 @@ namespace Android.App
             lock (sBrowserUrls)
             {
                 sBrowserUrls.Clear();
-            }
-            lock (sBroadcasts)
-            {
-                sBroadcasts.Clear();
             }
             lock (sAnalytics)
             {
@@ -417,15 +393,7 @@ namespace Android.App
 
         internal static void Print(string kind, string text)
         {
-            Out.WriteLine("[" + kind + "] " + text);
-        }
-
-        internal static void RecordBroadcast(Intent intent)
-        {
-            lock (sBroadcasts)
-            {
-                sBroadcasts.Add(intent);
-            }
+            Console.WriteLine("[" + kind + "] " + text);
         }
 
         internal static void RecordAnalyticsEvent(string name, OS.Bundle parameters)
@@ -451,12 +419,12 @@ namespace Android.App
         /// Resolves the intent now (a link for the browser is opened, nothing able to take it throws) and starts
         /// the activity after the current call.
         /// </summary>
-        internal static void StartActivity(Intent intent, Activity from, Support.V4.App.Fragment fromFragment, int requestCode)
+        internal static void StartActivity(Intent intent, Support.V4.App.Fragment fromFragment, int requestCode)
         {
             var type = Resolve(intent);
             if (type != null)
             {
-                Post(() => StartNow(type, intent, from, fromFragment, requestCode));
+                Post(() => StartNow(type, intent, fromFragment, requestCode));
             }
         }
 
@@ -498,7 +466,7 @@ namespace Android.App
             throw new ActivityNotFoundException("No Activity found to handle " + intent);
         }
 
-        static void StartNow(Type type, Intent intent, Activity from, Support.V4.App.Fragment fromFragment, int requestCode)
+        static void StartNow(Type type, Intent intent, Support.V4.App.Fragment fromFragment, int requestCode)
         {
             var previous = sActivities.LastOrDefault();
             if (previous != null && previous.State == Activity.StateResumed)
@@ -509,7 +477,6 @@ namespace Android.App
             activity.Intent = intent;
             if (requestCode >= 0)
             {
-                activity.ResultTo = from;
                 activity.ResultToFragment = fromFragment;
                 activity.RequestCode = requestCode;
             }
@@ -553,10 +520,6 @@ namespace Android.App
             if (activity.ResultToFragment?.Activity != null)
             {
                 activity.ResultToFragment.OnActivityResult(activity.RequestCode, (int)activity.ResultCode, activity.ResultData);
-            }
-            else if (activity.ResultTo != null && !activity.ResultTo.IsDestroyed)
-            {
-                activity.ResultTo.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             }
             var top = sActivities.LastOrDefault();
             if (wasTop && top != null && top.State != Activity.StateResumed)

@@ -4,9 +4,9 @@
 // the app-compat activity with its action bar, and alert dialogs.
 //
 // Fragment lifecycle: a fragment added while its activity runs goes OnAttach, OnCreate, OnCreateView (its view is
-// put in the container with the given id), OnStart, OnResume; it pauses, stops and resumes with the activity. A
-// fragment replaced or removed by a transaction put on the back stack loses only its view (OnPause, OnStop,
-// OnDestroyView) and gets it back when the entry is popped; otherwise it also goes OnDestroy, OnDetach. Commit and
+// put in the container with the given id), then is started and goes OnResume; it pauses, stops and resumes with the
+// activity. A fragment replaced or removed by a transaction put on the back stack loses only its view and gets it
+// back when the entry is popped; otherwise it also goes OnDetach. Commit and
 // PopBackStack take effect after the current call returns (or in PopBackStackImmediate / on the activity's start).
 using System;
 using System.Collections.Generic;
@@ -84,27 +84,7 @@ namespace Android.Support.V4.App
             return null;
         }
 
-        public virtual void OnStart()
-        {
-        }
-
         public virtual void OnResume()
-        {
-        }
-
-        public virtual void OnPause()
-        {
-        }
-
-        public virtual void OnStop()
-        {
-        }
-
-        public virtual void OnDestroyView()
-        {
-        }
-
-        public virtual void OnDestroy()
         {
         }
 
@@ -134,7 +114,7 @@ namespace Android.Support.V4.App
             {
                 throw new InvalidOperationException("Fragment " + this + " not attached to Activity");
             }
-            Phone.StartActivity(intent, Activity, this, requestCode);
+            Phone.StartActivity(intent, this, requestCode);
         }
 
         internal virtual View PerformCreateView(LayoutInflater inflater, ViewGroup container)
@@ -144,12 +124,10 @@ namespace Android.Support.V4.App
 
         internal virtual void PerformStart()
         {
-            OnStart();
         }
 
         internal virtual void PerformDestroyView()
         {
-            OnDestroyView();
         }
 
         public override string ToString()
@@ -220,7 +198,6 @@ namespace Android.Support.V4.App
 
         internal override void PerformStart()
         {
-            base.PerformStart();
             if (Dialog != null)
             {
                 mViewDestroyed = false;
@@ -230,7 +207,6 @@ namespace Android.Support.V4.App
 
         internal override void PerformDestroyView()
         {
-            base.PerformDestroyView();
             if (Dialog != null)
             {
                 mViewDestroyed = true;
@@ -440,19 +416,12 @@ namespace Android.Support.V4.App
             {
                 switch (fragment.State)
                 {
-                    case Fragment.Resumed:
-                        fragment.OnPause();
-                        break;
-                    case Fragment.Started:
-                        fragment.OnStop();
-                        break;
                     case Fragment.ViewCreated:
                         fragment.PerformDestroyView();
                         (fragment.View?.Parent)?.RemoveView(fragment.View);
                         fragment.View = null;
                         break;
                     case Fragment.Created:
-                        fragment.OnDestroy();
                         fragment.OnDetach();
                         fragment.Activity = null;
                         fragment.FragmentManager = null;
@@ -565,15 +534,16 @@ namespace Android.Support.V4.App
                 mNotification.ChannelId = channelId;
             }
 
+            /// <summary>
+            /// The phone has no screen: the icon, colour, priority, defaults and number are not kept.
+            /// </summary>
             public Builder SetSmallIcon(int icon)
             {
-                mNotification.Icon = icon;
                 return this;
             }
 
             public Builder SetColor(int argb)
             {
-                mNotification.Color = argb;
                 return this;
             }
 
@@ -597,7 +567,6 @@ namespace Android.Support.V4.App
 
             public Builder SetPriority(int priority)
             {
-                mNotification.Priority = priority;
                 return this;
             }
 
@@ -615,13 +584,11 @@ namespace Android.Support.V4.App
 
             public Builder SetDefaults(int defaults)
             {
-                mNotification.Defaults = defaults;
                 return this;
             }
 
             public Builder SetNumber(int number)
             {
-                mNotification.Number = number;
                 return this;
             }
 
@@ -715,24 +682,21 @@ namespace Android.Support.V7.App
 
         public int DisplayOptions { get; private set; }
 
-        /// <summary>
-        /// The up arrow's image, by its id in the app's Resource.Drawable.
-        /// </summary>
-        internal int HomeAsUpIndicator { get; private set; }
-
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
         {
             DisplayOptions = showHomeAsUp ? DisplayOptions | DisplayHomeAsUp : DisplayOptions & ~DisplayHomeAsUp;
         }
 
+        /// <summary>
+        /// The phone has no screen: the up arrow's image is not kept.
+        /// </summary>
         public void SetHomeAsUpIndicator(int resId)
         {
-            HomeAsUpIndicator = resId;
         }
     }
 
     /// <summary>
-    /// A dialog with a title, a message or a view of its own, and up to three buttons (GetButton with
+    /// A dialog with a title, a message or a view of its own, and a positive and a negative button (GetButton with
     /// DialogButtonType); a button's handler runs, then the dialog is dismissed.
     /// </summary>
     public class AlertDialog : Android.App.Dialog
@@ -827,7 +791,7 @@ namespace Android.Support.V7.App
                     var button = new Widget.Button(mContext) { Text = text };
                     button.Click += (sender, e) =>
                     {
-                        handler?.Invoke(dialog, new DialogClickEventArgs(which));
+                        handler?.Invoke(dialog, new DialogClickEventArgs());
                         dialog.Dismiss();
                     };
                     dialog.mButtons[which] = button;

@@ -1,9 +1,8 @@
 // Stand-in for the phone's Android.Views, Android.Text, Android.Text.Style, Android.Graphics.Drawables and the
 // framework's own ids (Android.Resource): views in a tree, each with its id, visibility, enabled state and click
 // handlers, built by the layout inflater from the app's Resources/layout/<name>.xml (one view per element, the
-// element's tag naming the class; android:id, text, visibility, enabled, checked and src (but for the framework's
-// own drawables) are read), keys, menu
-// items and spanned text. The phone has no screen: a host walks the views (ChildCount, GetChildAt) to print them.
+// element's tag naming the framework's class; android:id and visibility are read), keys, menu items and spanned
+// text. The phone has no screen: a host walks the views (ChildCount, GetChildAt) to print them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,10 +41,7 @@ namespace Android.Views
 
         public View(Context context)
         {
-            Context = context;
         }
-
-        public Context Context { get; }
 
         public int Id { get; set; } = NoId;
 
@@ -245,20 +241,8 @@ namespace Android.Views
                     case "id":
                         view.Id = Phone.ResourceId("Id", value.Substring(value.IndexOf('/') + 1));
                         break;
-                    case "text":
-                        ((Widget.TextView)view).Text = value;
-                        break;
                     case "visibility":
                         view.Visibility = value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
-                        break;
-                    case "enabled":
-                        view.Enabled = bool.Parse(value);
-                        break;
-                    case "checked":
-                        ((Widget.CompoundButton)view).Checked = bool.Parse(value);
-                        break;
-                    case "src" when !value.StartsWith("@android:"):
-                        ((Widget.ImageView)view).SetImageResource(Phone.ResourceId("Drawable", value.Substring(value.IndexOf('/') + 1)));
                         break;
                 }
             }
@@ -270,18 +254,12 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// A bare tag is a framework widget or view; a dotted tag is a class by its full name (Java's lower-case
-        /// package), in the framework or the app.
+        /// A tag is a framework widget or view.
         /// </summary>
         static Type ViewType(string tag)
         {
             var framework = typeof(View).Assembly;
-            if (!tag.Contains('.'))
-            {
-                return framework.GetType("Android.Widget." + tag) ?? framework.GetType("Android.Views." + tag);
-            }
-            return new[] { framework, Phone.App }.SelectMany(a => a.GetTypes())
-                .FirstOrDefault(t => t.IsSubclassOf(typeof(View)) && string.Equals(t.FullName, tag, StringComparison.OrdinalIgnoreCase));
+            return framework.GetType("Android.Widget." + tag) ?? framework.GetType("Android.Views." + tag);
         }
     }
 
@@ -323,12 +301,12 @@ namespace Android.Text
     }
 
     /// <summary>
-    /// Text with spans (such as clickable links) over parts of it.
+    /// Text with spans (such as clickable links) over parts of it; the phone has no screen, so a span is only checked
+    /// against the text.
     /// </summary>
     public class SpannableString : Java.Lang.Object
     {
         readonly string mText;
-        readonly List<Tuple<Java.Lang.Object, int, int>> mSpans = new List<Tuple<Java.Lang.Object, int, int>>();
 
         public SpannableString(string source)
         {
@@ -341,7 +319,6 @@ namespace Android.Text
             {
                 throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + mText.Length);
             }
-            mSpans.Add(Tuple.Create(what, start, end));
         }
 
         public override string ToString()

@@ -52,7 +52,7 @@ namespace Android.Widget
                 if (mChecked != value)
                 {
                     mChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
                 }
             }
         }
@@ -73,12 +73,6 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
         }
     }
 
@@ -103,14 +97,11 @@ namespace Android.Widget
         }
 
         /// <summary>
-        /// The drawable shown, by its id in the app's Resource.Drawable.
+        /// The phone has no screen: the image is not kept.
         /// </summary>
         public void SetImageResource(int resId)
         {
-            ImageResource = resId;
         }
-
-        internal int ImageResource { get; private set; }
     }
 
     public class ImageButton : ImageView
@@ -171,27 +162,21 @@ namespace Android.Widget
         /// <summary>
         /// Raises ItemClick for the row; tells whether a handler took it.
         /// </summary>
-        public bool PerformItemClick(View view, int position, long id)
+        internal bool PerformItemClick(int position)
         {
             var click = ItemClick;
-            click?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            click?.Invoke(this, new ItemClickEventArgs(position));
             return click != null;
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -335,10 +320,10 @@ namespace Android.Widget
             int position = mRows.IndexOf(child);
             if (position >= 0)
             {
-                return mAdapter.IsEnabled(position) && PerformItemClick(child, position, mAdapter.GetItemId(position));
+                return mAdapter.IsEnabled(position) && PerformItemClick(position);
             }
             int footer = mFooters.IndexOf(child);
-            return footer >= 0 && mFooterSelectable[footer] && PerformItemClick(child, mRows.Count + footer, -1);
+            return footer >= 0 && mFooterSelectable[footer] && PerformItemClick(mRows.Count + footer);
         }
     }
 }
