@@ -5,6 +5,7 @@ using NordeRex.Resources;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Graphics;
 using Android.OS;
 
 using Environment = System.Environment;

@@ -98,7 +98,11 @@ namespace NordeRexSharedProject
         {
             get
             {
-                if (Environment.GetEnvironmentVariable("NORDEREX_EBIS_URL") is string url && url != "") return url;
+                var url = Environment.GetEnvironmentVariable("NORDEREX_EBIS_URL");
+                if (!string.IsNullOrEmpty(url))
+                {
+                    return url;
+                }
                 if (CommonUtils.IsReleaseVersion())
                 {
                     return ebis_server_url_product;

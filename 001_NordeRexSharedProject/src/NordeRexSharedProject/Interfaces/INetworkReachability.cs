@@ -1,4 +1,5 @@
 #if  __IOS__
+using SystemConfiguration;
 #endif
 namespace NordeRexSharedProject.Interfaces
 {

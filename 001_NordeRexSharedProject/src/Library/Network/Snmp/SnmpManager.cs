@@ -614,7 +614,7 @@ namespace Library.Network.Snmp
             {
                 VariableBindings wkbind = _snmp.GetVariableBindings(i);
                 // A set counts as successful only if every binding came back with the same syntax
-                // it was sent with. The first mismatch returns SNMP_ERR_TLV_INVALID.
+                // it was sent with. The first mismatch returns SnmpErrors.TypeMismatchError.
                 if (wkbind.Syntax != wkbind.RcvSyntax)
                     return SnmpErrors.TypeMismatchError;
             }
@@ -679,7 +679,7 @@ namespace Library.Network.Snmp
             byte[] buf;
             IPEndPoint ep = null;
             // ReceiveTimeout is in milliseconds, so the default of 2000 waits 2 seconds. A timeout
-            // throws SocketException and is reported as SNMP_ERR_SAT_REV.
+            // throws SocketException and is reported as SnmpErrors.ConnectionError.
             udpc.Client.ReceiveTimeout = RevTimeout;
             try
             {
@@ -758,7 +758,7 @@ namespace Library.Network.Snmp
             try
             {
                 // IPAddress.Parse throws FormatException for anything but an IP literal. That
-                // happens inside this try, so it is reported as SNMP_ERR_SAT_SEND.
+                // happens inside this try, so it is reported as SnmpErrors.ConnectionError.
                 udpClientBroadcast.Send(send.ToArray(), send.ToArray().Length, new IPEndPoint(IPAddress.Parse(address), snmpPort));
             }
             catch
