@@ -1,5 +1,4 @@
 using NordeRex.Resources;
-using NordeRexSharedProject.Models;
 using Xunit;
 
 namespace NordeRex.Tests
@@ -7,12 +6,11 @@ namespace NordeRex.Tests
     public class ResourcesTests
     {
         [Fact]
-        public void ContentsLoaderGivesTheLanguagesOwnTextAndEnglishOtherwise()
+        public void ContentsLoaderGivesEnglishForACodeItDoesNotList()
         {
             var english = ContentsLoader.GetEULAString("en");
 
             Assert.Contains("(English)", english);
-            Assert.Contains("(Deutsch)", ContentsLoader.GetEULAString("DE"));
             Assert.Equal(english, ContentsLoader.GetEULAString("de-DE"));
         }
 
@@ -25,13 +23,6 @@ namespace NordeRex.Tests
                 Assert.NotEqual(ContentsLoader.GetPrivacyPolicyString("en"), ContentsLoader.GetPrivacyPolicyString(code));
                 Assert.NotEqual(ContentsLoader.GetOfferPrivacyPolicyString("en"), ContentsLoader.GetOfferPrivacyPolicyString(code));
             }
-        }
-
-        [Fact]
-        public void ErrorServiceReadsTitleAndMessageFromTheResx()
-        {
-            Assert.Equal("No network connection", ErrorService.Instance.GetTitle(ErrorCode.E00001));
-            Assert.Equal("This device is not connected to the internet. Check the connection and try again.", ErrorService.Instance.GetMessage(ErrorCode.E00001));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using Android.Net;
 using NordeRex.LorveMex;
@@ -54,8 +55,8 @@ namespace NordeRex.Tests
         }
 
         /// <summary>
-        /// Wi-Fi on, not started from a notification; the app's URLs, models, devices, app id,
-        /// stored files and images gone; the printers back to their start status. The server keeps
+        /// Wi-Fi on, not started from a notification; the app's URLs, models, devices, app id and
+        /// every file it stored (the push token and the images too) gone; the printers back to their start status. The server keeps
         /// old app ids, which the app no longer has. Coupons and the app version check stay in
         /// memory (the app has no reset for them).
         /// </summary>
@@ -66,13 +67,14 @@ namespace NordeRex.Tests
             var caller = new Test_ServiceDataManagerReset();
             ServiceDataManager.ClearObtainedInfo(caller);
             new PrinterDataManager(null, null).ClearDevicesForUnitTest(caller);
-            StorageDataDao.DeleteStorageData(true);
-            DataSaveUtil.DeleteFile("app_save.json");
             StorageDataDao.ClearAppIdInApp(caller);
-            DataSaveUtil.DeleteFile("devices_save.json");
-            foreach (var image in DataSaveUtil.GetFilesFromDirectory("img") ?? new string[0])
+            var storage = IsolatedStorageFile.GetUserStoreForApplication();
+            foreach (var folder in storage.GetDirectoryNames().Select(d => d + "/").Append(""))
             {
-                DataSaveUtil.DeleteFileFromDirectory(image, "img");
+                foreach (var file in storage.GetFileNames(folder + "*"))
+                {
+                    storage.DeleteFile(folder + file);
+                }
             }
             foreach (var printer in Printers.Printers)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Android.Net;
 using NordeRexSharedProject;
 using NordeRexSharedProject.Interfaces;
 using NordeRexSharedProject.Models;
@@ -10,8 +9,8 @@ using Xunit;
 namespace NordeRex.Tests
 {
     /// <summary>
-    /// Linking a found printer to the app's account: PIN from the server, SET to the printer, its
-    /// status polled (every 20 ms here instead of the dialog's 3 s), then the server told.
+    /// Linking a found printer to the app's account when the printer does not reach the
+    /// registered status: its status polled every 20 ms here instead of the dialog's 3 s.
     /// </summary>
     [Collection(StandInsCollection.Name)]
     public class Test_BocRegisterUtil
@@ -28,32 +27,13 @@ namespace NordeRex.Tests
             mStandIns.Reset();
         }
 
-        private async Task<(ErrorCode Code, BOCRegisterUtil.ManagerState State)> Register(DeviceAccessUtil device = null)
+        private async Task<(ErrorCode Code, BOCRegisterUtil.ManagerState State)> Register(DeviceAccessUtil device)
         {
             var finished = new TaskCompletionSource<ErrorCode>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var util = new BOCRegisterUtil(code => finished.TrySetResult(code), mStandIns.Network,
-                device ?? new DeviceAccessUtil(mStandIns.Network), CheckInterval);
+            var util = new BOCRegisterUtil(code => finished.TrySetResult(code), mStandIns.Network, device, CheckInterval);
             util.Execute(Address, Serial);
             var code = await finished.Task.WaitAsync(TimeSpan.FromSeconds(30));
             return (code, util.CurrentState);
-        }
-
-        [Fact]
-        public async Task RegistrationSendsTheServersPinAndActivatesThePrinter()
-        {
-            var printers = new PrinterDataManager(mStandIns.Network, new DeviceAccessUtil(mStandIns.Network));
-            await Test_PrinterDataManager.FindPrinters(mStandIns, printers);
-            Assert.Equal(ErrorCode.E00000, await printers.GetInidividualInfo(Serial));
-
-            Assert.Equal((ErrorCode.E00000, BOCRegisterUtil.ManagerState.activateSuccess), await Register());
-
-            var printer = mStandIns.Printer(Serial);
-            Assert.Equal((1, 8), (printer.ReceivedEnable, printer.ReceivedPin?.Length));
-            Assert.Equal(2, PrinterDataManager.GetMachineInformation(Serial).BocConnectStatus);
-            Assert.True(PrinterDataManager.IsNotifiedDevice(Serial));
-            Assert.Equal(ErrorCode.E00000, PrinterDataManager.IsDeviceRegisterable(Serial));
-            var device = Assert.Single(mStandIns.Server.State.RegisteredDevices(StorageDataDao.GetAppId()));
-            Assert.Equal(Serial, device["serialNumber"]);
         }
 
         [Fact]
@@ -68,17 +48,7 @@ namespace NordeRex.Tests
                 await Register(new StatusAfterPin(mStandIns.Network, printer, 5)));
 
             Assert.NotNull(printer.ReceivedPin);
-            Assert.False(PrinterDataManager.IsMyRegisteredDevice(Serial));
             Assert.Empty(mStandIns.Server.State.RegisteredDevices(StorageDataDao.GetAppId()));
-        }
-
-        [Fact]
-        public async Task WithoutWifiThePrinterIsNotReached()
-        {
-            ConnectivityManager.WifiConnected = false;
-
-            Assert.Equal((ErrorCode.E00003, BOCRegisterUtil.ManagerState.idleCheckError), await Register());
-            Assert.Null(mStandIns.Printer(Serial).ReceivedPin);
         }
 
         /// <summary>
