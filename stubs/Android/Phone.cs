@@ -3,10 +3,10 @@
 //
 // Threading. The phone has one main (UI) thread with a message queue and a SynchronizationContext, started on first
 // use. Lifecycle calls, clicks, keys and fragment transactions run on it; an `await` begun there comes back to it.
-// As on a phone, StartActivity, Finish, fragment commits and
-// PopBackStack are posted, so they take effect after the current call returns. Work the app starts elsewhere
-// (Task.Run, the thread pool, sockets) runs on those threads until it comes back; a push message is handed to the
-// app's messaging service on a worker thread, as the messaging client does.
+// As on a phone, StartActivity, Finish, fragment commits and PopBackStack are posted, so they take effect after the
+// current call returns. Work the app starts elsewhere (Task.Run, the thread pool, sockets) runs on those threads until
+// it comes back; a push message is handed to the app's messaging service on a worker thread, as the messaging client
+// does.
 // A host or test calls Phone's members from its own thread: each runs its work on the main thread and returns once
 // the queue is empty. App objects (activities, views, dialogs) are read or changed only inside Phone.Run. Work still
 // out on other threads is not waited for: WaitFor(condition) polls the screen, WaitIdle waits for a quiet spell.

@@ -56,9 +56,9 @@ namespace NordeRex.Tests
 
         /// <summary>
         /// Wi-Fi on, not started from a notification; the app's URLs, models, devices, app id and
-        /// every file it stored (the push token and the images too) gone; the printers back to their start status. The server keeps
-        /// old app ids, which the app no longer has. Coupons and the app version check stay in
-        /// memory (the app has no reset for them).
+        /// every file it stored (the push token and the images too) gone; the printers back to their
+        /// start status. The server keeps old app ids, which the app no longer has. Coupons and the
+        /// app version check stay in memory (the app has no reset for them).
         /// </summary>
         public void Reset()
         {
