@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Android.Net;
 using NordeRexSharedProject;
 using NordeRexSharedProject.Interfaces;
 using NordeRexSharedProject.Models;
@@ -49,6 +50,16 @@ namespace NordeRex.Tests
 
             Assert.NotNull(printer.ReceivedPin);
             Assert.Empty(mStandIns.Server.State.RegisteredDevices(StorageDataDao.GetAppId()));
+        }
+
+        [Fact]
+        public async Task AConnectStatusThatCannotBeReadEndsInTheConnectError()
+        {
+            // The phone leaves Wi-Fi, so every status read fails until the retries run out.
+            ConnectivityManager.WifiConnected = false;
+
+            Assert.Equal((ErrorCode.E00003, BOCRegisterUtil.ManagerState.idleConnectError),
+                await Register(new DeviceAccessUtil(mStandIns.Network)));
         }
 
         /// <summary>

@@ -496,9 +496,8 @@ namespace NordeRexSharedProject
                             else
                             {
                                 // A status failure that runs out of retries ends in
-                                // idleCheckError, not idleConnectError, and reports the last
-                                // BOCError.
-                                this.currentState = ManagerState.idleCheckError;
+                                // idleConnectError and reports the last BOCError.
+                                this.currentState = ManagerState.idleConnectError;
                                 //New Callback No.003
                                 sendCallback(this.BOCError);
                             }
