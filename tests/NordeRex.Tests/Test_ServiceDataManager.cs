@@ -106,6 +106,22 @@ namespace NordeRex.Tests
         }
 
         [Fact]
+        public async Task RequestsGoDirectAfterTheProxyIsCleared()
+        {
+            Assert.Equal(ErrorCode.E00000, await mService.GetInitialInformation());
+            try
+            {
+                HttpClientService.Instance.ClearProxyInformation();
+
+                Assert.Equal(ErrorCode.E00000, await mService.GetOfferAgreements());
+            }
+            finally
+            {
+                HttpClientService.Instance.SetProxyInformation(new ProxyInformation());
+            }
+        }
+
+        [Fact]
         public async Task NotificationIdIsRegisteredForTheAppId()
         {
             Assert.Equal(ErrorCode.E00000, await mService.GetInitialInformation());

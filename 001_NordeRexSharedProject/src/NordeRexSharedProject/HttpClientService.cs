@@ -142,7 +142,7 @@ namespace NordeRexSharedProject {
         /// プロキシサーバ情報を設定解除
         /// </summary>
         public void ClearProxyInformation() {
-            proxyInfo = null;
+            proxyInfo = new ProxyInformation();
             // HttpClientのプロキシ情報を再設定
             recreateClients();
         }
@@ -310,8 +310,8 @@ namespace NordeRexSharedProject {
                 var result = await client.PostAsync(url, content);
                 if((int)result.StatusCode == 417) {
                     client.DefaultRequestHeaders.ExpectContinue = false;
-                    // The same StringContent instance is sent again on the retry.
-                    result = await client.PostAsync(url, content);
+                    // The sent content may be disposed, so the retry sends a new one.
+                    result = await client.PostAsync(url, new StringContent(data, Encoding.UTF8, "application/json"));
                 }
                 // The body is read before the status check, so error replies return their text in
                 // the tuple as well.
@@ -430,6 +430,7 @@ namespace NordeRexSharedProject {
             } else if(client.Timeout != TimeSpan.FromSeconds(timeout)) {
                 // リクエスト時とレスポンス監視タイムアウト時間が違っている場合はクライアントを再生成する
                 clientList.Remove(url);
+                client.Dispose();
                 client = createClient(url, timeout);
             }
             return client;
@@ -450,7 +451,7 @@ namespace NordeRexSharedProject {
                 HttpClientHandler handler = new HttpClientHandler();
 
                 // When a test handler is set, every new client shares that single handler instead
-                // of a fresh one.
+                // of a fresh one, and disposing a client leaves it open.
                 if (mockHandler != null) {
                     handler = mockHandler;
                 }
@@ -471,7 +472,7 @@ namespace NordeRexSharedProject {
                     handler.UseDefaultCredentials = false;
                     handler.UseProxy = false;
                 }
-                client = new HttpClient(handler);
+                client = new HttpClient(handler, handler != mockHandler);
 
             client.Timeout = timeout;
             // Andorid用ヘッダ追加
@@ -504,6 +505,7 @@ namespace NordeRexSharedProject {
                         // The client is rebuilt with its previous timeout, so only the proxy
                         // settings change.
                         createClient(item, client.Timeout);
+                        client.Dispose();
                     } else {
                         createClient(item, DEFAULT_TIMEOUT);
                     }
@@ -638,8 +640,11 @@ namespace NordeRexSharedProject {
         /// </summary>
         public void ClearMockHttpClientHandler() {
             mockHandler = null;
-            // Clients created while the mock was active are dropped, so the next call to each URL
-            // builds a new client with a real handler.
+            // Clients created while the mock was active are disposed and dropped, so the next call
+            // to each URL builds a new client with a real handler.
+            foreach (var client in clientList.Values) {
+                client.Dispose();
+            }
             clientList.Clear();
         }
     }
