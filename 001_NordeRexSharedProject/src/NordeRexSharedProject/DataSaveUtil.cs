@@ -12,7 +12,7 @@ namespace NordeRexSharedProject
         /// </summary>
         public static void SaveFile(string filename, string data, bool overwrite = true)
         {
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (isolatedStorage.FileExists(filename))
             {
@@ -38,7 +38,7 @@ namespace NordeRexSharedProject
         /// </summary>
         public static void SaveFileToDirectory(string filename, string data, string dir, bool overwrite = true)
         {
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (!isolatedStorage.DirectoryExists(dir))
             {
@@ -74,7 +74,7 @@ namespace NordeRexSharedProject
         {
             string retVal = null;
 
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (isolatedStorage.FileExists(filename))
             {
@@ -98,7 +98,7 @@ namespace NordeRexSharedProject
         {
             string retVal = null;
 
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (!isolatedStorage.DirectoryExists(dir))
             {
@@ -128,7 +128,7 @@ namespace NordeRexSharedProject
         /// </summary>
         public static string[] GetFilesFromDirectory(string dir)
         {
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (!isolatedStorage.DirectoryExists(dir))
             {
@@ -146,7 +146,7 @@ namespace NordeRexSharedProject
 		/// </summary>
 		public static void DeleteFile(string filename)
 		{
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (isolatedStorage.FileExists(filename))
             {
@@ -159,7 +159,7 @@ namespace NordeRexSharedProject
         /// </summary>
         public static void DeleteFileFromDirectory(string filename, string dir)
         {
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             if (!isolatedStorage.DirectoryExists(dir))
             {
