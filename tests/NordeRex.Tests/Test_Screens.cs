@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.App;
 using Android.Net;
 using Android.Views;
@@ -439,6 +440,31 @@ namespace NordeRex.Tests
             Assert.Empty(Phone.Dialogs);
             Assert.Null(mStandIns.Printer(ColourSerial).ReceivedPin);
             Assert.Empty(mStandIns.Server.State.RegisteredDevices(StorageDataDao.GetAppId()));
+        }
+
+        /// <summary>
+        /// The dialog as the phone brings it back from its saved state, which the stand-in never does.
+        /// </summary>
+        private class RestoredBocRegisterDialog : BocRegisterDialog
+        {
+            public override void OnCreate(Android.OS.Bundle savedInstanceState)
+            {
+                base.OnCreate(new Android.OS.Bundle());
+            }
+        }
+
+        [Fact]
+        public void BocDialogRestoredAfterTheAppWasKilledCloses()
+        {
+            StorageDataDao.SetEulaAgree();
+            Phone.Launch();
+            var guide = On<GuidanceActivity>();
+            // A new process: no screen has shown the dialog, so it has no action to run.
+            typeof(BocRegisterDialog).GetField("finishAction", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            Phone.Run(() => new RestoredBocRegisterDialog().Show(guide.SupportFragmentManager, "boc.register.dialog.tag"));
+            Assert.Empty(Phone.Dialogs);
+            Assert.Equal(S.RS_GUIDANCE_TITLE, Text(Id.textviewGuideTitle));
         }
 
         /// <summary>

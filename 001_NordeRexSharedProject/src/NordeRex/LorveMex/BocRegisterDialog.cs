@@ -149,13 +149,12 @@ namespace NordeRex.LorveMex
             progressCircle = mContentView.FindViewById<ProgressBar>(Resource.Id.progress_circle);
 
             // After a process or config restore the registration cannot be resumed, so the
-            // caller's action is run and the dialog closes straight away.
+            // caller's action, if it is still set (not after the process was killed), is run and
+            // the dialog closes straight away.
             if (savedInstanceState != null)
             {
                 mDialog = this;
-                // Relies on the static finishAction still being set; after the process is killed
-                // it is null and this call would throw.
-                finishAction(serialNumber);
+                finishAction?.Invoke(serialNumber);
                 MessageDialogService.CloseMessage();
                 mDialog.Dismiss();
             }
@@ -208,11 +207,9 @@ namespace NordeRex.LorveMex
                 EventHandler<Android.Content.DialogClickEventArgs> confirmedAction = (ob, ev) =>
                 {
                     AnalyticsService.Instance.LogEvent(AnalyticsServiceBase.EventId_BOC_Registration_Drop);
+                    finishAction(serialNumber);
                     BocRegisterDialog.mDialog.Dismiss();
                 };
-                // The finish action runs before the user confirms, so the caller is notified even
-                // if they then answer No and stay on the dialog.
-                finishAction(serialNumber);
                 // Only a retryable error asks for confirmation; after a final error the dialog
                 // closes straight away.
                 if (currentState == Status.ErrorRetry)
@@ -222,6 +219,7 @@ namespace NordeRex.LorveMex
                 else
                 {
                     AnalyticsService.Instance.LogEvent(AnalyticsServiceBase.EventId_BOC_Registration_Drop);
+                    finishAction(serialNumber);
                     BocRegisterDialog.mDialog.Dismiss();
                 }
             };
