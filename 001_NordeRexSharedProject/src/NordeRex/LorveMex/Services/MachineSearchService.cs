@@ -97,12 +97,17 @@ namespace NordeRex.LorveMex.Services
 
             // TCPの検索
             startTCPSearch();
+            var discoveryListener = mDiscoveryListener;
 
             // SNMPの検索
             var result = await doSNMPSearch(timeout);
             // Discovery over DNS-SD runs only while the SNMP broadcast waits; results arriving
-            // after this point are no longer requested.
-            stopTCPSearch();
+            // after this point are no longer requested. A search started since (after a cancel)
+            // now holds the lock and discovery, and stops them itself.
+            if (discoveryListener == mDiscoveryListener)
+            {
+                stopTCPSearch();
+            }
 
             // 結果をマージ
             var mergedList = mergeMachineList(result.Item2);
@@ -209,8 +214,11 @@ namespace NordeRex.LorveMex.Services
 
             if (snmpList.Count == 0)
             {
-                // Returns the shared list itself rather than a copy, outside the lock.
-                return tcpMachineList;
+                // A copy, since later lookups and the next search change the shared list.
+                lock (tcpMachineListLock)
+                {
+                    return new List<AsyncOidData>(tcpMachineList);
+                }
             }
 
             var result = snmpList;
