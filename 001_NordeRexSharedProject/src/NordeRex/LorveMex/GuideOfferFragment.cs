@@ -157,10 +157,14 @@ namespace NordeRex.LorveMex
                 switchOffer = view.FindViewById<Android.Widget.Switch>(Resource.Id.switchOffer);
                 switchOffer.Checked = StorageDataDao.GetAgreementValue(AgreementTypes.push_notification);
 
-                // This also fires when code sets Checked, so setting it after the fetch or on a
-                // failed result can reopen the policy screen or register a refusal again.
+                // This also fires when code sets Checked, which it sets only to the stored value;
+                // only a change by the user, away from that value, is acted on.
                 switchOffer.CheckedChange += (o, e) =>
                 {
+                    if (switchOffer.Checked == StorageDataDao.GetAgreementValue(AgreementTypes.push_notification))
+                    {
+                        return;
+                    }
                     if (switchOffer.Checked)
                     {
                         Intent intent = new Intent(Activity, typeof(OfferPPActivity));
@@ -227,8 +231,7 @@ namespace NordeRex.LorveMex
         {
             base.OnResume();
 
-            // Not awaited; in guide mode layout_loading is null, so the fetch fails at its first
-            // step unless the static flag is already set.
+            // Not awaited; only the menu mode, which has the switch, fetches.
             getOfferAgreement();
         }
 
@@ -238,8 +241,8 @@ namespace NordeRex.LorveMex
         /// <returns></returns>
         private async Task getOfferAgreement()
         {
-            // 取得済みの場合は処理中断
-            if (isAgreedValueObtained)
+            // 取得済みの場合、ガイダンスからきた場合は処理中断
+            if (isAgreedValueObtained || mFromGuide)
                 return;
 
             // 画面ブロック
