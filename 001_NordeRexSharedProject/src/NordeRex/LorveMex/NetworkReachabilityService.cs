@@ -66,11 +66,12 @@ namespace NordeRex.LorveMex
                     {
                         var networkCapabilities = cm.GetNetworkCapabilities(activeNetwork);
                         // Validated requires that the system confirmed real internet access, so a
-                        // captive portal or dead Wi-Fi counts as disconnected.
-                        connected = networkCapabilities.HasCapability(Android.Net.NetCapability.Internet) &&
+                        // captive portal or dead Wi-Fi counts as disconnected. A network lost since
+                        // has no capabilities and counts as disconnected too.
+                        connected = networkCapabilities?.HasCapability(Android.Net.NetCapability.Internet) == true &&
                                     networkCapabilities.HasCapability(Android.Net.NetCapability.Validated);
 
-                        if (networkCapabilities.HasTransport(Android.Net.TransportType.Wifi))
+                        if (networkCapabilities?.HasTransport(Android.Net.TransportType.Wifi) == true)
                         {
                             connectionType = Android.Net.ConnectivityType.Wifi;
                         }

@@ -50,12 +50,13 @@ namespace NordeRex.LorveMex
                 notificationTitle = Intent.GetStringExtra("NotificationTitle");
                 notificationMessage = Intent.GetStringExtra("NotificationMessage");
 
-                // Item2 holds the parse error; any non-null error ends OnCreate with no
-                // MainActivity start and no Finish call, leaning on NoHistory to drop this screen.
+                // Item2 holds the parse error; any non-null error finishes this screen with no
+                // MainActivity start.
                 var jsonObjInk = NordeRex.Resources.JsonHelper.GetObjectFromJsonString<JsonNotificationData>(json);
                 // プッシュメッセージの解析に失敗した場合は処理を抜ける
                 if (jsonObjInk.Item2 != null)
                 {
+                    Finish();
                     return;
                 }
                 switch (notificationType)
