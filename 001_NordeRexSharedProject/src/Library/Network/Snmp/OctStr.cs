@@ -70,9 +70,7 @@ namespace Library.Network.Snmp {
             }
             _str = s;
             Length = s.Length;
-            // Allocates a zeroed buffer of the string's length but does not copy the characters
-            // into it.
-            _elem = new byte[s.Length];
+            _elem = System.Text.Encoding.ASCII.GetBytes(s);
         }
         /// <summary>
         /// set string buffer size

@@ -452,7 +452,7 @@ namespace Library.Network.Snmp {
         /// <param name="snmp">SNMP</param>
         /// <param name="data">OIDデータ</param>
         /// <param name="st">パケットデータ</param>
-        /// <returns>読み込んだバインド変数の数 5:異常</returns>
+        /// <returns>読み込んだバインド変数の数 -1:異常</returns>
         protected static int GetInstance(SnmpBase snmp, AsyncOidData data, MemoryStream st) {
             var i = 0;
             var flag = data != null; // trueは非同期
@@ -484,32 +484,30 @@ namespace Library.Network.Snmp {
 
                 // 大きさチェック
                 if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
-                    // Returns 5, not -1, so BerDecode's -1 check does not catch these failures and
-                    // they look like a count of five.
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 if(tag != SnmpConstants.Syntax.Sequence) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 ushort len;
                 if(BerDecLen(st, out len) != SnmpErrors.NoError) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
 
                 // OID取得
                 if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 if(tag != SnmpConstants.Syntax.ObjectIdentifier) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 if(BerDecLen(st, out len) != SnmpErrors.NoError) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
 
                 if(BerDecOid(st, out var oid, len) != SnmpErrors.NoError
                 ) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 if(flag) {
                     childData.Oid = oid;
@@ -520,7 +518,7 @@ namespace Library.Network.Snmp {
 
                 // タグのチェック
                 if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
                 if(flag) {
                     childData.Syntax = tag;
@@ -531,7 +529,7 @@ namespace Library.Network.Snmp {
 
                 // サイズ取得
                 if(BerDecLen(st, out len) != SnmpErrors.NoError) {
-                    return OidDecodeConst.BerErrDecode;
+                    return -1;
                 }
 
                 switch(tag) {
@@ -539,7 +537,7 @@ namespace Library.Network.Snmp {
                     case 1:
                     case SnmpConstants.Syntax.Integer:
                         if(BerDecInteger32(st, out int work1, len) != SnmpErrors.NoError) {
-                            return OidDecodeConst.BerErrDecode;
+                            return -1;
                         }
                         if(flag) {
                             childData.IntValue = work1; // Int32
@@ -554,7 +552,7 @@ namespace Library.Network.Snmp {
                     case SnmpConstants.Syntax.Gauge:
                     case SnmpConstants.Syntax.Timeticks:
                         if(BerDecUInteger32(st, out var work2, len) != SnmpErrors.NoError) {
-                            return OidDecodeConst.BerErrDecode;
+                            return -1;
                         }
                         if(flag) {
                             childData.IntValue = work2; // uint32
@@ -567,7 +565,7 @@ namespace Library.Network.Snmp {
 
                     case SnmpConstants.Syntax.Counter64:
                         if(BerDecUInteger64(st, out ulong work3, len) != SnmpErrors.NoError) {
-                            return OidDecodeConst.BerErrDecode;
+                            return -1;
                         }
                         if(flag) {
                             childData.IntValue = work3; // uint64
@@ -585,7 +583,7 @@ namespace Library.Network.Snmp {
                         // reused binding from the sent list is overwritten.
                         if(BerDecString(st, ref varBinding.RcvOctetString, len) !=
                            SnmpErrors.NoError) {
-                            return OidDecodeConst.BerErrDecode;
+                            return -1;
                         }
                         if(flag) {
                             childData.Size = varBinding.RcvOctetString.Length;
@@ -599,7 +597,7 @@ namespace Library.Network.Snmp {
 
                     case SnmpConstants.Syntax.ObjectIdentifier:
                         if(BerDecOid(st, out oid, len) != SnmpErrors.NoError) {
-                            return OidDecodeConst.BerErrDecode;
+                            return -1;
                         }
                         if(flag) {
                             childData.Ostring = oid;

@@ -149,6 +149,7 @@ namespace Library.Network.Snmp
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | Snmpv3Constants.SnmpV3AsnConstructor | Snmpv3Constants.SnmpV3AsnSequence)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
+                snmpStream.SetLength(snmpStream.Position + len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -265,6 +266,7 @@ namespace Library.Network.Snmp
                 DESCryptoServiceProvider cryptoDES = new DESCryptoServiceProvider();
                 cryptoDES.Key = des_key;
                 cryptoDES.IV = iv;
+                cryptoDES.Padding = PaddingMode.None;
                 DESCryptoServiceProvider des = cryptoDES;
                 byte[] buff = new byte[encPdu.Length - encPdu.Position];
                 Buffer.BlockCopy(encPdu.ToArray(), (int)(encPdu.Position), buff, 0, (int)(encPdu.Length - encPdu.Position));

@@ -124,8 +124,6 @@ namespace Library.Network.Snmp
                 }
             }
 
-            // The return assumes a one-byte length field; from 128 content bytes up, the length
-            // takes 2 or 3 bytes, but the return value still adds only 2.
             if (oidLength < 128)
             {
                 pt.WriteByte((byte)oidLength);
@@ -135,9 +133,9 @@ namespace Library.Network.Snmp
             else
             {
                 /*Pointer für Länge des Encodings im OID Encoding.*/
-                BerEncLen(pt, oidLength);
+                int lenLen = BerEncLen(pt, oidLength);
                 pt.Write(oidPt.ToArray(), 0, (int)oidPt.Length);
-                return oidLength + 2;
+                return oidLength + 1 + lenLen;
             }
         }
 
@@ -520,6 +518,7 @@ namespace Library.Network.Snmp
                 if (len == -1)
                     return SnmpErrors.EncodeError;
                 sequenceLen = len;
+                len = 0;
 
                 /*Switch für Tag des Value Varbind durchlaufen.*/
 
@@ -532,14 +531,11 @@ namespace Library.Network.Snmp
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.IpAddress:
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
-                        // These types are unsigned on the wire but go through the signed encoder;
-                        // values at or above 2^31 come out as negative integers of 4 bytes or
-                        // fewer.
+                    case (byte)SnmpConstants.Syntax.Timeticks:
                         var tmp32 = (uint)varBind.IntVal;
-                        len = BerEncInteger(tmpStr, (int)tmp32, tag);
+                        len = BerEncUInteger32(tmpStr, tmp32, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
@@ -549,6 +545,7 @@ namespace Library.Network.Snmp
                             return SnmpErrors.EncodeError;
                         break;
                     case (byte)SnmpConstants.Syntax.OctetString:
+                    case (byte)SnmpConstants.Syntax.IpAddress:
                     case (byte)SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len = BerEncOctetString(tmpStr, varBind.OctetString, tag);
@@ -565,9 +562,7 @@ namespace Library.Network.Snmp
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    // Ber and Unsigned32 write no value, so len keeps the instance-identifier
-                    // length and is counted twice in sequenceLen; the second pass writes nothing
-                    // for these bindings.
+                    // Ber, Unsigned32 and unlisted syntaxes write no value, so they add nothing.
                     case (byte)BerTags.Ber:
                         break;
                     case (byte)BerTags.Unsigned32:
@@ -818,11 +813,11 @@ namespace Library.Network.Snmp
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.IpAddress:
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
+                    case (byte)SnmpConstants.Syntax.Timeticks:
                         uint tmp32 = (uint)varBind.IntVal;
-                        len += BerEncInteger(encPt, (int)tmp32, tag);
+                        len += BerEncUInteger32(encPt, tmp32, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
@@ -832,6 +827,7 @@ namespace Library.Network.Snmp
                             return SnmpErrors.EncodeError;
                         break;
                     case (byte)SnmpConstants.Syntax.OctetString:
+                    case (byte)SnmpConstants.Syntax.IpAddress:
                     case (byte)SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len += BerEncOctetString(encPt, varBind.OctetString, tag);

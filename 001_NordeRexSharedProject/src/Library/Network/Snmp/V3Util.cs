@@ -225,7 +225,11 @@ namespace Library.Network.Snmp
             }
             System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutAuthKey, 0, kulId.Length);
 
-            // Privacy
+            // Privacy, only for a user that has a privacy password
+            if (string.IsNullOrEmpty(snmp.V3PrivacyPassword))
+            {
+                return 0;
+            }
             if (V3Util.GenerateKu(System.Text.Encoding.ASCII.GetBytes(snmp.V3PrivacyPassword), snmp.V3PrivacyPassword.Length, ref kuId, snmp.V3AuthProto) != 0)
             {
                 return -1;
