@@ -133,8 +133,8 @@ namespace Library.Network.Snmp
         /// <param name="disposing"></param>
         private void Dispose(bool disposing)
         {
-            // Only the client in _udp, from the latest v3 or AsyncLoad exchange, is closed. The
-            // finalizer path releases nothing.
+            // _udp holds the client of the latest AsyncLoad request; the other exchanges close
+            // their own clients. The finalizer path releases nothing.
             if (disposing)
             {
                 _udp?.Close();
@@ -644,14 +644,13 @@ namespace Library.Network.Snmp
             }
 
             //要求送信
-            UdpClient udpc;
             // The socket family follows IpAddress. An IPv6 literal gets an IPv6 socket, while an
-            // IPv4 literal or a host name gets the default IPv4 UdpClient.
-            if (IPAddress.TryParse(IpAddress, out var address) &&
-                address.AddressFamily == AddressFamily.InterNetworkV6)
-                udpc = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                udpc = new UdpClient();
+            // IPv4 literal or a host name gets the default IPv4 UdpClient. It is closed when the
+            // method returns.
+            using var udpc = IPAddress.TryParse(IpAddress, out var address) &&
+                address.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
 
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
@@ -734,13 +733,11 @@ namespace Library.Network.Snmp
                 return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
-            UdpClient udpClientBroadcast;
             // The socket family follows IpAddress, not the address argument being broadcast to.
-            if (IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6)
-                udpClientBroadcast = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                udpClientBroadcast = new UdpClient();
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
+                address3.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
 
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
@@ -853,12 +850,10 @@ namespace Library.Network.Snmp
                 return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
-            UdpClient udpClientBroadcast;
-            if (IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6)
-                udpClientBroadcast = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                udpClientBroadcast = new UdpClient();
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
+                address3.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
                 try
@@ -1181,12 +1176,10 @@ namespace Library.Network.Snmp
             //指定したポートに送信する
             int snmpPort = SnmpPort;
 
-            UdpClient udp;
-            if (IPAddress.TryParse(IpAddress, out var address) &&
-                address.AddressFamily == AddressFamily.InterNetworkV6)
-                udp = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                udp = new UdpClient();
+            using var udp = IPAddress.TryParse(IpAddress, out var address) &&
+                address.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
                 try
@@ -1275,8 +1268,8 @@ namespace Library.Network.Snmp
         /// ノンブロッキングAPIのSNMPプロトコルの要求完了の応答受け取り制御用タスク
         /// </summary>
         public async Task async2_wait() {
-            // This completes when all pending replies have been counted down or when the wait
-            // timer fires, whichever raises ReceiveAsync2Event first.
+            // This completes when the count of pending requests reaches zero: each is counted down
+            // by its reply, or after the wait timer has closed the ones still unanswered.
             await _async2Completion.Task;
         }
         /// <summary>
@@ -1288,9 +1281,9 @@ namespace Library.Network.Snmp
             // Assigning the event field replaces every handler attached so far with
             // Async2CompletionEvent.
             ReceiveAsync2Event      = Async2CompletionEvent;                               // ReceiveAsync2Eventの初期化
-            // A TaskCompletionSource can complete only once, and a second SetResult throws
-            // InvalidOperationException. Each batch therefore needs a new one.
-            _async2Completion        = new TaskCompletionSource<bool>();       // Task変数の初期化
+            // A TaskCompletionSource can complete only once, so each batch starts with a new one.
+            // Its continuations run on the pool, not inside the reply callback that completes it.
+            _async2Completion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
             _async2SendCount         = 0;                                      // SNMP送信カウント変数の初期化
             
             NewTimer(waitTime);                                                 // タイマー割り込みのタイマーオブジェクトの作成
@@ -1304,9 +1297,8 @@ namespace Library.Network.Snmp
         /// <param name="e"></param>
         private void Async2CompletionEvent(Object sender, EventArgs e)
         {
-            // This releases every caller awaiting async2_wait. It may run on a timer thread or on
-            // a socket callback thread.
-            _async2Completion.SetResult(true);
+            // This releases every caller awaiting async2_wait. It runs on a socket callback thread.
+            _async2Completion.TrySetResult(true);
         }
 
         /// <summary>
@@ -1336,17 +1328,10 @@ namespace Library.Network.Snmp
         private void OnTimerEvent(Object source, ElapsedEventArgs e)
         {
             _async2WaitTimer.Stop();
-            // The timer is one-shot (AutoReset false) and only fires if no reply callback disposed
-            // it first. It then takes a single request off the count and raises the completion
-            // event, whatever number of requests is still pending.
-            if (_async2SendCount != 0)
-            {
-                _async2SendCount += (-1);
-                ReceiveAsync2UpdateProgress();
-            }
-            // The timer disposes itself after firing, so each new batch needs Async2SendInit to
-            // build a fresh one.
-            _async2WaitTimer.Dispose();
+            // The timer is one-shot (AutoReset false) and only fires if the reply callbacks have
+            // not stopped it by bringing the count to zero. The Elapsed handlers that
+            // AsyncSnmpManager adds then close the clients of the requests still unanswered, and
+            // their callbacks count them down.
         }
 
         public async Task<int> AsyncLoad(int ope)
@@ -1430,14 +1415,23 @@ namespace Library.Network.Snmp
             }
             catch 
             {
+                _udp.Close();
                 return SnmpErrors.ConnectionError;
             }
 
             //応答受信
-            _async2SendCount++;
+            lock (_asyncList)
+            {
+                // A request sent after all earlier ones were answered waits on a new task.
+                if (_async2SendCount++ == 0 && _async2Completion.Task.IsCompleted)
+                    _async2Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            }
             // Async2SendInit must run before AsyncLoad, because the timer started here is only
             // created there. The count is raised only after a successful send, so the callback
-            // never decrements a request it was not counted for.
+            // never decrements a request it was not counted for. When the wait time ends, this
+            // request's client is closed, which ends its receive.
+            var udp = _udp;
+            _async2WaitTimer.Elapsed += (sender, e) => udp.Close();
             _async2WaitTimer.Start();
             try
             {
@@ -1449,7 +1443,9 @@ namespace Library.Network.Snmp
             {
                 // This undoes the increment above when receiving could not start. The timer has
                 // already been started by this point.
-                _async2SendCount--;   // 送信回数を一つ減らす
+                lock (_asyncList)
+                    _async2SendCount--;   // 送信回数を一つ減らす
+                udp.Close();
                 return SnmpErrors.ConnectionError;
             }
             return SnmpErrors.NoError;
@@ -1462,14 +1458,12 @@ namespace Library.Network.Snmp
         /// <param name="ar"></param>
         private void ReceiveCallback(IAsyncResult ar)
         {
-            // The first reply callback of a batch disposes the shared timer. The timeout therefore
-            // only covers the wait before the first reply, and later requests in the same batch
-            // depend on their own replies to bring the count down.
-            _async2WaitTimer.Dispose();
-
             var udp = (UdpClient)ar.AsyncState;
             IPEndPoint? remoteEP = null;
 
+            // Replies of one batch may arrive together on several threads. Decoding into _snmp,
+            // the result list and the count are taken one callback at a time.
+            System.Threading.Monitor.Enter(_asyncList);
             try
             {
                 var buf = udp.EndReceive(ar, ref remoteEP);
@@ -1514,11 +1508,15 @@ namespace Library.Network.Snmp
             {
                 // This runs on every exit path, including ObjectDisposedException, so each
                 // BeginReceive that was started takes exactly one off the pending count. When the
-                // count reaches zero, ReceiveAsync2Event is raised, which after Async2SendInit
-                // completes the task awaited in async2_wait.
+                // count reaches zero, the wait timer is stopped and ReceiveAsync2Event is raised,
+                // which after Async2SendInit completes the task awaited in async2_wait.
                 _async2SendCount--;   // 送信回数を一つ減らす
                 if (_async2SendCount == 0)
+                {
+                    _async2WaitTimer.Stop();
                     ReceiveAsync2UpdateProgress();
+                }
+                System.Threading.Monitor.Exit(_asyncList);
             }
         }
         /// <summary>
@@ -1597,16 +1595,15 @@ namespace Library.Network.Snmp
             byte[] buf;
 
             //要求送信
-            if (IPAddress.TryParse(IpAddress, out var v3address) &&
-                v3address.AddressFamily == AddressFamily.InterNetworkV6)
-                _udp = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                _udp = new UdpClient();
+            using var udp = IPAddress.TryParse(IpAddress, out var v3address) &&
+                v3address.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
                 try
                 {
-                    _udp.Client.Bind(new IPEndPoint(IPAddress.Parse(SpecifyNicIpAddress), 0));
+                    udp.Client.Bind(new IPEndPoint(IPAddress.Parse(SpecifyNicIpAddress), 0));
                 }
                 catch
                 {
@@ -1615,7 +1612,7 @@ namespace Library.Network.Snmp
 
             try
             {
-                _udp.Send(send.ToArray(), send.ToArray().Length, IpAddress, SnmpPort);
+                udp.Send(send.ToArray(), send.ToArray().Length, IpAddress, SnmpPort);
             }
             catch
             {
@@ -1624,10 +1621,10 @@ namespace Library.Network.Snmp
 
             //応答受信
             IPEndPoint? ep = null;
-            _udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = RevTimeout;
             try
             {
-                buf = _udp.Receive(ref ep);
+                buf = udp.Receive(ref ep);
             }
             catch
             {
@@ -1676,7 +1673,8 @@ namespace Library.Network.Snmp
             //暗号化パスもしくは、認証パスの署名
             if (_snmp.V3AuthPassword != string.Empty)
             {
-                V3Util.GenerateKeyedHash(_snmp);
+                if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
+                    return Define.SNMP_ERR_PASSWORD;
             }
             var reVal = SnmpManagerv3();
             return reVal;
@@ -1700,16 +1698,15 @@ namespace Library.Network.Snmp
 
             //送信先
             int snmpPort = SnmpPort;
-            if (IPAddress.TryParse(IpAddress, out var address) &&
-                address.AddressFamily == AddressFamily.InterNetworkV6)
-                _udp = new UdpClient(AddressFamily.InterNetworkV6);
-            else
-                _udp = new UdpClient();
+            using var udp = IPAddress.TryParse(IpAddress, out var address) &&
+                address.AddressFamily == AddressFamily.InterNetworkV6
+                ? new UdpClient(AddressFamily.InterNetworkV6)
+                : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
             {
                 try
                 {
-                    _udp.Client.Bind(new IPEndPoint(IPAddress.Parse(SpecifyNicIpAddress), 0));
+                    udp.Client.Bind(new IPEndPoint(IPAddress.Parse(SpecifyNicIpAddress), 0));
                 }
                 catch
                 {
@@ -1718,7 +1715,7 @@ namespace Library.Network.Snmp
 
             try
             {
-                _udp.Send(send.ToArray(), send.ToArray().Length, IpAddress, snmpPort);
+                udp.Send(send.ToArray(), send.ToArray().Length, IpAddress, snmpPort);
             }
             catch 
             {
@@ -1728,10 +1725,10 @@ namespace Library.Network.Snmp
             //応答受信
             byte[] buf;
             IPEndPoint? ep = null;
-            _udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = RevTimeout;
             try
             {
-                buf = _udp.Receive(ref ep);
+                buf = udp.Receive(ref ep);
             }
             catch
             {
