@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using Library.Network.Snmp;
 using NordeRex.LorveMex.Services;
 using NordeRexSharedProject;
 using NordeRexSharedProject.Models;
@@ -71,6 +73,32 @@ namespace NordeRex.Tests
             colour.Thumbnail = null;
             Assert.Equal(ErrorCode.E00000, await mPrinters.GetPrinterImageOnline(ColourSerial));
             Assert.Equal(icon, colour.Thumbnail);
+        }
+
+        [Fact]
+        public void BlockingGetOfAnOidThePrinterLacksGivesAnErrorCode()
+        {
+            // The printer answers noSuchName; both wrappers give the failed exchange's code.
+            const string unknownOid = "1.3.6.1.2.1.99.1.0";
+            var address = mStandIns.Printer(ColourSerial).Address;
+            var result = new SnmpManagerWrapper(300, 1).GetSync(address, unknownOid);
+            Assert.Equal((false, null), (result.Item1 == 0, result.Item2));
+            result = new SnmpManagerSingleWrapper(300, 1).GetSync(address, unknownOid);
+            Assert.Equal((false, null), (result.Item1 == 0, result.Item2));
+        }
+
+        [Fact]
+        public async Task SetOneByOneSendsEachValueInItsOwnRequest()
+        {
+            var printer = mStandIns.Printer(ColourSerial);
+            var result = await new SnmpManagerWrapper(300, 1).SetOneByOne(printer.Address, new List<OidData>
+            {
+                new OidData { Oid = "1.3.6.1.4.1.2435.2.4.3.2435.5.36.32.0", Syntax = 2, IntValue = 1 },
+                new OidData { Oid = "1.3.6.1.4.1.2435.2.4.3.2435.5.36.21.0", Syntax = 4, Ostring = "1234" },
+            });
+            Assert.Equal(0, result.Item1);
+            Assert.Equal(new[] { 2, 4 }, result.Item2.ConvertAll(x => x.Syntax));
+            Assert.Equal((1, "1234"), (printer.ReceivedEnable, printer.ReceivedPin));
         }
     }
 }

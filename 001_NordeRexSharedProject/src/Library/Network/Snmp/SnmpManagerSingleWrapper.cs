@@ -14,7 +14,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// One static manager serves every wrapper, so each request's settings overwrite the
         /// previous one's. SnmpInit clears its bindings and pending async results before each
-        /// request. Disposing any wrapper disposes this shared manager.
+        /// request. It lives as long as the class; disposing a wrapper leaves it to the others.
         /// </summary>
         private static readonly SnmpManager Mng = new SnmpManager();
 
@@ -72,7 +72,7 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// The finalizer path frees nothing; the shared manager is released only through Dispose().
+        /// Neither path frees the shared manager, which every other wrapper goes on using.
         /// </summary>
         ~SnmpManagerSingleWrapper()
         {
@@ -97,8 +97,7 @@ namespace Library.Network.Snmp
         {
             if (disposing)
             {
-                // Free managed resources
-                Mng.Dispose();
+                // Free managed resources: the wrapper owns none; Mng is shared by every wrapper.
             }
         }
 
@@ -593,7 +592,7 @@ namespace Library.Network.Snmp
                                 if (ret.Item1 != -1)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
                                 break;
@@ -609,7 +608,7 @@ namespace Library.Network.Snmp
                         if (ret.Item1 != -1)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                            return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
                         retVal = ret.Item1;
@@ -626,7 +625,7 @@ namespace Library.Network.Snmp
                         if (ret.Item1 != -1)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                            return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
                         retVal = ret.Item1;
@@ -650,7 +649,7 @@ namespace Library.Network.Snmp
                                 if (ret.Item1 != -1)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
                                 break;
@@ -937,7 +936,7 @@ namespace Library.Network.Snmp
                                 if (ret.Item1 != -1)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
                                 break;
@@ -953,7 +952,7 @@ namespace Library.Network.Snmp
                         if (ret.Item1 != -1)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                            return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
                         retVal = ret.Item1;
@@ -970,7 +969,7 @@ namespace Library.Network.Snmp
                         if (ret.Item1 != -1)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                            return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
                         retVal = ret.Item1;
@@ -994,7 +993,7 @@ namespace Library.Network.Snmp
                                 if (ret.Item1 != -1)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                                    return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
                                 break;
@@ -1032,7 +1031,7 @@ namespace Library.Network.Snmp
                     default:
                         if (ret.Item1 != -1)
                         {
-                            return new Tuple<int, OidData>(ret.Item1, ret.Item2[0]);
+                            return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
                         break;
@@ -1282,10 +1281,12 @@ namespace Library.Network.Snmp
             var count = 0;
             int retVal;
             var mibresult = new List<OidData>();
-            var ret = new Tuple<int, OidData>(-1, null);
             var nextOid = startOid;
             while (true)
             {
+                // Starts as -1 with no data at each step, so a v3 attempt without bulk, which sends
+                // nothing, counts as no answer instead of reusing the previous step's reply.
+                var ret = new Tuple<int, OidData>(-1, null);
                 // Retries one step until some version answers with a result other than -1, or
                 // until the passes run out.
                 while (true)
@@ -1357,10 +1358,10 @@ namespace Library.Network.Snmp
 
                 retVal = ret.Item1;
                 // The walk stops on any nonzero result, on a reply whose OID equals the one just
-                // asked for, or on one that no longer starts with startOid. With startOid
+                // asked for, or on one that is no longer below startOid. With startOid
                 // "1.3.6.1.2.1.1", a reply of "1.3.6.1.2.1.1.1.0" is kept and asked from next,
-                // while "1.3.6.1.2.1.2.1.0" ends the walk and is not added.
-                if ((retVal != 0) || (nextOid == ret.Item2.Oid) || (ret.Item2.Oid.IndexOf(startOid, StringComparison.Ordinal) != 0))
+                // while "1.3.6.1.2.1.2.1.0" or "1.3.6.1.2.1.10.1.0" ends the walk and is not added.
+                if ((retVal != 0) || (nextOid == ret.Item2.Oid) || (ret.Item2.Oid.IndexOf(startOid + ".", StringComparison.Ordinal) != 0))
                 {
                     break;
                 }
@@ -1418,6 +1419,7 @@ namespace Library.Network.Snmp
             foreach (var snmpTrap in snmps)
             {
                 list.AddRange(snmpTrap.GetBroadCastAllValue());
+                snmpTrap.Dispose();
             }
 
             return list;
@@ -1456,6 +1458,7 @@ namespace Library.Network.Snmp
             foreach (var snmpTrap in snmps)
             {
                 list.AddRange(snmpTrap.GetBroadCastAllValue());
+                snmpTrap.Dispose();
             }
 
             return list;

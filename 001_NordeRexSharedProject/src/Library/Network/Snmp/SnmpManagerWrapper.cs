@@ -477,7 +477,7 @@ namespace Library.Network.Snmp
         public async Task<Tuple<int, OidData>> Get(string address, string oid, int getType = 0)
         {
             var count = 0;
-            int ret = (int)ReturnType.ERROR_STS_OK;
+            int ret = (int)ReturnType.EXCEPTION;
             do
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
@@ -506,7 +506,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -520,7 +520,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -536,7 +536,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -562,7 +562,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -580,7 +580,7 @@ namespace Library.Network.Snmp
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
                     }
@@ -607,7 +607,7 @@ namespace Library.Network.Snmp
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
                         }
@@ -618,7 +618,7 @@ namespace Library.Network.Snmp
             } while (_config.Retransmits > count);
 
             // The single-OID variants return the first entry of the list from GetDataReal, or null
-            // when every round failed.
+            // when it gave no list or every round failed.
             return new Tuple<int, OidData>(ret, null);
         }
 
@@ -820,7 +820,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -834,7 +834,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -850,7 +850,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -876,7 +876,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -894,7 +894,7 @@ namespace Library.Network.Snmp
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
                     }
@@ -921,7 +921,7 @@ namespace Library.Network.Snmp
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
                         }
@@ -1225,7 +1225,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -1238,7 +1238,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -1253,7 +1253,7 @@ namespace Library.Network.Snmp
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
                                 _priorityVersion = 0;
-                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
@@ -1279,7 +1279,7 @@ namespace Library.Network.Snmp
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
                                         _priorityVersion = 3;
-                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                        return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
                             }
@@ -1297,7 +1297,7 @@ namespace Library.Network.Snmp
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
                             _priorityVersion = 0;
-                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
                     }
@@ -1324,7 +1324,7 @@ namespace Library.Network.Snmp
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
                                     _priorityVersion = 3;
-                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                                    return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
                         }
@@ -1370,7 +1370,7 @@ namespace Library.Network.Snmp
                     default:
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2[0]);
+                            return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         break;
                 }
@@ -1610,8 +1610,8 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// Sends one set per value over one manager. Async2SendInit runs once before the loop,
-        /// while the one-by-one get sets it up again for each OID.
+        /// Sends one set per value over one manager, which is set up again for each value as in the
+        /// one-by-one get.
         /// </summary>
         private async Task<Tuple<int, List<OidData>>> SetDataRealOneByOne(string address, List<OidData> oids)
         {
@@ -1619,7 +1619,6 @@ namespace Library.Network.Snmp
             var ret = (int)ReturnType.ERROR_STS_OK;
             using (var p = new SnmpManager())
             {
-                p.Async2SendInit(_config.Timeout);
                 p.IpAddress = address;
 
                 foreach (var oid in oids)
@@ -1628,6 +1627,8 @@ namespace Library.Network.Snmp
                     p.AsyncCallback = false;
                     p.SetVariableBindings(oid);
                     SnmpInit(p);
+                    p.AsyncListClear();
+                    p.Async2SendInit(_config.Timeout);
                     var iRet = await p.AsyncLoad(SnmpConstants.Operation.Set);
                     if (iRet != (int)ReturnType.ERROR_STS_OK)
                     {
@@ -1667,12 +1668,12 @@ namespace Library.Network.Snmp
             var count = 0;
             var mibresult = new List<OidData>();
             var ret = (int)ReturnType.ERROR_VALUE;
-            // Starts as ERROR_VALUE with no data, so a step that sends nothing counts as a failed
-            // attempt.
-            var tuple = new Tuple<int, OidData>((int)ReturnType.ERROR_VALUE, null);
             var nextOid = startOid;
             while (true)
             {
+                // Starts as ERROR_VALUE with no data at each step, so a step that sends nothing
+                // counts as a failed attempt instead of reusing the previous step's reply.
+                var tuple = new Tuple<int, OidData>((int)ReturnType.ERROR_VALUE, null);
                 while (true)
                 {
                     if (_config.Snmpv1Enable && _config.Snmpv3Enable)
@@ -1765,12 +1766,11 @@ namespace Library.Network.Snmp
                 // The order of these checks matters. When ret is not OK, tuple.Item2 may be null,
                 // and the short-circuit keeps it from being read. The walk ends on any error. It
                 // also ends when the agent returns the OID that was asked for, which means no
-                // progress. It also ends when the returned OID no longer starts with startOid. The
-                // prefix test is on plain text: with startOid "1.3.6.1.2.1.1", a returned
-                // "1.3.6.1.2.1.10.x" still passes.
+                // progress. It also ends when the returned OID is no longer below startOid: with
+                // startOid "1.3.6.1.2.1.1", a returned "1.3.6.1.2.1.10.x" ends it.
                 if (ret != (int)ReturnType.ERROR_STS_OK ||
                     nextOid == tuple.Item2.Oid ||
-                    tuple.Item2.Oid.IndexOf(startOid, StringComparison.Ordinal) != 0)
+                    tuple.Item2.Oid.IndexOf(startOid + ".", StringComparison.Ordinal) != 0)
                 {
                     break;
                 }
@@ -1827,6 +1827,7 @@ namespace Library.Network.Snmp
                 // Collects every reply gathered by every manager, whatever each send's result code
                 // was.
                 ret.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
             return ret;
         }
@@ -1862,6 +1863,7 @@ namespace Library.Network.Snmp
             foreach (var mng in snmps)
             {
                 ret.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
             return ret;
         }
