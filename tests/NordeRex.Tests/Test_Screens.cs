@@ -405,8 +405,6 @@ namespace NordeRex.Tests
         public void BocDialogRegistersThePrinterForSupplyNotifications()
         {
             OpenBocDialog();
-            // The check interval is shared by all instances: the dialog's 3 s becomes 20 ms.
-            new BOCRegisterUtil(null, mStandIns.Network, null, 20);
 
             Tap(Id.ButtonRegister);
             Until(() => Text(Id.textTitle) == S.BOC_REGISTERED_TITLE);

@@ -128,7 +128,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// BOC connect status get interval.
         /// </summary>
-        private static int bocStatusCheckInterval = 3000;
+        private int bocStatusCheckInterval = 3000;
 
         /// <summary>
         /// End of BOC registration process callback
@@ -200,8 +200,6 @@ namespace NordeRexSharedProject
             this.OnRegisterFinished = finished;
             serviceManager = new ServiceDataManager(networkReachability);
             deviceAccessor = deviceUtil;
-            // bocStatusCheckInterval is static, so every new instance overwrites the delay used by
-            // all instances, including any registration already in progress.
             bocStatusCheckInterval = checkInterval;
         }
 
