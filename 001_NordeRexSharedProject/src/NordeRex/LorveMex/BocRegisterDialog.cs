@@ -218,9 +218,7 @@ namespace NordeRex.LorveMex
                 }
                 else
                 {
-                    AnalyticsService.Instance.LogEvent(AnalyticsServiceBase.EventId_BOC_Registration_Drop);
-                    finishAction(serialNumber);
-                    BocRegisterDialog.mDialog.Dismiss();
+                    confirmedAction(o, null);
                 }
             };
             buttonCancel.Text = StringResources.RS_CANCEL;
