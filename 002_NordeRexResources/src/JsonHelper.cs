@@ -14,16 +14,15 @@ namespace NordeRex.Resources
         /// This never throws. On success the result is (json, null), and on failure it is ("",
         /// exception), so callers must check Item2 rather than test the string.
         /// </summary>
-        public static System.Tuple<string, Exception> GetJsonStringFromObject(object obj)
+        public static Tuple<string, Exception> GetJsonStringFromObject(object obj)
         {
             try
             {
-                var jsonString = JsonConvert.SerializeObject(obj);
-                return new System.Tuple<string, Exception>(jsonString, null);
+                return new Tuple<string, Exception>(JsonConvert.SerializeObject(obj), null);
             }
             catch (Exception ex)
             {
-                return new System.Tuple<string, Exception>("", ex);
+                return new Tuple<string, Exception>("", ex);
             }
         }
 
@@ -31,16 +30,15 @@ namespace NordeRex.Resources
         /// This never throws. On failure Item1 is default(T), which is null for reference types. A
         /// null or "null" input may also yield default(T) with no exception.
         /// </summary>
-        public static System.Tuple<T, Exception> GetObjectFromJsonString<T>(string json)
+        public static Tuple<T, Exception> GetObjectFromJsonString<T>(string json)
         {
             try
             {
-                var obj = JsonConvert.DeserializeObject<T>(json);
-                return new System.Tuple<T, Exception>(obj, null);
+                return new Tuple<T, Exception>(JsonConvert.DeserializeObject<T>(json), null);
             }
             catch (Exception ex)
             {
-                return new System.Tuple<T, Exception>(default(T), ex);
+                return new Tuple<T, Exception>(default(T), ex);
             }
         }
 
