@@ -43,7 +43,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="text">Base64 の暗号文</param>
         /// <returns>平文。復号できなければ null</returns>
-        public string DectyptTextToTextWithAES(string text)
+        public string DecryptTextToTextWithAES(string text)
         {
             try
             {

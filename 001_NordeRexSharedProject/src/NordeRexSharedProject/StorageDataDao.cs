@@ -180,7 +180,7 @@ namespace NordeRexSharedProject
                 if (!string.IsNullOrEmpty(resultValue))
                 {
                     // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-                    string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+                    string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
                     // The text is decrypted before parsing because SetAppID stores it encrypted; a
                     // parse failure returns null and leaves the cache empty, so the next call
@@ -257,7 +257,7 @@ namespace NordeRexSharedProject
 			if (!string.IsNullOrEmpty(resultValue))
 			{
                 // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-                string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+                string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
 				// JSONから取得
                 var tuple = JsonHelper.GetObjectFromJsonString<JsonUserHoldDevices>(decryptString);
@@ -344,7 +344,7 @@ namespace NordeRexSharedProject
             }
 
             // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-            string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+            string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
             // JSONから取得
             var tuple = JsonHelper.GetObjectFromJsonString<JsonUserHoldDevices>(decryptString);
