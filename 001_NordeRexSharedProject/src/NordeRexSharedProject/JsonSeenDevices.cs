@@ -1,7 +1,7 @@
 namespace NordeRexSharedProject
 {
 	// ガイダンス情報
-	public class JsonGudanceSetting
+	public class JsonGuidanceSetting
 	{
 		public bool shown { get; set; }
 	}

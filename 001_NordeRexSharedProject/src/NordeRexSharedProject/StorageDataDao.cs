@@ -422,7 +422,7 @@ namespace NordeRexSharedProject
             if (!string.IsNullOrEmpty(resultValue))
             {
                 // パラメータ解析
-                var tuple = JsonHelper.GetObjectFromJsonString<JsonGudanceSetting>(resultValue);
+                var tuple = JsonHelper.GetObjectFromJsonString<JsonGuidanceSetting>(resultValue);
 
                 // エラーの場合は、未表示
                 if (tuple.Item2 != null)
@@ -441,7 +441,7 @@ namespace NordeRexSharedProject
 
         public static void SetGuidanceShown()
         {
-            JsonGudanceSetting json = new JsonGudanceSetting();
+            JsonGuidanceSetting json = new JsonGuidanceSetting();
             json.shown = true;
 
             var tuple = JsonHelper.GetJsonStringFromObject(json);
