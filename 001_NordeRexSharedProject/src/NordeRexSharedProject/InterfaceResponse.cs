@@ -34,7 +34,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// 消耗品情報
         /// </summary>
-        public JsonEbisComsumables consumables { get; set; }
+        public JsonEbisConsumables consumables { get; set; }
 
         /// <summary>
         /// Page counters from the server. The registered-device parsing in PrinterDataManager does
@@ -45,7 +45,7 @@ namespace NordeRexSharedProject
     /// <summary>
     /// 消耗品情報
     /// </summary>
-    public class JsonEbisComsumables
+    public class JsonEbisConsumables
     {
         /// <summary>
         /// トナーブラック
