@@ -590,12 +590,12 @@ namespace NordeRexSharedProject
         /// Builds a store that holds just one entry; the rules for agreed_now and informed match
         /// the ones for adding an entry in SetAgreementValue.
         /// </summary>
-        private static JsonAllAgreements createNewSetting(AgreementTypes type, bool accpet, bool need_informed)
+        private static JsonAllAgreements createNewSetting(AgreementTypes type, bool accept, bool need_informed)
         {
             JsonAgreeSetting newSetting = new JsonAgreeSetting();
             newSetting.offer_type = type.ToString();
-            newSetting.agreed_now = need_informed ? false : accpet;
-            newSetting.agreed_new = accpet;
+            newSetting.agreed_now = need_informed ? false : accept;
+            newSetting.agreed_new = accept;
             newSetting.informed = !need_informed;
 
             JsonAllAgreements json = new JsonAllAgreements();
