@@ -635,7 +635,7 @@ namespace NordeRexSharedProject
             }
             var countryCode = CommonUtils.GetCurrentRegion();
             var langCode = CommonUtils.GetCurrentLanguage();
-            var modelNameForPotal = CommonUtils.GetModelNameLowerCaseWithoutSpace(model);
+            var modelNameForPortal = CommonUtils.GetModelNameLowerCaseWithoutSpace(model);
             string utmCampaign;
             // The campaign tag follows the notification that started the app. Unknown types and
             // normal launches both use "no-event".
@@ -662,7 +662,7 @@ namespace NordeRexSharedProject
             // "...?model=X&country=us&lang=en&sn=S&utm_source=my-supplies&utm_medium=app&utm_campaign=supply&utm_content=x",
             // with "&sku=" pairs added afterwards.
             var url = string.Format(AddCartUrlFormat, BieCartUrl, model, countryCode, langCode, serial,
-                                    ServiceDataManager.UtmSource, ServiceDataManager.UtmMedium, utmCampaign, modelNameForPotal);
+                                    ServiceDataManager.UtmSource, ServiceDataManager.UtmMedium, utmCampaign, modelNameForPortal);
 
             var retj = await this.ebisAccessUtil.GetModelSKUList(model);
 
