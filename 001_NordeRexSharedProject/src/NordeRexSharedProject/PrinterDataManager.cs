@@ -719,7 +719,7 @@ namespace NordeRexSharedProject
             // server's error code is returned.
             if (IsMyRegisteredDevice(serialNumber))
             {
-                ErrorCode res = await serviceManager.DeactiveNotification(serialNumber);
+                ErrorCode res = await serviceManager.DeactivateNotification(serialNumber);
                 if (res != ErrorCode.E00000)
                 {
                     return res;

@@ -499,7 +499,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="serialNumber"></param>
         /// <returns></returns>
-        public async Task<ErrorCode> DeactiveNotification(string serialNumber)
+        public async Task<ErrorCode> DeactivateNotification(string serialNumber)
         {
             System.Diagnostics.Debug.WriteLine("[AS] about to unsubscrive " + serialNumber);
             if (mNetworkReachability != null)
