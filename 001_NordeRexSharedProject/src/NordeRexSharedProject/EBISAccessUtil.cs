@@ -653,10 +653,10 @@ namespace NordeRexSharedProject
         /// </summary>
         private string getPINFromJson(string json)
         {
-            var pincodeJon = JsonHelper.GetObjectFromJsonString<JsonResPincode>(json);
-            if (pincodeJon.Item2 == null)
+            var pincodeJson = JsonHelper.GetObjectFromJsonString<JsonResPincode>(json);
+            if (pincodeJson.Item2 == null)
             {
-                return pincodeJon.Item1.pin;
+                return pincodeJson.Item1.pin;
             }
             return null;
         }
