@@ -40,15 +40,15 @@ namespace NordeRexSharedProject
         private static List<string> mSupportedModel = new List<string>();
         private EBISAccessUtil ebisAccessUtil;
         /// <summary>
-        /// The value is in milliseconds despite the name: 60 * 1000 gives a 60 second wait before
+        /// The value is in milliseconds: 60 * 1000 gives a 60 second wait before
         /// re-reading the device list after a register attempt that ended in a wait error.
         /// </summary>
-        public static int SUBSCRIBE_WAIT_SECOND = 60 * 1000;
+        public static int SUBSCRIBE_WAIT_MILLISECONDS = 60 * 1000;
         /// <summary>
         /// 30 * 1000 ms, so 30 seconds, is the wait after a delete attempt that ended in a wait
         /// error.
         /// </summary>
-        public static int UNSUBSCRIBE_WAIT_SECOND = 30 * 1000;
+        public static int UNSUBSCRIBE_WAIT_MILLISECONDS = 30 * 1000;
         private static BasAccessUrlInfo mAccessUrls = new BasAccessUrlInfo();
 
         class BasAccessUrlInfo
@@ -461,7 +461,7 @@ namespace NordeRexSharedProject
             if (isErrorToWait(ret))
             {
                 System.Diagnostics.Debug.WriteLine("[AS] REGISTER_DEVICE_CONNECTION_ERROR " + serialNumber);
-                await Task.Delay(SUBSCRIBE_WAIT_SECOND);
+                await Task.Delay(SUBSCRIBE_WAIT_MILLISECONDS);
             }
 
             // to see the result
@@ -516,7 +516,7 @@ namespace NordeRexSharedProject
             if (isErrorToWait(ret))
             {
                 System.Diagnostics.Debug.WriteLine("[AS] REGISTER_DEVICE_CONNECTION_ERROR un" + serialNumber);
-                await Task.Delay(UNSUBSCRIBE_WAIT_SECOND);
+                await Task.Delay(UNSUBSCRIBE_WAIT_MILLISECONDS);
             }
             else if (ret != ErrorCode.E00000)
             {
