@@ -395,8 +395,7 @@ namespace NordeRexSharedProject
                     return ErrorCode.E00001;
                 }
             }
-            var retCode = await this.ebisAccessUtil.GetUserDevices(StorageDataDao.GetAppId());
-            return retCode;
+            return await this.ebisAccessUtil.GetUserDevices(StorageDataDao.GetAppId());
         }
 
 
@@ -435,8 +434,7 @@ namespace NordeRexSharedProject
                 }
             }
 
-            var ret = await this.ebisAccessUtil.GetPINCode(StorageDataDao.GetAppId());
-            return ret;
+            return await this.ebisAccessUtil.GetPINCode(StorageDataDao.GetAppId());
         }
 
         /// <summary>
@@ -571,8 +569,7 @@ namespace NordeRexSharedProject
                     return ErrorCode.E00001;
                 }
             }
-            var retCode = await this.ebisAccessUtil.RegisterPushService(StorageDataDao.GetAppId(), id);
-            return retCode;
+            return await this.ebisAccessUtil.RegisterPushService(StorageDataDao.GetAppId(), id);
         }
 
         /// <summary>
