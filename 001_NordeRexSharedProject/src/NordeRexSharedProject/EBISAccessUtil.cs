@@ -608,7 +608,7 @@ namespace NordeRexSharedProject
         }
 
         //private methods
-        private async Task<Tuple<HttpErrorKind, string>> doGetStringWithBasicAuthentication(string url, Dictionary<string, string> header, int timeout = 40)
+        private async Task<Tuple<HttpErrorKind, string>> doGetStringWithBasicAuthentication(string url, Dictionary<string, string> header, int timeout = DEFAULT_API_TIMEOUT)
         {
             var res = await HttpClientService.Instance.GetString(url, header, timeout);
             if (res.Item1 == HttpErrorKind.HEK_UNAUTHORIZED)
@@ -621,7 +621,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// Same retry-on-401 rule as the GET helper, for DELETE requests.
         /// </summary>
-        private async Task<Tuple<HttpErrorKind, string>> doDeleteWithBasicAuthentication(string url, Dictionary<string, string> header, int timeout = 40)
+        private async Task<Tuple<HttpErrorKind, string>> doDeleteWithBasicAuthentication(string url, Dictionary<string, string> header, int timeout = DEFAULT_API_TIMEOUT)
         {
             var res = await HttpClientService.Instance.Delete(url, header, timeout);
             if (res.Item1 == HttpErrorKind.HEK_UNAUTHORIZED)
@@ -635,7 +635,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// Same retry-on-401 rule as the GET helper. The same data is posted again on the retry.
         /// </summary>
-        private async Task<Tuple<HttpErrorKind, string>> doPostStringWithBasicAuthentication(string url, string data, Dictionary<string, string> header, int timeout = 40)
+        private async Task<Tuple<HttpErrorKind, string>> doPostStringWithBasicAuthentication(string url, string data, Dictionary<string, string> header, int timeout = DEFAULT_API_TIMEOUT)
         {
             var res = await HttpClientService.Instance.PostString(url, data, header, timeout);
             if (res.Item1 == HttpErrorKind.HEK_UNAUTHORIZED)
