@@ -143,7 +143,6 @@ namespace NordeRexSharedProject
         /// </summary>
         public async Task<ErrorCode> GetServiceUrls()
         {
-            string region = CommonUtils.GetCurrentRegion();
             string strUrl = CommonUtils.GetEncodedUrl(this.EbisApiUrl + EbisServiceUrlApi);
             if (string.IsNullOrEmpty(strUrl))
             {
