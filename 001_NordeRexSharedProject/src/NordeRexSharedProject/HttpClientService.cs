@@ -166,7 +166,7 @@ namespace NordeRexSharedProject {
                 // A 417 reply means the server rejected "Expect: 100-continue". The header is
                 // switched off and the request is sent once more. The switch stays off on this
                 // shared client for every later call to the same URL.
-                if((int)result.StatusCode == 417) {
+                if(result.StatusCode == HttpStatusCode.ExpectationFailed) {
                     client.DefaultRequestHeaders.ExpectContinue = false;
                     result = await client.GetAsync(url);
                 }
@@ -213,7 +213,7 @@ namespace NordeRexSharedProject {
 
             try {
                 var result = await client.GetAsync(url);
-                if((int)result.StatusCode == 417) {
+                if(result.StatusCode == HttpStatusCode.ExpectationFailed) {
                     client.DefaultRequestHeaders.ExpectContinue = false;
                     result = await client.GetAsync(url);
                 }
@@ -308,7 +308,7 @@ namespace NordeRexSharedProject {
                 var content = new StringContent(data, Encoding.UTF8, "application/json");
                 // 送信
                 var result = await client.PostAsync(url, content);
-                if((int)result.StatusCode == 417) {
+                if(result.StatusCode == HttpStatusCode.ExpectationFailed) {
                     client.DefaultRequestHeaders.ExpectContinue = false;
                     // The sent content may be disposed, so the retry sends a new one.
                     result = await client.PostAsync(url, new StringContent(data, Encoding.UTF8, "application/json"));
@@ -349,7 +349,7 @@ namespace NordeRexSharedProject {
             try {
                 // 送信
                 var result = await client.DeleteAsync(url);
-                if((int)result.StatusCode == 417) {
+                if(result.StatusCode == HttpStatusCode.ExpectationFailed) {
                     client.DefaultRequestHeaders.ExpectContinue = false;
                     result = await client.DeleteAsync(url);
                 }
