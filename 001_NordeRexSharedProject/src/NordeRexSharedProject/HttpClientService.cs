@@ -404,11 +404,11 @@ namespace NordeRexSharedProject {
             // The os value set first is always replaced on the next assignment.
             string ret = CommonUtils.GetAppVersionString();
             string os = "iOS";
-            string manufacturer = Build.Model;
+            string deviceModel = Build.Model;
 
             string build = Build.VERSION.SdkInt.ToString();
 
-            os = "Android " + build + " " + manufacturer;
+            os = "Android " + build + " " + deviceModel;
 
             return String.Format("{0}/{1} ({2})", "ExampleCo", ret, os);
         }
