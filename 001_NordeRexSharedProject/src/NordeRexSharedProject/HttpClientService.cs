@@ -398,7 +398,7 @@ namespace NordeRexSharedProject {
         ///</summary>
         ///<remarks>HTTP Apiのガイドラインに沿ったUser-Agentを作る
         ///</remarks>
-        ///<returns>作成されたUse-Agent</returns>
+        ///<returns>作成されたUser-Agent</returns>
         private string makeUserAgent() {
             // The result has the form "ExampleCo/<app version> (Android <SdkInt> <device model>)".
             // The os value set first is always replaced on the next assignment.
@@ -475,7 +475,7 @@ namespace NordeRexSharedProject {
                 client = new HttpClient(handler, handler != mockHandler);
 
             client.Timeout = timeout;
-            // Andorid用ヘッダ追加
+            // Android用ヘッダ追加
             client.DefaultRequestHeaders.Add("User-Agent", makeUserAgent());
 
             // Registering the client here is what makes later getClient calls reuse it. A caller
