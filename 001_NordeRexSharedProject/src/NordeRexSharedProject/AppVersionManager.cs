@@ -43,8 +43,8 @@ namespace NordeRexSharedProject
                 return ErrorCode.E00001;
             }
 
-            var cc = new EBISAccessUtil();
-            var result = await cc.GetAppVersion();
+            var ebisAccessUtil = new EBISAccessUtil();
+            var result = await ebisAccessUtil.GetAppVersion();
 
             if (result.Item1 != ErrorCode.E00000)
             {
