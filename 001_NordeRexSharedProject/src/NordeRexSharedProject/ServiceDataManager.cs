@@ -40,15 +40,15 @@ namespace NordeRexSharedProject
         private static List<string> mSupportedModel = new List<string>();
         private EBISAccessUtil ebisAccessUtil;
         /// <summary>
-        /// The value is in milliseconds despite the name: 60 * 1000 gives a 60 second wait before
+        /// The value is in milliseconds: 60 * 1000 gives a 60 second wait before
         /// re-reading the device list after a register attempt that ended in a wait error.
         /// </summary>
-        public static int SUBSCRIBE_WAIT_SECOND = 60 * 1000;
+        public static int SUBSCRIBE_WAIT_MILLISECONDS = 60 * 1000;
         /// <summary>
         /// 30 * 1000 ms, so 30 seconds, is the wait after a delete attempt that ended in a wait
         /// error.
         /// </summary>
-        public static int UNSUBSCRIBE_WAIT_SECOND = 30 * 1000;
+        public static int UNSUBSCRIBE_WAIT_MILLISECONDS = 30 * 1000;
         private static BasAccessUrlInfo mAccessUrls = new BasAccessUrlInfo();
 
         class BasAccessUrlInfo
@@ -395,8 +395,7 @@ namespace NordeRexSharedProject
                     return ErrorCode.E00001;
                 }
             }
-            var retCode = await this.ebisAccessUtil.GetUserDevices(StorageDataDao.GetAppId());
-            return retCode;
+            return await this.ebisAccessUtil.GetUserDevices(StorageDataDao.GetAppId());
         }
 
 
@@ -435,8 +434,7 @@ namespace NordeRexSharedProject
                 }
             }
 
-            var ret = await this.ebisAccessUtil.GetPINCode(StorageDataDao.GetAppId());
-            return ret;
+            return await this.ebisAccessUtil.GetPINCode(StorageDataDao.GetAppId());
         }
 
         /// <summary>
@@ -461,7 +459,7 @@ namespace NordeRexSharedProject
             if (isErrorToWait(ret))
             {
                 System.Diagnostics.Debug.WriteLine("[AS] REGISTER_DEVICE_CONNECTION_ERROR " + serialNumber);
-                await Task.Delay(SUBSCRIBE_WAIT_SECOND);
+                await Task.Delay(SUBSCRIBE_WAIT_MILLISECONDS);
             }
 
             // to see the result
@@ -499,7 +497,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="serialNumber"></param>
         /// <returns></returns>
-        public async Task<ErrorCode> DeactiveNotification(string serialNumber)
+        public async Task<ErrorCode> DeactivateNotification(string serialNumber)
         {
             System.Diagnostics.Debug.WriteLine("[AS] about to unsubscrive " + serialNumber);
             if (mNetworkReachability != null)
@@ -516,7 +514,7 @@ namespace NordeRexSharedProject
             if (isErrorToWait(ret))
             {
                 System.Diagnostics.Debug.WriteLine("[AS] REGISTER_DEVICE_CONNECTION_ERROR un" + serialNumber);
-                await Task.Delay(UNSUBSCRIBE_WAIT_SECOND);
+                await Task.Delay(UNSUBSCRIBE_WAIT_MILLISECONDS);
             }
             else if (ret != ErrorCode.E00000)
             {
@@ -571,8 +569,7 @@ namespace NordeRexSharedProject
                     return ErrorCode.E00001;
                 }
             }
-            var retCode = await this.ebisAccessUtil.RegisterPushService(StorageDataDao.GetAppId(), id);
-            return retCode;
+            return await this.ebisAccessUtil.RegisterPushService(StorageDataDao.GetAppId(), id);
         }
 
         /// <summary>
@@ -635,7 +632,7 @@ namespace NordeRexSharedProject
             }
             var countryCode = CommonUtils.GetCurrentRegion();
             var langCode = CommonUtils.GetCurrentLanguage();
-            var modelNameForPotal = CommonUtils.GetModelNameLowerCaseWithoutSpace(model);
+            var modelNameForPortal = CommonUtils.GetModelNameLowerCaseWithoutSpace(model);
             string utmCampaign;
             // The campaign tag follows the notification that started the app. Unknown types and
             // normal launches both use "no-event".
@@ -662,7 +659,7 @@ namespace NordeRexSharedProject
             // "...?model=X&country=us&lang=en&sn=S&utm_source=my-supplies&utm_medium=app&utm_campaign=supply&utm_content=x",
             // with "&sku=" pairs added afterwards.
             var url = string.Format(AddCartUrlFormat, BieCartUrl, model, countryCode, langCode, serial,
-                                    ServiceDataManager.UtmSource, ServiceDataManager.UtmMedium, utmCampaign, modelNameForPotal);
+                                    ServiceDataManager.UtmSource, ServiceDataManager.UtmMedium, utmCampaign, modelNameForPortal);
 
             var retj = await this.ebisAccessUtil.GetModelSKUList(model);
 

@@ -180,7 +180,7 @@ namespace NordeRexSharedProject
                 if (!string.IsNullOrEmpty(resultValue))
                 {
                     // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-                    string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+                    string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
                     // The text is decrypted before parsing because SetAppID stores it encrypted; a
                     // parse failure returns null and leaves the cache empty, so the next call
@@ -257,7 +257,7 @@ namespace NordeRexSharedProject
 			if (!string.IsNullOrEmpty(resultValue))
 			{
                 // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-                string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+                string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
 				// JSONから取得
                 var tuple = JsonHelper.GetObjectFromJsonString<JsonUserHoldDevices>(decryptString);
@@ -344,7 +344,7 @@ namespace NordeRexSharedProject
             }
 
             // 保存時にAESキーを利用して暗号化しているので、ここで復号化
-            string decryptString = AESHelper.Instance.DectyptTextToTextWithAES(resultValue);
+            string decryptString = AESHelper.Instance.DecryptTextToTextWithAES(resultValue);
 
             // JSONから取得
             var tuple = JsonHelper.GetObjectFromJsonString<JsonUserHoldDevices>(decryptString);
@@ -422,7 +422,7 @@ namespace NordeRexSharedProject
             if (!string.IsNullOrEmpty(resultValue))
             {
                 // パラメータ解析
-                var tuple = JsonHelper.GetObjectFromJsonString<JsonGudanceSetting>(resultValue);
+                var tuple = JsonHelper.GetObjectFromJsonString<JsonGuidanceSetting>(resultValue);
 
                 // エラーの場合は、未表示
                 if (tuple.Item2 != null)
@@ -441,7 +441,7 @@ namespace NordeRexSharedProject
 
         public static void SetGuidanceShown()
         {
-            JsonGudanceSetting json = new JsonGudanceSetting();
+            JsonGuidanceSetting json = new JsonGuidanceSetting();
             json.shown = true;
 
             var tuple = JsonHelper.GetJsonStringFromObject(json);
@@ -590,12 +590,12 @@ namespace NordeRexSharedProject
         /// Builds a store that holds just one entry; the rules for agreed_now and informed match
         /// the ones for adding an entry in SetAgreementValue.
         /// </summary>
-        private static JsonAllAgreements createNewSetting(AgreementTypes type, bool accpet, bool need_informed)
+        private static JsonAllAgreements createNewSetting(AgreementTypes type, bool accept, bool need_informed)
         {
             JsonAgreeSetting newSetting = new JsonAgreeSetting();
             newSetting.offer_type = type.ToString();
-            newSetting.agreed_now = need_informed ? false : accpet;
-            newSetting.agreed_new = accpet;
+            newSetting.agreed_now = need_informed ? false : accept;
+            newSetting.agreed_new = accept;
             newSetting.informed = !need_informed;
 
             JsonAllAgreements json = new JsonAllAgreements();
