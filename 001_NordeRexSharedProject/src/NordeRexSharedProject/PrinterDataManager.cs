@@ -48,7 +48,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// SNMP通信検索結果結果(画面表示用機器情報とは分けてある)
         /// </summary>
-        private static List<MachineInformation> mSnmpSerchDevices;
+        private static List<MachineInformation> mSnmpSearchDevices;
 
         public PrinterDataManager(INetworkReachability nw, DeviceAccessUtil util, IAnalyticsService service = null)
         {
@@ -164,20 +164,20 @@ namespace NordeRexSharedProject
         public static void SetSnmpSearchDevice(List<MachineInformation> info)
         {
             // Stores the reference as given. A null here makes UpdateSnmpDevice do nothing.
-            mSnmpSerchDevices = info;
+            mSnmpSearchDevices = info;
         }
         /// <summary>
         /// 画面表示可能機器情報にsnmp通信検索結果を反映する
         /// </summary>
         public static void UpdateSnmpDevice()
         {
-            if (mSnmpSerchDevices == null)
+            if (mSnmpSearchDevices == null)
             {
                 return;
             }
             // Merges by serial number. Shown devices take the found address, time and levels.
             // Unknown devices are appended in search order until MaxNumberOfDevices is reached.
-            foreach (MachineInformation m in mSnmpSerchDevices)
+            foreach (MachineInformation m in mSnmpSearchDevices)
             {
                 var info = mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(m.DeviceSerialNumber)).FirstOrDefault();
                 if (info != null)
@@ -456,9 +456,9 @@ namespace NordeRexSharedProject
                     m.ResetOnlineInfo();    //オンラインで更新できなければオフラインと同じ情報となる
                 }
             }
-            if (mSnmpSerchDevices != null)
+            if (mSnmpSearchDevices != null)
             {
-                mSnmpSerchDevices.Clear();
+                mSnmpSearchDevices.Clear();
             }
 
             ErrorCode result = await deviceAccessUtil.SearchDevice(machineSearchService);
@@ -467,10 +467,10 @@ namespace NordeRexSharedProject
             // nothing was found but some are shown, or failure when nothing is shown at all.
             if (analyticsService != null)
             {
-                if (mSnmpSerchDevices != null && mSnmpSerchDevices.Count > 0)
+                if (mSnmpSearchDevices != null && mSnmpSearchDevices.Count > 0)
                 {
                     var parameters = Services.AnalyticsServiceBase.GetFirebaseSendDataAppVersion();
-                    parameters.Add(AnalyticsServiceBase.ParamId_Search_Number, mSnmpSerchDevices.Count);
+                    parameters.Add(AnalyticsServiceBase.ParamId_Search_Number, mSnmpSearchDevices.Count);
                     analyticsService.LogEvent(AnalyticsServiceBase.EventId_MachineSearch_Success, parameters);
                 }
                 else if (mDisplayDevices.Count > 0)
@@ -763,9 +763,9 @@ namespace NordeRexSharedProject
                 {
                     mDisplayDevices.Clear();
                 }
-                if (mSnmpSerchDevices != null)
+                if (mSnmpSearchDevices != null)
                 {
-                    mSnmpSerchDevices.Clear();
+                    mSnmpSearchDevices.Clear();
                 }
                 if (mUserRegisteredDevices != null)
                 {
