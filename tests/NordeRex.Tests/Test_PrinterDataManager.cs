@@ -47,14 +47,14 @@ namespace NordeRex.Tests
             await FindPrinters(mStandIns, mPrinters);
             Assert.Equal(ErrorCode.E00015, PrinterDataManager.IsDeviceRegisterable(ColourSerial));
 
-            Assert.Equal(ErrorCode.E00000, await mPrinters.GetInidividualInfo(ColourSerial));
-            Assert.Equal(ErrorCode.E00000, await mPrinters.GetInidividualInfo(MonoSerial));
+            Assert.Equal(ErrorCode.E00000, await mPrinters.GetIndividualInfo(ColourSerial));
+            Assert.Equal(ErrorCode.E00000, await mPrinters.GetIndividualInfo(MonoSerial));
 
             var colour = PrinterDataManager.GetMachineInformation(ColourSerial);
             Assert.Equal((2, 1), (colour.BocFunctionVersion, colour.BocConnectStatus));
             Assert.Equal(ErrorCode.E00000, PrinterDataManager.IsDeviceRegisterable(ColourSerial));
             Assert.Equal(ErrorCode.E00018, PrinterDataManager.IsDeviceRegisterable(MonoSerial));
-            Assert.Equal(ErrorCode.E00016, await mPrinters.GetInidividualInfo("E7X000003"));
+            Assert.Equal(ErrorCode.E00016, await mPrinters.GetIndividualInfo("E7X000003"));
         }
 
         [Fact]

@@ -499,7 +499,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="serialNumber">機器シリアル番号</param>
         /// <returns>Eコード</returns>
-        public async Task<ErrorCode> GetInidividualInfo(string serialNumber)
+        public async Task<ErrorCode> GetIndividualInfo(string serialNumber)
         {
             ErrorCode result = ErrorCode.E00016;
             ErrorCode err = ErrorCode.E00016;

@@ -203,7 +203,7 @@ namespace NordeRex.LorveMex
         /// </summary>
         private async Task showSupplyNotification(string serial)
         {
-            await mPrinterManager.GetInidividualInfo(serial);
+            await mPrinterManager.GetIndividualInfo(serial);
             var error = PrinterDataManager.IsDeviceRegisterable(serial);
             if (error != ErrorCode.E00000)
             {
