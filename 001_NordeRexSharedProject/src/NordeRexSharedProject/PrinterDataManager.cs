@@ -100,8 +100,7 @@ namespace NordeRexSharedProject
             {
                 return null;
             }
-            var info = mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(serialNumber)).FirstOrDefault();
-            return info;
+            return mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(serialNumber)).FirstOrDefault();
         }
         /// <summary>
         /// 機器情報取得
@@ -131,8 +130,7 @@ namespace NordeRexSharedProject
             }
             // FindIndex also gives -1 when there is no match, so an empty list and an unknown
             // serial look the same to callers.
-            var index = mDisplayDevices.FindIndex(n => n.DeviceSerialNumber.Equals(sn));
-            return index;
+            return mDisplayDevices.FindIndex(n => n.DeviceSerialNumber.Equals(sn));
         }
 
         /// <summary>
