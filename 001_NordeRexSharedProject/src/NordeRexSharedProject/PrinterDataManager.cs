@@ -285,7 +285,6 @@ namespace NordeRexSharedProject
             foreach (var d in ret.Item1.devices)
             {
                 var newInfo = new EbisDeviceStatusInfo();
-                var modelName = CommonUtils.GetModelNameWithoutBrother(d.modelName);
                 newInfo.SerialNumber = d.serialNumber;
                 newInfo.ProductName = d.modelName;
                 // Only the exact lowercase string "true" enables notifications. "True", null and
