@@ -327,26 +327,26 @@ namespace NordeRexSharedProject
             //Get byte data array for each element
             MibFormatData cyanMIB = mibFormatList.Find(n => n.ID == 0x82);
             MibFormatData magentaMIB = mibFormatList.Find(n => n.ID == 0x83);
-            MibFormatData yelloMIB = mibFormatList.Find(n => n.ID == 0x84);
+            MibFormatData yellowMIB = mibFormatList.Find(n => n.ID == 0x84);
             MibFormatData blackMIB = mibFormatList.Find(n => n.ID == 0x81);
 
             //sort the array for each element and parse to int
             int blackVol = toInt32(blackMIB);
             int cyanVol = toInt32(cyanMIB);
             int magentaVol = toInt32(magentaMIB);
-            int yellowVol = toInt32(yelloMIB);
+            int yellowVol = toInt32(yellowMIB);
 
             //get each hexint corresponding to each ink
             MibFormatData cyanStatusMIB = mibFormatList.Find(n => n.ID == 0x32);
             MibFormatData magentaStatusMIB = mibFormatList.Find(n => n.ID == 0x33);
-            MibFormatData yelloStatusMIB = mibFormatList.Find(n => n.ID == 0x34);
+            MibFormatData yellowStatusMIB = mibFormatList.Find(n => n.ID == 0x34);
             MibFormatData blackStatusMIB = mibFormatList.Find(n => n.ID == 0x31);
 
             //Parse Int value to Status
             InkStatus blackStatus = setStatus(blackStatusMIB);
             InkStatus cyanStatus = setStatus(cyanStatusMIB);
             InkStatus magentaStatus = setStatus(magentaStatusMIB);
-            InkStatus yellowStatus = setStatus(yelloStatusMIB);
+            InkStatus yellowStatus = setStatus(yellowStatusMIB);
 
             //get MIB tag for monochrome checking
             //treated as mono when no cyan tag exists
