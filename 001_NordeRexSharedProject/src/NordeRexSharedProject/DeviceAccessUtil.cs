@@ -123,7 +123,7 @@ namespace NordeRexSharedProject
         }
 
         //Status of each color displayed.
-        private enum RowInkStatus
+        private enum RawInkStatus
         {
             NoData = 0,
             Full = 1,
@@ -208,20 +208,20 @@ namespace NordeRexSharedProject
         /// </summary>
         public static InkStatus GetInkStatusFromMib(int status)
         {
-            if (Enum.IsDefined(typeof(RowInkStatus), status))
+            if (Enum.IsDefined(typeof(RawInkStatus), status))
             {
-                switch ((RowInkStatus)status)
+                switch ((RawInkStatus)status)
                 {
-                    case RowInkStatus.NoData:
-                    case RowInkStatus.Full:
-                    case RowInkStatus.NoCartridge:
-                    case RowInkStatus.RemainingLifeError:
+                    case RawInkStatus.NoData:
+                    case RawInkStatus.Full:
+                    case RawInkStatus.NoCartridge:
+                    case RawInkStatus.RemainingLifeError:
                         return InkStatus.Normal;
-                    case RowInkStatus.Low:
-                    case RowInkStatus.EmptyWarning:
+                    case RawInkStatus.Low:
+                    case RawInkStatus.EmptyWarning:
                         return InkStatus.Low;
-                    case RowInkStatus.Empty:
-                    case RowInkStatus.Ended:
+                    case RawInkStatus.Empty:
+                    case RawInkStatus.Ended:
                         return InkStatus.Empty;
                     default:
                         return InkStatus.Normal;
