@@ -154,7 +154,6 @@ namespace NordeRexSharedProject
                 return new Tuple<ErrorCode, SuppliesInformation>(ErrorCode.E00003, null);
             }
             Tuple<int, OidData> retVal = null;
-            List<MibFormatData> mibFormatList = new List<MibFormatData>();
             try
             {
                 SnmpManagerWrapper snmpManagerWrapper = new SnmpManagerWrapper(SNMPTimeOut, SNMPRetry);
@@ -182,8 +181,7 @@ namespace NordeRexSharedProject
         }
         private InkStatus setStatus(MibFormatData data)
         {
-            int tmp = toInt32(data);
-            return GetInkStatusFromMib(tmp);
+            return GetInkStatusFromMib(toInt32(data));
         }
 
         /// <summary>
