@@ -305,7 +305,7 @@ namespace NordeRexSharedProject
         {
             int i = 0;
             List<MibFormatData> mibFormatList = new List<MibFormatData>();
-            while (byteArr != null && i + 3 <= byteArr.Length && byteArr[i] != (byte)0xFF)
+            while (byteArr != null && i + 3 <= byteArr.Length && byteArr[i] != 0xFF)
             {
                 MibFormatData format = new MibFormatData
                 {
