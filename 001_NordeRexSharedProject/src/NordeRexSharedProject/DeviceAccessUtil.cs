@@ -501,14 +501,14 @@ namespace NordeRexSharedProject
                 OidData oidDatumForEnable = new OidData
                 {
                     Oid = OidBocFunctionEnableSet,
-                    Syntax = 2/*integer*/,
+                    Syntax = SnmpConstants.Syntax.Integer,
                     IntValue = 1 /*PIN code is enabled.*/
                 };
                 oidArray.Add(oidDatumForEnable);
                 OidData oidDatumForPinCode = new OidData
                 {
                     Oid = OidPinCodeSet,
-                    Syntax = 4/*ostring*/,
+                    Syntax = SnmpConstants.Syntax.OctetString,
                     Ostring = pin
                 };
                 oidArray.Add(oidDatumForPinCode);
