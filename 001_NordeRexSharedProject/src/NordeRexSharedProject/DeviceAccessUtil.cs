@@ -502,7 +502,7 @@ namespace NordeRexSharedProject
                 {
                     Oid = OidBocFunctionEnableSet,
                     Syntax = SnmpConstants.Syntax.Integer,
-                    IntValue = 1 /*PIN code is enabled.*/
+                    IntValue = (int)PinCodeEnableSetTypes.Enable
                 };
                 oidArray.Add(oidDatumForEnable);
                 OidData oidDatumForPinCode = new OidData
