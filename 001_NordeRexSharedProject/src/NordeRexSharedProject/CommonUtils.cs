@@ -374,8 +374,7 @@ namespace NordeRexSharedProject
 
         public static string GetDetailedAppVersionString()
         {
-            string version = GetAppVersionString();
-            return version;
+            return GetAppVersionString();
         }
 
         private static Version getVersion(string[] versionNumbers, VersionKind target)
@@ -422,11 +421,7 @@ namespace NordeRexSharedProject
         /// </summary>
         public static bool IsReleaseVersion()
         {
-            var result = false;
-
-            result = true;
-
-            return result;
+            return true;
         }
         /// <summary>
         ///If you want to use QA for minikura server connection. EBIS return true for version enabled
