@@ -171,10 +171,10 @@ namespace NordeRexSharedProject
             }
 
             // If there's any coupon having the same code, remove it first.
-            var sameCouponList = mCoupons.Where(n => n.Id.Equals(code + country)).FirstOrDefault();
-            if (sameCouponList != null)
+            var sameCoupon = mCoupons.Where(n => n.Id.Equals(code + country)).FirstOrDefault();
+            if (sameCoupon != null)
             {
-                mCoupons.Remove(sameCouponList);
+                mCoupons.Remove(sameCoupon);
             }
 
             var coupon = new CouponInformation
