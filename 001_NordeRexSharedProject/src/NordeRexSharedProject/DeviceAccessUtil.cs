@@ -179,7 +179,7 @@ namespace NordeRexSharedProject
                 return new Tuple<ErrorCode, SuppliesInformation>(ErrorCode.E00015, null);
             }
         }
-        private InkStatus setStatus(MibFormatData data)
+        private InkStatus getInkStatus(MibFormatData data)
         {
             return GetInkStatusFromMib(toInt32(data));
         }
@@ -341,10 +341,10 @@ namespace NordeRexSharedProject
             MibFormatData blackStatusMIB = mibFormatList.Find(n => n.ID == 0x31);
 
             //Parse Int value to Status
-            InkStatus blackStatus = setStatus(blackStatusMIB);
-            InkStatus cyanStatus = setStatus(cyanStatusMIB);
-            InkStatus magentaStatus = setStatus(magentaStatusMIB);
-            InkStatus yellowStatus = setStatus(yellowStatusMIB);
+            InkStatus blackStatus = getInkStatus(blackStatusMIB);
+            InkStatus cyanStatus = getInkStatus(cyanStatusMIB);
+            InkStatus magentaStatus = getInkStatus(magentaStatusMIB);
+            InkStatus yellowStatus = getInkStatus(yellowStatusMIB);
 
             //get MIB tag for monochrome checking
             //treated as mono when no cyan tag exists
