@@ -39,7 +39,7 @@ namespace NordeRexSharedProject.Services
         public static readonly string ParamId_Model = "Param_Supply_Model";
         public static readonly string ParamId_SupplySource = "Param_Supply_Source";
 
-        // NordeRexは。Unavaliable, Local, Ebis
+        // NordeRexは。Unavailable, Local, Ebis
         public static readonly string SupplySource_Unavailable = "Unavailable";
         public static readonly string SupplySource_Local = "Local";
         public static readonly string SupplySource_Ebis = "Ebis";
