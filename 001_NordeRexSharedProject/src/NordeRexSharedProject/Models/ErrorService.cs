@@ -60,15 +60,15 @@ namespace NordeRexSharedProject.Models
 
         public string GetTitle(ErrorCode code)
         {
-            string message;
+            string title;
             // Same rule as GetMessage: a code with no title entry yields an empty string, never
             // null.
-            if (!this.error_title_map.TryGetValue(code, out message))
+            if (!this.error_title_map.TryGetValue(code, out title))
             {
-                message = "";
+                title = "";
             }
 
-            return message;
+            return title;
         }
 
         /// <summary>
