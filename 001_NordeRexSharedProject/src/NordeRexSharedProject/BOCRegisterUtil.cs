@@ -133,7 +133,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// End of BOC registration process callback
         /// </summary>
-        private Action<NordeRexSharedProject.Models.ErrorCode> OnRegisterFinished;
+        private Action<ErrorCode> OnRegisterFinished;
 
         /// <summary>
         /// Broadcast.Online terminal access to the Device API Class
@@ -148,7 +148,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// Error information for notification
         /// </summary>
-        private NordeRexSharedProject.Models.ErrorCode BOCError = NordeRexSharedProject.Models.ErrorCode.E00010;
+        private ErrorCode BOCError = ErrorCode.E00010;
 
         /// <summary>
         /// The IP address of the printer
@@ -193,7 +193,7 @@ namespace NordeRexSharedProject
         /// <param name="networkReachability">Communication environment detection interface</param>
         /// <param name="deviceUtil">Device access object</param>
         /// <param name="checkInterval">BOC connect status check interval</param>
-        public BOCRegisterUtil(Action<NordeRexSharedProject.Models.ErrorCode> finished, INetworkReachability networkReachability, DeviceAccessUtil deviceUtil, int checkInterval = 3000)
+        public BOCRegisterUtil(Action<ErrorCode> finished, INetworkReachability networkReachability, DeviceAccessUtil deviceUtil, int checkInterval = 3000)
         {
             // The callback is optional; sendCallback skips it when null, so the flow still runs
             // but reports nothing.
@@ -224,7 +224,7 @@ namespace NordeRexSharedProject
             pincodeCheckRetryCount = 0;
 
             //Reset the current error information
-            this.BOCError = NordeRexSharedProject.Models.ErrorCode.E00010;
+            this.BOCError = ErrorCode.E00010;
 
             //Check whether it is a printer associated with the account
             if (PrinterDataManager.IsMyRegisteredDevice(serial) &&
@@ -257,10 +257,10 @@ namespace NordeRexSharedProject
         private async Task getConnectStatus()
         {
             //Broadcast.Online connect status acquisition (status check A/B)
-            Tuple<NordeRexSharedProject.Models.ErrorCode, int> result = await deviceAccessor.GetBocConnectStatus(IPAddress);
+            Tuple<ErrorCode, int> result = await deviceAccessor.GetBocConnectStatus(IPAddress);
 
             //Treatment success / failure
-            if (result.Item1 == NordeRexSharedProject.Models.ErrorCode.E00000)
+            if (result.Item1 == ErrorCode.E00000)
             {
                 //If succeeded, get printer information
                 MachineInformation machine = PrinterDataManager.GetMachineInformation(SerialNumber);
@@ -270,7 +270,7 @@ namespace NordeRexSharedProject
                 {
                     //Obtaining printer information failed
 
-                    sendCallback(NordeRexSharedProject.Models.ErrorCode.E00010);
+                    sendCallback(ErrorCode.E00010);
                     return;
                 }
 
@@ -288,9 +288,9 @@ namespace NordeRexSharedProject
                     if (!PrinterDataManager.IsMyRegisteredDevice(SerialNumber))
                     {
                         //Acquire the printer information list linked with your account
-                        NordeRexSharedProject.Models.ErrorCode retDevice = await serviceManager.GetUserDevices();
+                        ErrorCode retDevice = await serviceManager.GetUserDevices();
                         //Treatment success / failure
-                        if (retDevice != NordeRexSharedProject.Models.ErrorCode.E00000)
+                        if (retDevice != ErrorCode.E00000)
                         {
                             // A failed device list fetch ends the run with that service error and
                             // no retry.
@@ -304,14 +304,14 @@ namespace NordeRexSharedProject
                             {
                                 //The printer is not linked with your account
 
-                                sendCallback(NordeRexSharedProject.Models.ErrorCode.E00018);
+                                sendCallback(ErrorCode.E00018);
                             }
                             else if (PrinterDataManager.IsNotifiedDevice(SerialNumber))
                             {
                                 //It's already in a notification activated state
 
                                 //Successful cooperation process
-                                sendCallback(NordeRexSharedProject.Models.ErrorCode.E00000);
+                                sendCallback(ErrorCode.E00000);
                             }
                             else
                             {
@@ -351,10 +351,10 @@ namespace NordeRexSharedProject
         private async Task getPinCode()
         {
             //Pass code acquisition
-            Tuple<NordeRexSharedProject.Models.ErrorCode, string> result = await serviceManager.GetPinCode();
+            Tuple<ErrorCode, string> result = await serviceManager.GetPinCode();
 
             //Process success / failure
-            if (result.Item1 == NordeRexSharedProject.Models.ErrorCode.E00000)
+            if (result.Item1 == ErrorCode.E00000)
             {
                 //When it succeeds, obtained passcode, to be able to send to the device
                 PinCode = result.Item2;
@@ -380,16 +380,16 @@ namespace NordeRexSharedProject
             {
                 //If the IP address was not obtained, the process can not be continued
 
-                sendCallback(NordeRexSharedProject.Models.ErrorCode.E00010);
+                sendCallback(ErrorCode.E00010);
                 // With no IP address the passcode cannot be delivered, so the run ends with E00010
                 // and CurrentState stays pincodeSending.
                 return;
             }
 
             //Pass code delivery to device
-            NordeRexSharedProject.Models.ErrorCode ret = await deviceAccessor.SendPinCode(IPAddress, PinCode);
+            ErrorCode ret = await deviceAccessor.SendPinCode(IPAddress, PinCode);
             //Treatment success / failure
-            if (ret == NordeRexSharedProject.Models.ErrorCode.E00000)
+            if (ret == ErrorCode.E00000)
             {
                 //At the time of success, the process proceeds to the confirmation step
                 //Starting with passcode confirmation
@@ -412,7 +412,7 @@ namespace NordeRexSharedProject
             await Task.Delay(bocStatusCheckInterval);
 
             //Device Broadcast.Online connect status acquisition
-            Tuple<NordeRexSharedProject.Models.ErrorCode, int> ret = await deviceAccessor.GetBocConnectStatus(IPAddress);
+            Tuple<ErrorCode, int> ret = await deviceAccessor.GetBocConnectStatus(IPAddress);
 
             //Process the result of the process
             checkBocStatusResult(ret.Item1, ret.Item2);
@@ -424,9 +424,9 @@ namespace NordeRexSharedProject
         private async Task activateNotification()
         {
             //Notification activation of devices
-            NordeRexSharedProject.Models.ErrorCode ret = await serviceManager.ActivateNotification(SerialNumber);
+            ErrorCode ret = await serviceManager.ActivateNotification(SerialNumber);
             //Treatment success / failure
-            if (ret == NordeRexSharedProject.Models.ErrorCode.E00000)
+            if (ret == ErrorCode.E00000)
             {
                 //All settings completed normally
 
@@ -549,7 +549,7 @@ namespace NordeRexSharedProject
                                 // Send failures report E00004 here, whatever the device returned.
                                 this.currentState = ManagerState.idleSendError;
                                 //New Callback No.005
-                                sendCallback(NordeRexSharedProject.Models.ErrorCode.E00004); 
+                                sendCallback(ErrorCode.E00004); 
                             }
                         }
 
@@ -604,7 +604,7 @@ namespace NordeRexSharedProject
                             // already notified.
                             this.currentState = ManagerState.activateSuccess;
                             //Callback No.000
-                            sendCallback(NordeRexSharedProject.Models.ErrorCode.E00000); 
+                            sendCallback(ErrorCode.E00000); 
                         }
                         //Notification activation failure
                         else
@@ -630,7 +630,7 @@ namespace NordeRexSharedProject
         /// Run the callback registered when the status is changed
         /// </summary>
         /// <param name="code"></param>
-        private void sendCallback(NordeRexSharedProject.Models.ErrorCode code)
+        private void sendCallback(ErrorCode code)
         {
             // The callback may be null, so it is only invoked when set.
             if(OnRegisterFinished != null)
@@ -686,11 +686,11 @@ namespace NordeRexSharedProject
         /// <summary>
         /// Check the BOC connect status acquisition result
         /// </summary>
-        private void checkBocStatusResult(NordeRexSharedProject.Models.ErrorCode ret, int code)
+        private void checkBocStatusResult(ErrorCode ret, int code)
         {
             // A device access error counts as a check failure, so it is retried under
             // pincodeCheckRetryCount.
-            if (ret != NordeRexSharedProject.Models.ErrorCode.E00000)
+            if (ret != ErrorCode.E00000)
             {
                 //When response includes ErrorCode, BOC status check error and return error number to callback. 
                 //# 603_BOC status check error, otherwise error
@@ -751,7 +751,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="code">Return codes at the time of BOC status acquisition</param>
         /// <returns>ErrorCode</returns>
-        private NordeRexSharedProject.Models.ErrorCode getErrorCode(int code)
+        private ErrorCode getErrorCode(int code)
         {
             // Codes 2, 0, 1 and 11 are handled before this is called, so only the other codes
             // reach this switch.
@@ -760,36 +760,36 @@ namespace NordeRexSharedProject
                 // Error code for a status of -1.
                 case -1:    // Check_Number_Error(-1)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00015;
+                        return ErrorCode.E00015;
                     }
                 // Statuses 3, 4 and 12 all give E00006.
                 case 3:     // Check_Number_ InstallPassError(3)
                 case 4:     // Check_Number_InstallOther(4)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00006;
+                        return ErrorCode.E00006;
                     }
                 // Statuses 9 and 10 share E00026.
                 case 9:     // Check_Number_DisConnect(9) 
                 case 10:    // Check_Number_NotCheck(10)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00026;
+                        return ErrorCode.E00026;
                     }
                 case 5:     // Check_Number_During_installation(5)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00007;
+                        return ErrorCode.E00007;
                     }
                 case 6:     // Check_Number_Online(6)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00008;
+                        return ErrorCode.E00008;
                     }
                 case 12:    // cloudprint Check_Number (12)
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00006;
+                        return ErrorCode.E00006;
                     }
                 // Any status not listed, including future ones, gives E00009.
                 default:
                     {
-                        return NordeRexSharedProject.Models.ErrorCode.E00009;
+                        return ErrorCode.E00009;
                     }
             }
         }
