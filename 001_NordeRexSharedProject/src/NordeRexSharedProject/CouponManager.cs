@@ -282,7 +282,7 @@ namespace NordeRexSharedProject
         /// NotCopied means no copy since the last clear; the other values record where the last
         /// copy came from.
         /// </summary>
-        public static CouponManager.CouponCopiedFrom CouponCopied { get; set; } = CouponManager.CouponCopiedFrom.NotCopied;
+        public static CouponCopiedFrom CouponCopied { get; set; } = CouponCopiedFrom.NotCopied;
 
         public static void UpdateCouponCopiedFlag()
         {
@@ -311,7 +311,7 @@ namespace NordeRexSharedProject
 
         public static void ClearCouponCopiedFlag()
         {
-            CouponCopied = CouponManager.CouponCopiedFrom.NotCopied;
+            CouponCopied = CouponCopiedFrom.NotCopied;
         }
     }
 }

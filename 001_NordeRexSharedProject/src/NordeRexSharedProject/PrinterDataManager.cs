@@ -466,7 +466,7 @@ namespace NordeRexSharedProject
             {
                 if (mSnmpSearchDevices != null && mSnmpSearchDevices.Count > 0)
                 {
-                    var parameters = Services.AnalyticsServiceBase.GetFirebaseSendDataAppVersion();
+                    var parameters = AnalyticsServiceBase.GetFirebaseSendDataAppVersion();
                     parameters.Add(AnalyticsServiceBase.ParamId_Search_Number, mSnmpSearchDevices.Count);
                     analyticsService.LogEvent(AnalyticsServiceBase.EventId_MachineSearch_Success, parameters);
                 }
