@@ -123,7 +123,7 @@ namespace NordeRexSharedProject
         }
 
         //Status of each color displayed.
-        private enum RowInkStatus
+        private enum RawInkStatus
         {
             NoData = 0,
             Full = 1,
@@ -154,7 +154,6 @@ namespace NordeRexSharedProject
                 return new Tuple<ErrorCode, SuppliesInformation>(ErrorCode.E00003, null);
             }
             Tuple<int, OidData> retVal = null;
-            List<MibFormatData> mibFormatList = new List<MibFormatData>();
             try
             {
                 SnmpManagerWrapper snmpManagerWrapper = new SnmpManagerWrapper(SNMPTimeOut, SNMPRetry);
@@ -180,10 +179,9 @@ namespace NordeRexSharedProject
                 return new Tuple<ErrorCode, SuppliesInformation>(ErrorCode.E00015, null);
             }
         }
-        private InkStatus setStatus(MibFormatData data)
+        private InkStatus getInkStatus(MibFormatData data)
         {
-            int tmp = toInt32(data);
-            return GetInkStatusFromMib(tmp);
+            return GetInkStatusFromMib(toInt32(data));
         }
 
         /// <summary>
@@ -208,20 +206,20 @@ namespace NordeRexSharedProject
         /// </summary>
         public static InkStatus GetInkStatusFromMib(int status)
         {
-            if (Enum.IsDefined(typeof(RowInkStatus), status))
+            if (Enum.IsDefined(typeof(RawInkStatus), status))
             {
-                switch ((RowInkStatus)status)
+                switch ((RawInkStatus)status)
                 {
-                    case RowInkStatus.NoData:
-                    case RowInkStatus.Full:
-                    case RowInkStatus.NoCartridge:
-                    case RowInkStatus.RemainingLifeError:
+                    case RawInkStatus.NoData:
+                    case RawInkStatus.Full:
+                    case RawInkStatus.NoCartridge:
+                    case RawInkStatus.RemainingLifeError:
                         return InkStatus.Normal;
-                    case RowInkStatus.Low:
-                    case RowInkStatus.EmptyWarning:
+                    case RawInkStatus.Low:
+                    case RawInkStatus.EmptyWarning:
                         return InkStatus.Low;
-                    case RowInkStatus.Empty:
-                    case RowInkStatus.Ended:
+                    case RawInkStatus.Empty:
+                    case RawInkStatus.Ended:
                         return InkStatus.Empty;
                     default:
                         return InkStatus.Normal;
@@ -307,7 +305,7 @@ namespace NordeRexSharedProject
         {
             int i = 0;
             List<MibFormatData> mibFormatList = new List<MibFormatData>();
-            while (byteArr != null && i + 3 <= byteArr.Length && byteArr[i] != (byte)0xFF)
+            while (byteArr != null && i + 3 <= byteArr.Length && byteArr[i] != 0xFF)
             {
                 MibFormatData format = new MibFormatData
                 {
@@ -327,26 +325,26 @@ namespace NordeRexSharedProject
             //Get byte data array for each element
             MibFormatData cyanMIB = mibFormatList.Find(n => n.ID == 0x82);
             MibFormatData magentaMIB = mibFormatList.Find(n => n.ID == 0x83);
-            MibFormatData yelloMIB = mibFormatList.Find(n => n.ID == 0x84);
+            MibFormatData yellowMIB = mibFormatList.Find(n => n.ID == 0x84);
             MibFormatData blackMIB = mibFormatList.Find(n => n.ID == 0x81);
 
             //sort the array for each element and parse to int
             int blackVol = toInt32(blackMIB);
             int cyanVol = toInt32(cyanMIB);
             int magentaVol = toInt32(magentaMIB);
-            int yellowVol = toInt32(yelloMIB);
+            int yellowVol = toInt32(yellowMIB);
 
             //get each hexint corresponding to each ink
             MibFormatData cyanStatusMIB = mibFormatList.Find(n => n.ID == 0x32);
             MibFormatData magentaStatusMIB = mibFormatList.Find(n => n.ID == 0x33);
-            MibFormatData yelloStatusMIB = mibFormatList.Find(n => n.ID == 0x34);
+            MibFormatData yellowStatusMIB = mibFormatList.Find(n => n.ID == 0x34);
             MibFormatData blackStatusMIB = mibFormatList.Find(n => n.ID == 0x31);
 
             //Parse Int value to Status
-            InkStatus blackStatus = setStatus(blackStatusMIB);
-            InkStatus cyanStatus = setStatus(cyanStatusMIB);
-            InkStatus magentaStatus = setStatus(magentaStatusMIB);
-            InkStatus yellowStatus = setStatus(yelloStatusMIB);
+            InkStatus blackStatus = getInkStatus(blackStatusMIB);
+            InkStatus cyanStatus = getInkStatus(cyanStatusMIB);
+            InkStatus magentaStatus = getInkStatus(magentaStatusMIB);
+            InkStatus yellowStatus = getInkStatus(yellowStatusMIB);
 
             //get MIB tag for monochrome checking
             //treated as mono when no cyan tag exists
@@ -503,14 +501,14 @@ namespace NordeRexSharedProject
                 OidData oidDatumForEnable = new OidData
                 {
                     Oid = OidBocFunctionEnableSet,
-                    Syntax = 2/*integer*/,
-                    IntValue = 1 /*PIN code is enabled.*/
+                    Syntax = SnmpConstants.Syntax.Integer,
+                    IntValue = (int)PinCodeEnableSetTypes.Enable
                 };
                 oidArray.Add(oidDatumForEnable);
                 OidData oidDatumForPinCode = new OidData
                 {
                     Oid = OidPinCodeSet,
-                    Syntax = 4/*ostring*/,
+                    Syntax = SnmpConstants.Syntax.OctetString,
                     Ostring = pin
                 };
                 oidArray.Add(oidDatumForPinCode);

@@ -48,7 +48,7 @@ namespace NordeRexSharedProject
         /// <summary>
         /// SNMP通信検索結果結果(画面表示用機器情報とは分けてある)
         /// </summary>
-        private static List<MachineInformation> mSnmpSerchDevices;
+        private static List<MachineInformation> mSnmpSearchDevices;
 
         public PrinterDataManager(INetworkReachability nw, DeviceAccessUtil util, IAnalyticsService service = null)
         {
@@ -100,8 +100,7 @@ namespace NordeRexSharedProject
             {
                 return null;
             }
-            var info = mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(serialNumber)).FirstOrDefault();
-            return info;
+            return mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(serialNumber)).FirstOrDefault();
         }
         /// <summary>
         /// 機器情報取得
@@ -131,8 +130,7 @@ namespace NordeRexSharedProject
             }
             // FindIndex also gives -1 when there is no match, so an empty list and an unknown
             // serial look the same to callers.
-            var index = mDisplayDevices.FindIndex(n => n.DeviceSerialNumber.Equals(sn));
-            return index;
+            return mDisplayDevices.FindIndex(n => n.DeviceSerialNumber.Equals(sn));
         }
 
         /// <summary>
@@ -164,20 +162,20 @@ namespace NordeRexSharedProject
         public static void SetSnmpSearchDevice(List<MachineInformation> info)
         {
             // Stores the reference as given. A null here makes UpdateSnmpDevice do nothing.
-            mSnmpSerchDevices = info;
+            mSnmpSearchDevices = info;
         }
         /// <summary>
         /// 画面表示可能機器情報にsnmp通信検索結果を反映する
         /// </summary>
         public static void UpdateSnmpDevice()
         {
-            if (mSnmpSerchDevices == null)
+            if (mSnmpSearchDevices == null)
             {
                 return;
             }
             // Merges by serial number. Shown devices take the found address, time and levels.
             // Unknown devices are appended in search order until MaxNumberOfDevices is reached.
-            foreach (MachineInformation m in mSnmpSerchDevices)
+            foreach (MachineInformation m in mSnmpSearchDevices)
             {
                 var info = mDisplayDevices.Where(n => n.DeviceSerialNumber.Equals(m.DeviceSerialNumber)).FirstOrDefault();
                 if (info != null)
@@ -287,7 +285,6 @@ namespace NordeRexSharedProject
             foreach (var d in ret.Item1.devices)
             {
                 var newInfo = new EbisDeviceStatusInfo();
-                var modelName = CommonUtils.GetModelNameWithoutBrother(d.modelName);
                 newInfo.SerialNumber = d.serialNumber;
                 newInfo.ProductName = d.modelName;
                 // Only the exact lowercase string "true" enables notifications. "True", null and
@@ -456,9 +453,9 @@ namespace NordeRexSharedProject
                     m.ResetOnlineInfo();    //オンラインで更新できなければオフラインと同じ情報となる
                 }
             }
-            if (mSnmpSerchDevices != null)
+            if (mSnmpSearchDevices != null)
             {
-                mSnmpSerchDevices.Clear();
+                mSnmpSearchDevices.Clear();
             }
 
             ErrorCode result = await deviceAccessUtil.SearchDevice(machineSearchService);
@@ -467,10 +464,10 @@ namespace NordeRexSharedProject
             // nothing was found but some are shown, or failure when nothing is shown at all.
             if (analyticsService != null)
             {
-                if (mSnmpSerchDevices != null && mSnmpSerchDevices.Count > 0)
+                if (mSnmpSearchDevices != null && mSnmpSearchDevices.Count > 0)
                 {
-                    var parameters = Services.AnalyticsServiceBase.GetFirebaseSendDataAppVersion();
-                    parameters.Add(AnalyticsServiceBase.ParamId_Search_Number, mSnmpSerchDevices.Count);
+                    var parameters = AnalyticsServiceBase.GetFirebaseSendDataAppVersion();
+                    parameters.Add(AnalyticsServiceBase.ParamId_Search_Number, mSnmpSearchDevices.Count);
                     analyticsService.LogEvent(AnalyticsServiceBase.EventId_MachineSearch_Success, parameters);
                 }
                 else if (mDisplayDevices.Count > 0)
@@ -499,7 +496,7 @@ namespace NordeRexSharedProject
         /// </summary>
         /// <param name="serialNumber">機器シリアル番号</param>
         /// <returns>Eコード</returns>
-        public async Task<ErrorCode> GetInidividualInfo(string serialNumber)
+        public async Task<ErrorCode> GetIndividualInfo(string serialNumber)
         {
             ErrorCode result = ErrorCode.E00016;
             ErrorCode err = ErrorCode.E00016;
@@ -763,9 +760,9 @@ namespace NordeRexSharedProject
                 {
                     mDisplayDevices.Clear();
                 }
-                if (mSnmpSerchDevices != null)
+                if (mSnmpSearchDevices != null)
                 {
-                    mSnmpSerchDevices.Clear();
+                    mSnmpSearchDevices.Clear();
                 }
                 if (mUserRegisteredDevices != null)
                 {
