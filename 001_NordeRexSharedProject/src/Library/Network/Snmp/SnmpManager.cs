@@ -68,7 +68,7 @@ namespace Library.Network.Snmp
         /// </summary>
         private TaskCompletionSource<bool> _async2Completion = new TaskCompletionSource<bool>();
 
-        #region プロパティ2
+        #region プロパティ
         /// <summary>
         /// SNMP送信ポート番号
         /// </summary>
