@@ -44,7 +44,7 @@ namespace Library.Network.Snmp
 
         public int SnmpVer { get; set; }
 
-        public int SnmpPort { get; set; } = 161;
+        public int SnmpPort { get; set; } = SnmpConstants.SnmpPortNum;
 
         public int MaxRepetitions { get; set; } = 10;
 

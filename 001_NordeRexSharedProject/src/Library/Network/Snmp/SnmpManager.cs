@@ -72,7 +72,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// SNMP送信ポート番号
         /// </summary>
-        public int SnmpPort { get; set; } = 161;
+        public int SnmpPort { get; set; } = SnmpConstants.SnmpPortNum;
         #endregion
 
         /// <summary>
