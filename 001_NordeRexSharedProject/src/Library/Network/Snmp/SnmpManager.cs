@@ -83,7 +83,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// 応答待ちのSNMP要求の件数
         /// </summary>
-        int _async2SendCount;
+        int _asyncSendCount;
         /// <summary>
         /// This is created by Async2SendInit and shared by all requests of one AsyncLoad batch.
         /// </summary>
@@ -107,7 +107,7 @@ namespace Library.Network.Snmp
 
             _snmp                  = new SnmpBase();
             _asyncList             = new List<AsyncOidData>();
-            _async2SendCount        = 0;
+            _asyncSendCount        = 0;
         }
 
         /// <summary>
@@ -1284,7 +1284,7 @@ namespace Library.Network.Snmp
             // A TaskCompletionSource can complete only once, so each batch starts with a new one.
             // Its continuations run on the pool, not inside the reply callback that completes it.
             _async2Completion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
-            _async2SendCount         = 0;                                      // SNMP送信カウント変数の初期化
+            _asyncSendCount         = 0;                                      // SNMP送信カウント変数の初期化
             
             NewTimer(waitTime);                                                 // タイマー割り込みのタイマーオブジェクトの作成
 
@@ -1423,7 +1423,7 @@ namespace Library.Network.Snmp
             lock (_asyncList)
             {
                 // A request sent after all earlier ones were answered waits on a new task.
-                if (_async2SendCount++ == 0 && _async2Completion.Task.IsCompleted)
+                if (_asyncSendCount++ == 0 && _async2Completion.Task.IsCompleted)
                     _async2Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
             // Async2SendInit must run before AsyncLoad, because the timer started here is only
@@ -1444,7 +1444,7 @@ namespace Library.Network.Snmp
                 // This undoes the increment above when receiving could not start. The timer has
                 // already been started by this point.
                 lock (_asyncList)
-                    _async2SendCount--;   // 送信回数を一つ減らす
+                    _asyncSendCount--;   // 送信回数を一つ減らす
                 udp.Close();
                 return SnmpErrors.ConnectionError;
             }
@@ -1510,8 +1510,8 @@ namespace Library.Network.Snmp
                 // BeginReceive that was started takes exactly one off the pending count. When the
                 // count reaches zero, the wait timer is stopped and ReceiveAsync2Event is raised,
                 // which after Async2SendInit completes the task awaited in async2_wait.
-                _async2SendCount--;   // 送信回数を一つ減らす
-                if (_async2SendCount == 0)
+                _asyncSendCount--;   // 送信回数を一つ減らす
+                if (_asyncSendCount == 0)
                 {
                     _async2WaitTimer.Stop();
                     ReceiveAsync2UpdateProgress();
