@@ -87,7 +87,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// This is created by Async2SendInit and shared by all requests of one AsyncLoad batch.
         /// </summary>
-        Timer _async2WaitTimer;
+        Timer _asyncWaitTimer;
         /// <summary>
         /// 非同期受信用のUdpClientハンドル
         /// </summary>
@@ -1309,7 +1309,7 @@ namespace Library.Network.Snmp
         private void NewTimer(int waitTime)
         {
             // タイマオブジェクトを作成
-            _async2WaitTimer = new Timer
+            _asyncWaitTimer = new Timer
             {
                 Enabled = false,    // 停止状態で作成する
                 AutoReset = false,  // 時間経過時に一度だけ実行する
@@ -1317,7 +1317,7 @@ namespace Library.Network.Snmp
             };
 
             // タイマ割り込み先のメソットを定義する
-            _async2WaitTimer.Elapsed += OnTimerEvent;
+            _asyncWaitTimer.Elapsed += OnTimerEvent;
         }
 
         /// <summary>
@@ -1327,7 +1327,7 @@ namespace Library.Network.Snmp
         /// <param name="e"></param>
         private void OnTimerEvent(Object source, ElapsedEventArgs e)
         {
-            _async2WaitTimer.Stop();
+            _asyncWaitTimer.Stop();
             // The timer is one-shot (AutoReset false) and only fires if the reply callbacks have
             // not stopped it by bringing the count to zero. The Elapsed handlers that
             // AsyncSnmpManager adds then close the clients of the requests still unanswered, and
@@ -1431,8 +1431,8 @@ namespace Library.Network.Snmp
             // never decrements a request it was not counted for. When the wait time ends, this
             // request's client is closed, which ends its receive.
             var udp = _udp;
-            _async2WaitTimer.Elapsed += (sender, e) => udp.Close();
-            _async2WaitTimer.Start();
+            _asyncWaitTimer.Elapsed += (sender, e) => udp.Close();
+            _asyncWaitTimer.Start();
             try
             {
                 // The client goes in as the state object so the callback closes the socket of this
@@ -1513,7 +1513,7 @@ namespace Library.Network.Snmp
                 _asyncSendCount--;   // 送信回数を一つ減らす
                 if (_asyncSendCount == 0)
                 {
-                    _async2WaitTimer.Stop();
+                    _asyncWaitTimer.Stop();
                     ReceiveAsync2UpdateProgress();
                 }
                 System.Threading.Monitor.Exit(_asyncList);
