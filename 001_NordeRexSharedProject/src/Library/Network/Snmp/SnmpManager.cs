@@ -66,7 +66,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// SNMPエージェントへ要求送信完了用のタスクのメンバー
         /// </summary>
-        private TaskCompletionSource<bool> _async2Completion = new TaskCompletionSource<bool>();
+        private TaskCompletionSource<bool> _asyncCompletion = new TaskCompletionSource<bool>();
 
         #region プロパティ
         /// <summary>
@@ -1270,7 +1270,7 @@ namespace Library.Network.Snmp
         public async Task async2_wait() {
             // This completes when the count of pending requests reaches zero: each is counted down
             // by its reply, or after the wait timer has closed the ones still unanswered.
-            await _async2Completion.Task;
+            await _asyncCompletion.Task;
         }
         /// <summary>
         /// ノンブロッキングAPIのSNMPプロトコルの要求完了の応答受け取り制御用タスクを再定義します。
@@ -1283,7 +1283,7 @@ namespace Library.Network.Snmp
             ReceiveAsync2Event      = Async2CompletionEvent;                               // ReceiveAsync2Eventの初期化
             // A TaskCompletionSource can complete only once, so each batch starts with a new one.
             // Its continuations run on the pool, not inside the reply callback that completes it.
-            _async2Completion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
+            _asyncCompletion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
             _asyncSendCount         = 0;                                      // SNMP送信カウント変数の初期化
             
             NewTimer(waitTime);                                                 // タイマー割り込みのタイマーオブジェクトの作成
@@ -1298,7 +1298,7 @@ namespace Library.Network.Snmp
         private void Async2CompletionEvent(Object sender, EventArgs e)
         {
             // This releases every caller awaiting async2_wait. It runs on a socket callback thread.
-            _async2Completion.TrySetResult(true);
+            _asyncCompletion.TrySetResult(true);
         }
 
         /// <summary>
@@ -1423,8 +1423,8 @@ namespace Library.Network.Snmp
             lock (_asyncList)
             {
                 // A request sent after all earlier ones were answered waits on a new task.
-                if (_asyncSendCount++ == 0 && _async2Completion.Task.IsCompleted)
-                    _async2Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                if (_asyncSendCount++ == 0 && _asyncCompletion.Task.IsCompleted)
+                    _asyncCompletion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
             // Async2SendInit must run before AsyncLoad, because the timer started here is only
             // created there. The count is raised only after a successful send, so the callback
