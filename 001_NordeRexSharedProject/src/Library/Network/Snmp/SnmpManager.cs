@@ -907,8 +907,7 @@ namespace Library.Network.Snmp
                             for (var i = 0; i < _snmp.GetVariableBindingsCount(); i++)
                             {
                                 var oidData = new OidData();
-                                var reVal4 = _snmp.GetValue(i, ref oidData);
-                                if (reVal4 == SnmpErrors.NoError)
+                                if (_snmp.GetValue(i, ref oidData) == SnmpErrors.NoError)
                                 {
                                     data.Add(oidData);
                                 }
@@ -1244,8 +1243,7 @@ namespace Library.Network.Snmp
         /// </summary>
         Task<UdpReceiveResult> MyReceiveAsync(UdpClient udp, IPEndPoint ep)
         {
-            Task<UdpReceiveResult> task =
-           Task.Factory.StartNew<UdpReceiveResult>(
+            return Task.Factory.StartNew<UdpReceiveResult>(
               () =>
               {
                   try
@@ -1259,7 +1257,6 @@ namespace Library.Network.Snmp
                   }
               }
            );
-            return task;
         }
         #endregion
  
@@ -1362,8 +1359,7 @@ namespace Library.Network.Snmp
             }
 
             _snmp.IncrementRequestId();
-            var err2 = await AsyncSnmpManager();
-            return err2;
+            return await AsyncSnmpManager();
         }
         #endregion
 
@@ -1676,8 +1672,7 @@ namespace Library.Network.Snmp
                 if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
                     return Define.SNMP_ERR_PASSWORD;
             }
-            var reVal = SnmpManagerv3();
-            return reVal;
+            return SnmpManagerv3();
         }
         
         /// <summary>
