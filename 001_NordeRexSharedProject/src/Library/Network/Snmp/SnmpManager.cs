@@ -734,8 +734,8 @@ namespace Library.Network.Snmp
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
             // The socket family follows IpAddress, not the address argument being broadcast to.
-            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var deviceIp) &&
+                deviceIp.AddressFamily == AddressFamily.InterNetworkV6
                 ? new UdpClient(AddressFamily.InterNetworkV6)
                 : new UdpClient();
 
@@ -850,8 +850,8 @@ namespace Library.Network.Snmp
                 return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
-            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var deviceIp) &&
+                deviceIp.AddressFamily == AddressFamily.InterNetworkV6
                 ? new UdpClient(AddressFamily.InterNetworkV6)
                 : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
