@@ -1006,13 +1006,13 @@ namespace Library.Network.Snmp
 
             // Only IPv4 host addresses are used. Encode or send failures on one interface are not
             // reported, and success is returned whenever bindings exist.
-            foreach (IPAddress address2 in addresses)
+            foreach (IPAddress hostAddress in addresses)
             {
-                if (address2.AddressFamily == AddressFamily.InterNetwork)
+                if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
                     // This overwrites the public setting. The last IPv4 address stays in
                     // SpecifyNicIpAddress and is used for binding by later calls.
-                    SpecifyNicIpAddress = address2.ToString();
+                    SpecifyNicIpAddress = hostAddress.ToString();
 
                     ip_broadcast(address);
                 }
@@ -1048,11 +1048,11 @@ namespace Library.Network.Snmp
             hostName = Dns.GetHostName();       // ホストのPC名の取得
             IPAddress[] addresses = Dns.GetHostAddresses(hostName);
 
-            foreach (IPAddress t in addresses)
+            foreach (IPAddress hostAddress in addresses)
             {
-                if (t.AddressFamily == AddressFamily.InterNetwork)
+                if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    SpecifyNicIpAddress = t.ToString();
+                    SpecifyNicIpAddress = hostAddress.ToString();
 
                     ip_broadcast(address, waitTime * 1000);
                 }
