@@ -1211,15 +1211,15 @@ namespace Library.Network.Snmp
                 // set above. On a timeout or socket error, the result is default, whose Buffer is
                 // null, and the next check ends the method.
                 var received = await MyReceiveAsync(udp, remoteEP);
-                var result2 = received.Buffer;
+                var buf = received.Buffer;
                 remoteEP = received.RemoteEndPoint;
-                if (result2 == null)
+                if (buf == null)
                     return;
 
-                if (result2.Length != 0)
+                if (buf.Length != 0)
                 {
                     var data = new AsyncOidData();
-                    if (OidDecode.BerDecode(_snmp, data, result2) != SnmpErrors.NoError)
+                    if (OidDecode.BerDecode(_snmp, data, buf) != SnmpErrors.NoError)
                         return;
 
                     data.Address = remoteEP.Address.ToString();
