@@ -1271,7 +1271,7 @@ namespace Library.Network.Snmp
         }
 
         #endregion "SetOneByOne"
-        #region "GetTreaData"
+        #region "GetTreeData"
 
         public async Task<Tuple<int, List<OidData>>> GetTreeData(string address, string startOid)
         {
@@ -1373,7 +1373,7 @@ namespace Library.Network.Snmp
             return new Tuple<int, List<OidData>>(retVal, mibresult);
         }
 
-        #endregion "GetTreaData"
+        #endregion "GetTreeData"
         #region "Broadcast"
 
         public List<AsyncOidData> BroadcastGet(string broadcast, List<string> oids)
