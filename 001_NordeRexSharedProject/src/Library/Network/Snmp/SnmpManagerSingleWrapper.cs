@@ -217,7 +217,7 @@ namespace Library.Network.Snmp
                 await Mng.async2_wait();
                 // Index 0, because each request here carries a single binding.
                 var result = CreateMibResult(0, oid);
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
@@ -428,7 +428,7 @@ namespace Library.Network.Snmp
             {
                 var result = CreateMibResult(data.index, data.value);
                 // -102 and -104 return at once with the bindings read so far.
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
@@ -1198,7 +1198,7 @@ namespace Library.Network.Snmp
 
             await Mng.async2_wait();
             var result = CreateMibResult(oids[0].Oid);
-            if (result.Item1 == -102 || result.Item1 == -104)
+            if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
             {
                 return new Tuple<int, List<OidData>>(result.Item1, null);
             }
@@ -1248,7 +1248,7 @@ namespace Library.Network.Snmp
 
                 await Mng.async2_wait();
                 var result = CreateMibResult(0, oid.Oid);
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
