@@ -1190,7 +1190,7 @@ namespace Library.Network.Snmp
             {
                 Mng.SetVariableBindings(x);
             });
-            var ret = await Mng.AsyncLoad(3);
+            var ret = await Mng.AsyncLoad(SnmpConstants.Operation.Set);
             if (ret != 0)
             {
                 return new Tuple<int, List<OidData>>(ret, null);
@@ -1239,7 +1239,7 @@ namespace Library.Network.Snmp
                 SnmpInit();
                 Mng.AsyncCallback = false;
                 Mng.SetVariableBindings(oid);
-                var n = await Mng.AsyncLoad(3);
+                var n = await Mng.AsyncLoad(SnmpConstants.Operation.Set);
                 if (n != 0)
                 {
                     mibResult.Add(new OidData { Oid = oid.Oid, Status = -1 });
