@@ -766,14 +766,14 @@ namespace Library.Network.Snmp
                     // hour and 6000 one minute. 9006100 gives "1 days 1h:1m:1s.", and hundredths
                     // below a second are dropped.
                     var tTicks = (uint)data.IntValue;
-                    var timeTicks = tTicks / 8640000;
+                    var days = tTicks / 8640000;
                     var tmpTicks = tTicks % 8640000;
                     var hours = tmpTicks / 360000;
                     tmpTicks = tmpTicks % 360000;
                     var mins = tmpTicks / 6000;
                     tmpTicks = tmpTicks % 6000;
                     var secs = tmpTicks / 100;
-                    strValue = $"{timeTicks} days {hours}h:{mins}m:{secs}s.";
+                    strValue = $"{days} days {hours}h:{mins}m:{secs}s.";
                     break;
                 case SnmpConstants.NoSuchObject:
                     data.Status = (int)ESnmpMibStatus.NoSuchObject;
