@@ -465,8 +465,7 @@ namespace Library.Network.Snmp
         public async Task<Tuple<int, List<OidData>>> GetEx(string address, string oid, int getType, int snmpVer)
         {
             var list = new List<string> { oid };
-            var ret = await GetEx(address, list, snmpVer, getType);
-            return ret;
+            return await GetEx(address, list, snmpVer, getType);
         }
 
         /// <summary>
