@@ -1406,7 +1406,7 @@ namespace Library.Network.Snmp
                    mng.SpecifyNicIpAddress = ip.ToString();
                    // Timeout / 1000 truncates, so 2500 passes 2 and any value under 1000 passes 0.
                    // The send result is not checked, and every manager's replies are collected.
-                   var ret = mng.BroadCastLoad(broadcast, _config.Timeout / 1000);
+                   mng.BroadCastLoad(broadcast, _config.Timeout / 1000);
                    // The tasks run in parallel, so adds to the shared list are locked. Result
                    // order follows the order the tasks finish, not the input order.
                    lock (snmps)
@@ -1447,7 +1447,7 @@ namespace Library.Network.Snmp
                     mng.SetVariableBindings(x);
                 });
                 mng.SpecifyNicIpAddress = ip.ToString();
-                var ret = mng.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
+                mng.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
                 lock (snmps)
                 {
                     snmps.Add(mng);
