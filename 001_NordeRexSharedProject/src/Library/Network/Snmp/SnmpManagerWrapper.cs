@@ -1810,7 +1810,7 @@ namespace Library.Network.Snmp
                                         snmp.SpecifyNicIpAddress = ip.ToString();
                                         // Integer division: a Timeout of 2500 gives 2, and any
                                         // Timeout below 1000 gives 0.
-                                        var iRet = snmp.BroadCastLoad(broadcast, _config.Timeout / 1000);
+                                        snmp.BroadCastLoad(broadcast, _config.Timeout / 1000);
                                         // The tasks run in parallel and List<T> is not
                                         // thread-safe, so additions are locked. Managers are added
                                         // in the order they finish, which sets the order of the
@@ -1852,7 +1852,7 @@ namespace Library.Network.Snmp
                                         snmp.SetWriteCommunity(_config.WriteCommunity);
                                         oids.ForEach(x => { snmp.SetVariableBindings(x); });
                                         snmp.SpecifyNicIpAddress = ip.ToString();
-                                        var iRet = snmp.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
+                                        snmp.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
                                         lock (snmps)
                                         {
                                             snmps.Add(snmp);
