@@ -1415,10 +1415,10 @@ namespace Library.Network.Snmp
                    }
                })).ToArray());
             var list = new List<AsyncOidData>();
-            foreach (var snmpTrap in snmps)
+            foreach (var mng in snmps)
             {
-                list.AddRange(snmpTrap.GetBroadCastAllValue());
-                snmpTrap.Dispose();
+                list.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
 
             return list;
@@ -1454,10 +1454,10 @@ namespace Library.Network.Snmp
                 }
             })).ToArray());
             var list = new List<AsyncOidData>();
-            foreach (var snmpTrap in snmps)
+            foreach (var mng in snmps)
             {
-                list.AddRange(snmpTrap.GetBroadCastAllValue());
-                snmpTrap.Dispose();
+                list.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
 
             return list;
