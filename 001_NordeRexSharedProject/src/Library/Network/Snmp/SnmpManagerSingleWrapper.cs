@@ -755,7 +755,7 @@ namespace Library.Network.Snmp
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
                 case SnmpConstants.Syntax.ObjectIdentifier:
-                    strValue = (data.Size == 4) ? string.Join(".", data.OstringByte) : data.Ostring;
+                    strValue = (data.Size == SnmpConst.SNMP_SIZE_SYNTAX_IPADDR) ? string.Join(".", data.OstringByte) : data.Ostring;
                     data.Ostring = strValue;
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;

@@ -1031,7 +1031,7 @@ namespace Library.Network.Snmp
                     break;
                 case SnmpConstants.Syntax.IpAddress:
                     {
-                        s = data.Size == 4 ? string.Join(".", data.OstringByte) : data.Ostring;
+                        s = data.Size == SnmpConst.SNMP_SIZE_SYNTAX_IPADDR ? string.Join(".", data.OstringByte) : data.Ostring;
                         data.Ostring = s;
                         data.Status = (int)ReturnType.ERROR_STS_OK;
                     }
