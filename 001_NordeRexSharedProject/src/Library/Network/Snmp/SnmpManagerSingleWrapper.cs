@@ -478,11 +478,11 @@ namespace Library.Network.Snmp
             int ret;
             var error = new Dictionary<string, int>
             {
-                ["1.3.6.1.6.3.15.1.1.2.0"] = (int)ESnmpMibStatus.SecurityLevel,     //usmStatsNotInTimeWindows
-                ["1.3.6.1.6.3.15.1.1.4.0"] = (int)ESnmpMibStatus.EngineId,           //usmStatsUnknownEngineIDs
-                ["1.3.6.1.6.3.15.1.1.3.0"] = (int)ESnmpMibStatus.UserName,           //usmStatsUnknownUserNames
-                ["1.3.6.1.6.3.15.1.1.1.0"] = (int)ESnmpMibStatus.Unsupport,          //usmStatsUnsupportedSecLevels
-                ["1.3.6.1.6.3.15.1.1.5.0"] = (int)ESnmpMibStatus.Authentication     //usmStatsWrongDigests
+                [Snmpv3Constants.UsmStatsNotInTimeWindows] = (int)ESnmpMibStatus.SecurityLevel,
+                [Snmpv3Constants.UsmStatsUnknownEngineIDs] = (int)ESnmpMibStatus.EngineId,
+                [Snmpv3Constants.UsmStatsUnknownUserNames] = (int)ESnmpMibStatus.UserName,
+                [Snmpv3Constants.UsmStatsUnsupportedSecLevels] = (int)ESnmpMibStatus.Unsupport,
+                [Snmpv3Constants.UsmStatsWrongDigests] = (int)ESnmpMibStatus.Authentication
             };
             // Matching needs the exact OID, including the trailing ".0". When nothing matches,
             // FirstOrDefault yields a default pair whose Key is null.

@@ -704,18 +704,18 @@ namespace Library.Network.Snmp
         {
             var snmpV3Error = new Dictionary<string, int>
             {
-                { "1.3.6.1.6.3.15.1.1.2.0", -102 },
-                { "1.3.6.1.6.3.15.1.1.4.0", -104 },
-                { "1.3.6.1.6.3.15.1.1.3.0", -103 },
-                { "1.3.6.1.6.3.15.1.1.1.0", -101 },
-                { "1.3.6.1.6.3.15.1.1.5.0", -105 },
+                { Snmpv3Constants.UsmStatsNotInTimeWindows, SnmpErrors.UsmStatsNotInTimeWindows },
+                { Snmpv3Constants.UsmStatsUnknownEngineIDs, SnmpErrors.UsmStatsUnknownEngineIDs },
+                { Snmpv3Constants.UsmStatsUnknownUserNames, SnmpErrors.UsmStatsUnknownUserNames },
+                { Snmpv3Constants.UsmStatsUnsupportedSecLevels, SnmpErrors.UsmStatsUnsupportedSecLevels },
+                { Snmpv3Constants.UsmStatsWrongDigests, SnmpErrors.UsmStatsWrongDigests },
             };
 
             var error = snmpV3Error.FirstOrDefault(x => x.Key == oid);
             // FirstOrDefault on a dictionary returns a pair with a null key when nothing matches,
             // which is how a miss is detected.
             if (error.Key == null)
-                return -99;
+                return SnmpErrors.InternalError;
 
             p.SetV3AuthData();
             return error.Value;
