@@ -187,7 +187,7 @@ namespace Library.Network.Snmp
                     }
 
                     await p.async2_wait();
-                    var mibResultTuple = CreateMibResult((int)ReturnType.ERROR_STS_OK, oid, p);
+                    var mibResultTuple = CreateMibResult(0, oid, p);
 
                     // A time-window or authorization report aborts the whole batch. It returns the
                     // results gathered so far and skips the engine capture.
@@ -1639,7 +1639,7 @@ namespace Library.Network.Snmp
                     }
 
                     await p.async2_wait();
-                    var mibResultTuple = CreateMibResult((int)ReturnType.ERROR_STS_OK, oid.Oid, p);
+                    var mibResultTuple = CreateMibResult(0, oid.Oid, p);
 
                     if (mibResultTuple.Item1 == (int)ReturnType.REPORT_MESSAGE_NOT_IN_WINDOW_TIME ||
                         mibResultTuple.Item1 == (int)ReturnType.REPORT_AUTHORIZATION_ERROR)
