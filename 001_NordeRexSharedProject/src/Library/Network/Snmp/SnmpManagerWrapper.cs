@@ -1792,8 +1792,8 @@ namespace Library.Network.Snmp
         public List<AsyncOidData> BroadcastGet(List<string> broadcastList, List<string> oids)
         {
             var snmps = new List<SnmpManager>();
-            var dns = Dns.GetHostName();
-            var ipList = Dns.GetHostAddresses(dns).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
+            var hostName = Dns.GetHostName();
+            var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
 
             // One task runs for every pair of broadcast address and local IPv4 address. For
             // example, 2 broadcast addresses and 3 adapter addresses give 6 sends. Task.WaitAll
@@ -1841,8 +1841,8 @@ namespace Library.Network.Snmp
         public List<AsyncOidData> BroadcastSet(IEnumerable<string> broadcastList, List<OidData> oids)
         {
             var snmps = new List<SnmpManager>();
-            var dns = Dns.GetHostName();
-            var ipList = Dns.GetHostAddresses(dns).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
+            var hostName = Dns.GetHostName();
+            var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
 
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
                                     {
