@@ -729,16 +729,16 @@ namespace Library.Network.Snmp
         {
             var ret = (int)ReturnType.ERROR_STS_OK;
             var oidList = new List<OidData>();
-            var snmpExceptionResult = new AsyncOidData();
+            var asyncData = new AsyncOidData();
 
             //Get Async Value
-            var iRet = p.GetAsyncValue(0, ref snmpExceptionResult);
+            var iRet = p.GetAsyncValue(0, ref asyncData);
             if (iRet == 0)
             {
-                if (snmpExceptionResult.ErrSts == (int)ReturnType.ERROR_STS_OK)
+                if (asyncData.ErrSts == (int)ReturnType.ERROR_STS_OK)
                 {
                     var i = 0;
-                    var data = snmpExceptionResult.GetValue(i);
+                    var data = asyncData.GetValue(i);
                     while (data != null)
                     {
                         // A report reply is judged by its first binding, and no results are
@@ -762,14 +762,14 @@ namespace Library.Network.Snmp
 
                         oidList.Add(data);
                         i++;
-                        data = snmpExceptionResult.GetValue(i);
+                        data = asyncData.GetValue(i);
                     }
                 }
                 else
                 {
-                    var data = new OidData { Oid = oid, Status = snmpExceptionResult.ErrSts };
+                    var data = new OidData { Oid = oid, Status = asyncData.ErrSts };
                     oidList.Add(data);
-                    ret = snmpExceptionResult.ErrSts;
+                    ret = asyncData.ErrSts;
                 }
             }
             else
@@ -1130,15 +1130,15 @@ namespace Library.Network.Snmp
         {
             var ret = (int)ReturnType.ERROR_STS_OK;
             var data = new OidData { Oid = oid };
-            var snmpExceptionResult = new AsyncOidData();
+            var asyncData = new AsyncOidData();
 
             //Get Async Value
-            var iRet = p.GetAsyncValue(0, ref snmpExceptionResult);
+            var iRet = p.GetAsyncValue(0, ref asyncData);
             if (iRet == 0)
             {
-                if (snmpExceptionResult.ErrSts == (int)ReturnType.ERROR_STS_OK)
+                if (asyncData.ErrSts == (int)ReturnType.ERROR_STS_OK)
                 {
-                    var ri = snmpExceptionResult.GetValue(id);
+                    var ri = asyncData.GetValue(id);
                     if (ri != null)
                     {
                         if (p.GetRcvOperation() == SnmpConstants.Operation.Report)
@@ -1172,8 +1172,8 @@ namespace Library.Network.Snmp
                 }
                 else
                 {
-                    data.Status = snmpExceptionResult.ErrSts;
-                    ret = snmpExceptionResult.ErrSts;
+                    data.Status = asyncData.ErrSts;
+                    ret = asyncData.ErrSts;
                 }
             }
             else
