@@ -53,8 +53,8 @@ namespace Library.Network.Snmp
             RcvV3PrivacyParameters = new byte[8];
             V3PrivacyProto = 1;
             V3AuthProto = 1;
-            V3SuutAuthKey = new byte[64];
-            V3SuutPrivacyKey = new byte[64];
+            V3AuthKey = new byte[64];
+            V3PrivacyKey = new byte[64];
             V3ContextEngineId = new byte[12];
             RcvV3ContextEngineId = new byte[12];
             // Salts are drawn once per instance over the full uint range; nothing in this class
@@ -125,9 +125,9 @@ namespace Library.Network.Snmp
 
         public int V3AuthProto { get; set; }
 
-        public byte[] V3SuutAuthKey { get; set; }
+        public byte[] V3AuthKey { get; set; }
 
-        public byte[] V3SuutPrivacyKey { get; set; }
+        public byte[] V3PrivacyKey { get; set; }
 
 
         public uint V3SnmpDesSaltInteger { get; set; }

@@ -290,9 +290,9 @@ namespace Library.Network.Snmp
         /// <param name="authenticationBinaryKey"></param>
         public void SetV3SuutAuthKey(byte[] authenticationBinaryKey)
         {
-            // The key may not be longer than V3SuutAuthKey, or BlockCopy throws ArgumentException.
+            // The key may not be longer than V3AuthKey, or BlockCopy throws ArgumentException.
             // A shorter key leaves the trailing bytes as they were.
-            Buffer.BlockCopy(authenticationBinaryKey, 0, _snmp.V3SuutAuthKey, 0, authenticationBinaryKey.Length);
+            Buffer.BlockCopy(authenticationBinaryKey, 0, _snmp.V3AuthKey, 0, authenticationBinaryKey.Length);
         }
 
         /// <summary>
@@ -301,9 +301,9 @@ namespace Library.Network.Snmp
         /// <param name="privacyBinaryKey"></param> 
         public void SetV3SuutPrivacyKey(byte[] privacyBinaryKey)
         {
-            // The key may not be longer than V3SuutPrivacyKey, or BlockCopy throws
+            // The key may not be longer than V3PrivacyKey, or BlockCopy throws
             // ArgumentException. A shorter key leaves the trailing bytes as they were.
-            Buffer.BlockCopy(privacyBinaryKey, 0, _snmp.V3SuutPrivacyKey, 0, privacyBinaryKey.Length);
+            Buffer.BlockCopy(privacyBinaryKey, 0, _snmp.V3PrivacyKey, 0, privacyBinaryKey.Length);
         }
 
         /// <summary>

@@ -159,7 +159,7 @@ namespace Library.Network.Snmp
                             break;
                     }
                     // keyPtr must hold at least key_len bytes, or BlockCopy throws.
-                    System.Buffer.BlockCopy(snmp.V3SuutAuthKey, 0, keyPtr, 0, key_len);
+                    System.Buffer.BlockCopy(snmp.V3AuthKey, 0, keyPtr, 0, key_len);
                     break;
 
                 case Snmpv3Constants.SnmpPrivKey:
@@ -172,13 +172,13 @@ namespace Library.Network.Snmp
                         case Snmpv3Constants.EncryptProtocol.SnmpAesProtocol:
                         case Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol:
                         case Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol:
-                            // Every privacy protocol copies 32 bytes, so V3SuutPrivacyKey must be
+                            // Every privacy protocol copies 32 bytes, so V3PrivacyKey must be
                             // at least that long even when the derived key is shorter; MD5 yields
                             // 16 bytes and SHA-1 yields 20.
                             key_len = 32;
                             break;
                     }
-                    System.Buffer.BlockCopy(snmp.V3SuutPrivacyKey, 0, keyPtr, 0, key_len);
+                    System.Buffer.BlockCopy(snmp.V3PrivacyKey, 0, keyPtr, 0, key_len);
                     break;
             }
         }
@@ -223,7 +223,7 @@ namespace Library.Network.Snmp
             {
                 return -1;
             }
-            System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutAuthKey, 0, kulId.Length);
+            System.Buffer.BlockCopy(kulId, 0, snmp.V3AuthKey, 0, kulId.Length);
 
             // Privacy, only for a user that has a privacy password
             if (string.IsNullOrEmpty(snmp.V3PrivacyPassword))
@@ -238,7 +238,7 @@ namespace Library.Network.Snmp
             {
                 return -1;
             }
-            System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutPrivacyKey, 0, kulId.Length);
+            System.Buffer.BlockCopy(kulId, 0, snmp.V3PrivacyKey, 0, kulId.Length);
 
             return 0;
         }
@@ -352,11 +352,11 @@ namespace Library.Network.Snmp
 
             if (authPrivFlag == Snmpv3Constants.SnmpAuthKey)
             {
-                System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutAuthKey, 0, kulId.Length);
+                System.Buffer.BlockCopy(kulId, 0, snmp.V3AuthKey, 0, kulId.Length);
             }
             else
             {
-                System.Buffer.BlockCopy(kulId, 0, snmp.V3SuutPrivacyKey, 0, kulId.Length);
+                System.Buffer.BlockCopy(kulId, 0, snmp.V3PrivacyKey, 0, kulId.Length);
             }
         }
 
