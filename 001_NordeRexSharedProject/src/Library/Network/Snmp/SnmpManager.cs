@@ -288,7 +288,7 @@ namespace Library.Network.Snmp
         /// v3認証キーの設定
         /// </summary>
         /// <param name="authenticationBinaryKey"></param>
-        public void SetV3SuutAuthKey(byte[] authenticationBinaryKey)
+        public void SetV3AuthKey(byte[] authenticationBinaryKey)
         {
             // The key may not be longer than V3AuthKey, or BlockCopy throws ArgumentException.
             // A shorter key leaves the trailing bytes as they were.
@@ -299,7 +299,7 @@ namespace Library.Network.Snmp
         /// v3暗号キーの設定
         /// </summary>
         /// <param name="privacyBinaryKey"></param> 
-        public void SetV3SuutPrivacyKey(byte[] privacyBinaryKey)
+        public void SetV3PrivacyKey(byte[] privacyBinaryKey)
         {
             // The key may not be longer than V3PrivacyKey, or BlockCopy throws
             // ArgumentException. A shorter key leaves the trailing bytes as they were.

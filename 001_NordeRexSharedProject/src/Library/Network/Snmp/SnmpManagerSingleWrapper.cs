@@ -132,8 +132,8 @@ namespace Library.Network.Snmp
                 else
                 {
                     // SNMP V3鍵なし
-                    Mng.SetV3SuutAuthKey(_config.AuthenticationBinaryKey);
-                    Mng.SetV3SuutPrivacyKey(_config.PrivacyBinaryKey);
+                    Mng.SetV3AuthKey(_config.AuthenticationBinaryKey);
+                    Mng.SetV3PrivacyKey(_config.PrivacyBinaryKey);
                     Mng.SetV3AuthPassword(string.Empty); // 鍵設定で決めるため、パスワードはクリアする
                     Mng.SetV3PrivacyPassword(string.Empty); // 鍵設定で決めるため、パスワードはクリアする
                 }

@@ -95,8 +95,8 @@ namespace Library.Network.Snmp
                 }
                 else
                 {
-                    mng.SetV3SuutAuthKey(_config.AuthenticationBinaryKey);
-                    mng.SetV3SuutPrivacyKey(_config.PrivacyBinaryKey);
+                    mng.SetV3AuthKey(_config.AuthenticationBinaryKey);
+                    mng.SetV3PrivacyKey(_config.PrivacyBinaryKey);
                     mng.SetV3AuthPassword(string.Empty);
                     mng.SetV3PrivacyPassword(string.Empty);
                 }
