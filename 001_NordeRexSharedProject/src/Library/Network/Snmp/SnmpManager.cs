@@ -36,7 +36,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// デバイスからの応答タイムアウト時間
         /// </summary>
-        public int RevTimeout { private get; set; }
+        public int ReceiveTimeout { private get; set; }
 
         /// <summary>
         /// 利用するNICのIPアドレスを指定
@@ -101,7 +101,7 @@ namespace Library.Network.Snmp
         {
             // The receive timeout is in milliseconds. An empty SpecifyNicIpAddress fails TryParse,
             // so sockets are left unbound.
-            RevTimeout              = 2000;
+            ReceiveTimeout              = 2000;
             AsyncCallback           = false;
             SpecifyNicIpAddress     = string.Empty;
 
@@ -679,7 +679,7 @@ namespace Library.Network.Snmp
             IPEndPoint ep = null;
             // ReceiveTimeout is in milliseconds, so the default of 2000 waits 2 seconds. A timeout
             // throws SocketException and is reported as SnmpErrors.ConnectionError.
-            udpc.Client.ReceiveTimeout = RevTimeout;
+            udpc.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 // The first datagram from any sender is taken as the reply.
@@ -770,7 +770,7 @@ namespace Library.Network.Snmp
             while (true)
             {
                 IPEndPoint? ep = null;
-                udpClientBroadcast.Client.ReceiveTimeout = RevTimeout;       // IF毎にタイムアウト値を決定
+                udpClientBroadcast.Client.ReceiveTimeout = ReceiveTimeout;       // IF毎にタイムアウト値を決定
 
                 byte[] buf;
                 try
@@ -780,7 +780,7 @@ namespace Library.Network.Snmp
                 catch
                 {
                     // A receive timeout only ends the loop once waitTime has passed, so the loop
-                    // can overrun by up to RevTimeout. For example, with RevTimeout 2000 and
+                    // can overrun by up to ReceiveTimeout. For example, with ReceiveTimeout 2000 and
                     // waitTime 5000, timeouts come near 2, 4 and 6 seconds, and the loop exits
                     // after about 6 s.
                     if (Environment.TickCount - time >= waitTime)    // 待ち時間経過の場合while文脱出
@@ -878,7 +878,7 @@ namespace Library.Network.Snmp
             while (true)
             {
                 IPEndPoint? ep = null;
-                udpClientBroadcast.Client.ReceiveTimeout = RevTimeout;       // IF毎にタイムアウト値を決定
+                udpClientBroadcast.Client.ReceiveTimeout = ReceiveTimeout;       // IF毎にタイムアウト値を決定
 
                 byte[] buf;
                 try
@@ -888,7 +888,7 @@ namespace Library.Network.Snmp
                 catch 
                 {
                     // Without waitTime, the loop ends at the first receive that fails, which is
-                    // after RevTimeout ms of silence. Each reply restarts that window: with 2000
+                    // after ReceiveTimeout ms of silence. Each reply restarts that window: with 2000
                     // ms and replies at 0.5 s and 1.8 s, the loop ends at about 3.8 s.
                     break;
                 }
@@ -1202,7 +1202,7 @@ namespace Library.Network.Snmp
 
             //応答受信
             IPEndPoint? remoteEP = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
 
             //応答解析
             try
@@ -1617,7 +1617,7 @@ namespace Library.Network.Snmp
 
             //応答受信
             IPEndPoint? ep = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 buf = udp.Receive(ref ep);
@@ -1720,7 +1720,7 @@ namespace Library.Network.Snmp
             //応答受信
             byte[] buf;
             IPEndPoint? ep = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 buf = udp.Receive(ref ep);

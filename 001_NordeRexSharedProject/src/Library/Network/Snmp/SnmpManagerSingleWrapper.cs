@@ -700,13 +700,13 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// Blocking variant. RevTimeout is set from the config on each call, and a failed Load
+        /// Blocking variant. ReceiveTimeout is set from the config on each call, and a failed Load
         /// returns its code with a null list.
         /// </summary>
         private Tuple<int, List<OidData>> GetDataRealSync(string address, string oid, int getType = 0)
         {
             SnmpInit();
-            Mng.RevTimeout = _config.Timeout;
+            Mng.ReceiveTimeout = _config.Timeout;
             Mng.IpAddress = address;
             Mng.SetWant2GetVariableBindings(oid);
             var ret = Mng.Load(getType);
@@ -1397,7 +1397,7 @@ namespace Library.Network.Snmp
             // Task.WaitAll blocks the calling thread until every send has finished.
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
                {
-                   var mng = new SnmpManager { RevTimeout = _config.Timeout };
+                   var mng = new SnmpManager { ReceiveTimeout = _config.Timeout };
                    mng.SetReadCommunity(_config.ReadCommunity);
                    oids.ForEach(x =>
                    {
@@ -1440,7 +1440,7 @@ namespace Library.Network.Snmp
             var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == AddressFamily.InterNetwork).ToList();
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
             {
-                var mng = new SnmpManager { RevTimeout = _config.Timeout };
+                var mng = new SnmpManager { ReceiveTimeout = _config.Timeout };
                 mng.SetWriteCommunity(_config.WriteCommunity);
                 oids.ForEach(x =>
                 {

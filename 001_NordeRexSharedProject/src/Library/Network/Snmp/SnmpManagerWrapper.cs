@@ -972,14 +972,14 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// Blocking path: it uses RevTimeout and Load instead of the async send setup, and it reads
+        /// Blocking path: it uses ReceiveTimeout and Load instead of the async send setup, and it reads
         /// the reply through CreateMibResultSync.
         /// </summary>
         private Tuple<int, List<OidData>> GetDataRealSync(string address, string oid, int getType = 0)
         {
             using (var p = new SnmpManager())
             {
-                p.RevTimeout = _config.Timeout;
+                p.ReceiveTimeout = _config.Timeout;
                 p.VariableBindingsClear();
                 p.IpAddress = address;
                 p.SetWant2GetVariableBindings(oid);
@@ -1804,7 +1804,7 @@ namespace Library.Network.Snmp
                                         // SnmpInit is not called here. Only the read community and
                                         // timeout come from the config, so the configured port,
                                         // version and v3 settings do not apply to broadcasts.
-                                        var snmp = new SnmpManager { RevTimeout = _config.Timeout };
+                                        var snmp = new SnmpManager { ReceiveTimeout = _config.Timeout };
                                         snmp.SetReadCommunity(_config.ReadCommunity);
                                         oids.ForEach(x => { snmp.SetWant2GetVariableBindings(x); });
                                         snmp.SpecifyNicIpAddress = ip.ToString();
@@ -1848,7 +1848,7 @@ namespace Library.Network.Snmp
                                     {
                                         // As with BroadcastGet, only the write community and
                                         // timeout are taken from the config.
-                                        var snmp = new SnmpManager { RevTimeout = _config.Timeout };
+                                        var snmp = new SnmpManager { ReceiveTimeout = _config.Timeout };
                                         snmp.SetWriteCommunity(_config.WriteCommunity);
                                         oids.ForEach(x => { snmp.SetVariableBindings(x); });
                                         snmp.SpecifyNicIpAddress = ip.ToString();

@@ -126,7 +126,7 @@ namespace NordeRex.LorveMex.Services
         {
             SnmpManager snmpManager = new SnmpManager
             {
-                RevTimeout = timeout
+                ReceiveTimeout = timeout
             };
 
             foreach (var oid in DeviceAccessUtil.MachineSearchSnmpOids)
