@@ -40,7 +40,7 @@ namespace Library.Network.Snmp
             WriteCommunity = "internal";
             ReadCommunity = "public";
             V3GlobalDataMsgid = 1;
-            V3GlobalDataMaxSize = 65520;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
             V3GlobalDataSecurityModel = 3;
             V3AuthEngineId = new byte[12];
@@ -196,7 +196,7 @@ namespace Library.Network.Snmp
             Ver = 3;
             ErrIdx = 0;
             ErrSts = 0;
-            V3GlobalDataMaxSize = 65520;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataSecurityModel = 3;
         }
 
@@ -205,7 +205,7 @@ namespace Library.Network.Snmp
             Ver = 3;
             ErrIdx = 0;
             ErrSts = 0;
-            V3GlobalDataMaxSize = 65520;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
             V3GlobalDataSecurityModel = 3;
             V3AuthEngineBoots = 0;
