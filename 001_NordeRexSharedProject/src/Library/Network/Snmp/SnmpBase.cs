@@ -42,7 +42,7 @@ namespace Library.Network.Snmp
             V3GlobalDataMsgid = 1;
             V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
             V3AuthEngineId = new byte[12];
             RcvV3AuthEngineId = new byte[12];
             V3AuthEngineBoots = 0;
@@ -197,7 +197,7 @@ namespace Library.Network.Snmp
             ErrIdx = 0;
             ErrSts = 0;
             V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
         }
 
         public void Snmpv3Clear()
@@ -207,7 +207,7 @@ namespace Library.Network.Snmp
             ErrSts = 0;
             V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
             V3AuthEngineBoots = 0;
             V3AuthEngineTime = 0;
 
