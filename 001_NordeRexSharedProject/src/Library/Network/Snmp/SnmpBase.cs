@@ -193,7 +193,7 @@ namespace Library.Network.Snmp
                 V3AuthParameters = new byte[48];
             }
 
-            Ver = 3;
+            Ver = SnmpConstants.Version.V3;
             ErrIdx = 0;
             ErrSts = 0;
             V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
@@ -202,7 +202,7 @@ namespace Library.Network.Snmp
 
         public void Snmpv3Clear()
         {
-            Ver = 3;
+            Ver = SnmpConstants.Version.V3;
             ErrIdx = 0;
             ErrSts = 0;
             V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
