@@ -40,9 +40,9 @@ namespace Library.Network.Snmp
             WriteCommunity = "internal";
             ReadCommunity = "public";
             V3GlobalDataMsgid = 1;
-            V3GlobalDataMaxSize = 65520;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
             V3AuthEngineId = new byte[12];
             RcvV3AuthEngineId = new byte[12];
             V3AuthEngineBoots = 0;
@@ -53,8 +53,8 @@ namespace Library.Network.Snmp
             RcvV3PrivacyParameters = new byte[8];
             V3PrivacyProto = 1;
             V3AuthProto = 1;
-            V3SuutAuthKey = new byte[64];
-            V3SuutPrivacyKey = new byte[64];
+            V3AuthKey = new byte[64];
+            V3PrivacyKey = new byte[64];
             V3ContextEngineId = new byte[12];
             RcvV3ContextEngineId = new byte[12];
             // Salts are drawn once per instance over the full uint range; nothing in this class
@@ -125,9 +125,9 @@ namespace Library.Network.Snmp
 
         public int V3AuthProto { get; set; }
 
-        public byte[] V3SuutAuthKey { get; set; }
+        public byte[] V3AuthKey { get; set; }
 
-        public byte[] V3SuutPrivacyKey { get; set; }
+        public byte[] V3PrivacyKey { get; set; }
 
 
         public uint V3SnmpDesSaltInteger { get; set; }
@@ -193,21 +193,21 @@ namespace Library.Network.Snmp
                 V3AuthParameters = new byte[48];
             }
 
-            Ver = 3;
+            Ver = SnmpConstants.Version.V3;
             ErrIdx = 0;
             ErrSts = 0;
-            V3GlobalDataMaxSize = 65520;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
         }
 
         public void Snmpv3Clear()
         {
-            Ver = 3;
+            Ver = SnmpConstants.Version.V3;
             ErrIdx = 0;
             ErrSts = 0;
-            V3GlobalDataMaxSize = 65520;
+            V3GlobalDataMaxSize = Snmpv3Constants.SnmpV3MsgMaxSize;
             V3GlobalDataMsgFlag = 0;
-            V3GlobalDataSecurityModel = 3;
+            V3GlobalDataSecurityModel = Snmpv3Constants.SnmpSecModelUsm;
             V3AuthEngineBoots = 0;
             V3AuthEngineTime = 0;
 

@@ -36,7 +36,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// デバイスからの応答タイムアウト時間
         /// </summary>
-        public int RevTimeout { private get; set; }
+        public int ReceiveTimeout { private get; set; }
 
         /// <summary>
         /// 利用するNICのIPアドレスを指定
@@ -66,13 +66,13 @@ namespace Library.Network.Snmp
         /// <summary>
         /// SNMPエージェントへ要求送信完了用のタスクのメンバー
         /// </summary>
-        private TaskCompletionSource<bool> _async2Completion = new TaskCompletionSource<bool>();
+        private TaskCompletionSource<bool> _asyncCompletion = new TaskCompletionSource<bool>();
 
-        #region プロパティ2
+        #region プロパティ
         /// <summary>
         /// SNMP送信ポート番号
         /// </summary>
-        public int SnmpPort { get; set; } = 161;
+        public int SnmpPort { get; set; } = SnmpConstants.SnmpPortNum;
         #endregion
 
         /// <summary>
@@ -83,11 +83,11 @@ namespace Library.Network.Snmp
         /// <summary>
         /// 応答待ちのSNMP要求の件数
         /// </summary>
-        int _async2SendCount;
+        int _asyncSendCount;
         /// <summary>
         /// This is created by Async2SendInit and shared by all requests of one AsyncLoad batch.
         /// </summary>
-        Timer _async2WaitTimer;
+        Timer _asyncWaitTimer;
         /// <summary>
         /// 非同期受信用のUdpClientハンドル
         /// </summary>
@@ -101,13 +101,13 @@ namespace Library.Network.Snmp
         {
             // The receive timeout is in milliseconds. An empty SpecifyNicIpAddress fails TryParse,
             // so sockets are left unbound.
-            RevTimeout              = 2000;
+            ReceiveTimeout              = 2000;
             AsyncCallback           = false;
             SpecifyNicIpAddress     = string.Empty;
 
             _snmp                  = new SnmpBase();
             _asyncList             = new List<AsyncOidData>();
-            _async2SendCount        = 0;
+            _asyncSendCount        = 0;
         }
 
         /// <summary>
@@ -288,22 +288,22 @@ namespace Library.Network.Snmp
         /// v3認証キーの設定
         /// </summary>
         /// <param name="authenticationBinaryKey"></param>
-        public void SetV3SuutAuthKey(byte[] authenticationBinaryKey)
+        public void SetV3AuthKey(byte[] authenticationBinaryKey)
         {
-            // The key may not be longer than V3SuutAuthKey, or BlockCopy throws ArgumentException.
+            // The key may not be longer than V3AuthKey, or BlockCopy throws ArgumentException.
             // A shorter key leaves the trailing bytes as they were.
-            Buffer.BlockCopy(authenticationBinaryKey, 0, _snmp.V3SuutAuthKey, 0, authenticationBinaryKey.Length);
+            Buffer.BlockCopy(authenticationBinaryKey, 0, _snmp.V3AuthKey, 0, authenticationBinaryKey.Length);
         }
 
         /// <summary>
         /// v3暗号キーの設定
         /// </summary>
         /// <param name="privacyBinaryKey"></param> 
-        public void SetV3SuutPrivacyKey(byte[] privacyBinaryKey)
+        public void SetV3PrivacyKey(byte[] privacyBinaryKey)
         {
-            // The key may not be longer than V3SuutPrivacyKey, or BlockCopy throws
+            // The key may not be longer than V3PrivacyKey, or BlockCopy throws
             // ArgumentException. A shorter key leaves the trailing bytes as they were.
-            Buffer.BlockCopy(privacyBinaryKey, 0, _snmp.V3SuutPrivacyKey, 0, privacyBinaryKey.Length);
+            Buffer.BlockCopy(privacyBinaryKey, 0, _snmp.V3PrivacyKey, 0, privacyBinaryKey.Length);
         }
 
         /// <summary>
@@ -679,7 +679,7 @@ namespace Library.Network.Snmp
             IPEndPoint ep = null;
             // ReceiveTimeout is in milliseconds, so the default of 2000 waits 2 seconds. A timeout
             // throws SocketException and is reported as SnmpErrors.ConnectionError.
-            udpc.Client.ReceiveTimeout = RevTimeout;
+            udpc.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 // The first datagram from any sender is taken as the reply.
@@ -734,8 +734,8 @@ namespace Library.Network.Snmp
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
             // The socket family follows IpAddress, not the address argument being broadcast to.
-            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var deviceIp) &&
+                deviceIp.AddressFamily == AddressFamily.InterNetworkV6
                 ? new UdpClient(AddressFamily.InterNetworkV6)
                 : new UdpClient();
 
@@ -770,7 +770,7 @@ namespace Library.Network.Snmp
             while (true)
             {
                 IPEndPoint? ep = null;
-                udpClientBroadcast.Client.ReceiveTimeout = RevTimeout;       // IF毎にタイムアウト値を決定
+                udpClientBroadcast.Client.ReceiveTimeout = ReceiveTimeout;       // IF毎にタイムアウト値を決定
 
                 byte[] buf;
                 try
@@ -780,7 +780,7 @@ namespace Library.Network.Snmp
                 catch
                 {
                     // A receive timeout only ends the loop once waitTime has passed, so the loop
-                    // can overrun by up to RevTimeout. For example, with RevTimeout 2000 and
+                    // can overrun by up to ReceiveTimeout. For example, with ReceiveTimeout 2000 and
                     // waitTime 5000, timeouts come near 2, 4 and 6 seconds, and the loop exits
                     // after about 6 s.
                     if (Environment.TickCount - time >= waitTime)    // 待ち時間経過の場合while文脱出
@@ -850,8 +850,8 @@ namespace Library.Network.Snmp
                 return SnmpErrors.EncodeError;
 
             // パラメータが指定された場合は指定したNICのポートから送信する。
-            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var address3) &&
-                address3.AddressFamily == AddressFamily.InterNetworkV6
+            using var udpClientBroadcast = IPAddress.TryParse(IpAddress, out var deviceIp) &&
+                deviceIp.AddressFamily == AddressFamily.InterNetworkV6
                 ? new UdpClient(AddressFamily.InterNetworkV6)
                 : new UdpClient();
             if (IPAddress.TryParse(SpecifyNicIpAddress, out var specifyIpAddress))
@@ -878,7 +878,7 @@ namespace Library.Network.Snmp
             while (true)
             {
                 IPEndPoint? ep = null;
-                udpClientBroadcast.Client.ReceiveTimeout = RevTimeout;       // IF毎にタイムアウト値を決定
+                udpClientBroadcast.Client.ReceiveTimeout = ReceiveTimeout;       // IF毎にタイムアウト値を決定
 
                 byte[] buf;
                 try
@@ -888,7 +888,7 @@ namespace Library.Network.Snmp
                 catch 
                 {
                     // Without waitTime, the loop ends at the first receive that fails, which is
-                    // after RevTimeout ms of silence. Each reply restarts that window: with 2000
+                    // after ReceiveTimeout ms of silence. Each reply restarts that window: with 2000
                     // ms and replies at 0.5 s and 1.8 s, the loop ends at about 3.8 s.
                     break;
                 }
@@ -907,8 +907,7 @@ namespace Library.Network.Snmp
                             for (var i = 0; i < _snmp.GetVariableBindingsCount(); i++)
                             {
                                 var oidData = new OidData();
-                                var reVal4 = _snmp.GetValue(i, ref oidData);
-                                if (reVal4 == SnmpErrors.NoError)
+                                if (_snmp.GetValue(i, ref oidData) == SnmpErrors.NoError)
                                 {
                                     data.Add(oidData);
                                 }
@@ -1007,13 +1006,13 @@ namespace Library.Network.Snmp
 
             // Only IPv4 host addresses are used. Encode or send failures on one interface are not
             // reported, and success is returned whenever bindings exist.
-            foreach (IPAddress address2 in addresses)
+            foreach (IPAddress hostAddress in addresses)
             {
-                if (address2.AddressFamily == AddressFamily.InterNetwork)
+                if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
                     // This overwrites the public setting. The last IPv4 address stays in
                     // SpecifyNicIpAddress and is used for binding by later calls.
-                    SpecifyNicIpAddress = address2.ToString();
+                    SpecifyNicIpAddress = hostAddress.ToString();
 
                     ip_broadcast(address);
                 }
@@ -1049,11 +1048,11 @@ namespace Library.Network.Snmp
             hostName = Dns.GetHostName();       // ホストのPC名の取得
             IPAddress[] addresses = Dns.GetHostAddresses(hostName);
 
-            foreach (IPAddress t in addresses)
+            foreach (IPAddress hostAddress in addresses)
             {
-                if (t.AddressFamily == AddressFamily.InterNetwork)
+                if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    SpecifyNicIpAddress = t.ToString();
+                    SpecifyNicIpAddress = hostAddress.ToString();
 
                     ip_broadcast(address, waitTime * 1000);
                 }
@@ -1203,7 +1202,7 @@ namespace Library.Network.Snmp
 
             //応答受信
             IPEndPoint? remoteEP = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
 
             //応答解析
             try
@@ -1212,15 +1211,15 @@ namespace Library.Network.Snmp
                 // set above. On a timeout or socket error, the result is default, whose Buffer is
                 // null, and the next check ends the method.
                 var received = await MyReceiveAsync(udp, remoteEP);
-                var result2 = received.Buffer;
+                var buf = received.Buffer;
                 remoteEP = received.RemoteEndPoint;
-                if (result2 == null)
+                if (buf == null)
                     return;
 
-                if (result2.Length != 0)
+                if (buf.Length != 0)
                 {
                     var data = new AsyncOidData();
-                    if (OidDecode.BerDecode(_snmp, data, result2) != SnmpErrors.NoError)
+                    if (OidDecode.BerDecode(_snmp, data, buf) != SnmpErrors.NoError)
                         return;
 
                     data.Address = remoteEP.Address.ToString();
@@ -1244,8 +1243,7 @@ namespace Library.Network.Snmp
         /// </summary>
         Task<UdpReceiveResult> MyReceiveAsync(UdpClient udp, IPEndPoint ep)
         {
-            Task<UdpReceiveResult> task =
-           Task.Factory.StartNew<UdpReceiveResult>(
+            return Task.Factory.StartNew<UdpReceiveResult>(
               () =>
               {
                   try
@@ -1259,7 +1257,6 @@ namespace Library.Network.Snmp
                   }
               }
            );
-            return task;
         }
         #endregion
  
@@ -1270,7 +1267,7 @@ namespace Library.Network.Snmp
         public async Task async2_wait() {
             // This completes when the count of pending requests reaches zero: each is counted down
             // by its reply, or after the wait timer has closed the ones still unanswered.
-            await _async2Completion.Task;
+            await _asyncCompletion.Task;
         }
         /// <summary>
         /// ノンブロッキングAPIのSNMPプロトコルの要求完了の応答受け取り制御用タスクを再定義します。
@@ -1283,8 +1280,8 @@ namespace Library.Network.Snmp
             ReceiveAsync2Event      = Async2CompletionEvent;                               // ReceiveAsync2Eventの初期化
             // A TaskCompletionSource can complete only once, so each batch starts with a new one.
             // Its continuations run on the pool, not inside the reply callback that completes it.
-            _async2Completion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
-            _async2SendCount         = 0;                                      // SNMP送信カウント変数の初期化
+            _asyncCompletion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
+            _asyncSendCount         = 0;                                      // SNMP送信カウント変数の初期化
             
             NewTimer(waitTime);                                                 // タイマー割り込みのタイマーオブジェクトの作成
 
@@ -1298,7 +1295,7 @@ namespace Library.Network.Snmp
         private void Async2CompletionEvent(Object sender, EventArgs e)
         {
             // This releases every caller awaiting async2_wait. It runs on a socket callback thread.
-            _async2Completion.TrySetResult(true);
+            _asyncCompletion.TrySetResult(true);
         }
 
         /// <summary>
@@ -1309,7 +1306,7 @@ namespace Library.Network.Snmp
         private void NewTimer(int waitTime)
         {
             // タイマオブジェクトを作成
-            _async2WaitTimer = new Timer
+            _asyncWaitTimer = new Timer
             {
                 Enabled = false,    // 停止状態で作成する
                 AutoReset = false,  // 時間経過時に一度だけ実行する
@@ -1317,7 +1314,7 @@ namespace Library.Network.Snmp
             };
 
             // タイマ割り込み先のメソットを定義する
-            _async2WaitTimer.Elapsed += OnTimerEvent;
+            _asyncWaitTimer.Elapsed += OnTimerEvent;
         }
 
         /// <summary>
@@ -1327,7 +1324,7 @@ namespace Library.Network.Snmp
         /// <param name="e"></param>
         private void OnTimerEvent(Object source, ElapsedEventArgs e)
         {
-            _async2WaitTimer.Stop();
+            _asyncWaitTimer.Stop();
             // The timer is one-shot (AutoReset false) and only fires if the reply callbacks have
             // not stopped it by bringing the count to zero. The Elapsed handlers that
             // AsyncSnmpManager adds then close the clients of the requests still unanswered, and
@@ -1362,8 +1359,7 @@ namespace Library.Network.Snmp
             }
 
             _snmp.IncrementRequestId();
-            var err2 = await AsyncSnmpManager();
-            return err2;
+            return await AsyncSnmpManager();
         }
         #endregion
 
@@ -1423,16 +1419,16 @@ namespace Library.Network.Snmp
             lock (_asyncList)
             {
                 // A request sent after all earlier ones were answered waits on a new task.
-                if (_async2SendCount++ == 0 && _async2Completion.Task.IsCompleted)
-                    _async2Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                if (_asyncSendCount++ == 0 && _asyncCompletion.Task.IsCompleted)
+                    _asyncCompletion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
             // Async2SendInit must run before AsyncLoad, because the timer started here is only
             // created there. The count is raised only after a successful send, so the callback
             // never decrements a request it was not counted for. When the wait time ends, this
             // request's client is closed, which ends its receive.
             var udp = _udp;
-            _async2WaitTimer.Elapsed += (sender, e) => udp.Close();
-            _async2WaitTimer.Start();
+            _asyncWaitTimer.Elapsed += (sender, e) => udp.Close();
+            _asyncWaitTimer.Start();
             try
             {
                 // The client goes in as the state object so the callback closes the socket of this
@@ -1444,7 +1440,7 @@ namespace Library.Network.Snmp
                 // This undoes the increment above when receiving could not start. The timer has
                 // already been started by this point.
                 lock (_asyncList)
-                    _async2SendCount--;   // 送信回数を一つ減らす
+                    _asyncSendCount--;   // 送信回数を一つ減らす
                 udp.Close();
                 return SnmpErrors.ConnectionError;
             }
@@ -1510,10 +1506,10 @@ namespace Library.Network.Snmp
                 // BeginReceive that was started takes exactly one off the pending count. When the
                 // count reaches zero, the wait timer is stopped and ReceiveAsync2Event is raised,
                 // which after Async2SendInit completes the task awaited in async2_wait.
-                _async2SendCount--;   // 送信回数を一つ減らす
-                if (_async2SendCount == 0)
+                _asyncSendCount--;   // 送信回数を一つ減らす
+                if (_asyncSendCount == 0)
                 {
-                    _async2WaitTimer.Stop();
+                    _asyncWaitTimer.Stop();
                     ReceiveAsync2UpdateProgress();
                 }
                 System.Threading.Monitor.Exit(_asyncList);
@@ -1621,7 +1617,7 @@ namespace Library.Network.Snmp
 
             //応答受信
             IPEndPoint? ep = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 buf = udp.Receive(ref ep);
@@ -1676,8 +1672,7 @@ namespace Library.Network.Snmp
                 if (V3Util.GenerateKeyedHash(_snmp) != SnmpErrors.NoError)
                     return Define.SNMP_ERR_PASSWORD;
             }
-            var reVal = SnmpManagerv3();
-            return reVal;
+            return SnmpManagerv3();
         }
         
         /// <summary>
@@ -1725,7 +1720,7 @@ namespace Library.Network.Snmp
             //応答受信
             byte[] buf;
             IPEndPoint? ep = null;
-            udp.Client.ReceiveTimeout = RevTimeout;
+            udp.Client.ReceiveTimeout = ReceiveTimeout;
             try
             {
                 buf = udp.Receive(ref ep);

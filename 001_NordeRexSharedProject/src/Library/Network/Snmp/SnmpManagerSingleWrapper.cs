@@ -132,8 +132,8 @@ namespace Library.Network.Snmp
                 else
                 {
                     // SNMP V3鍵なし
-                    Mng.SetV3SuutAuthKey(_config.AuthenticationBinaryKey);
-                    Mng.SetV3SuutPrivacyKey(_config.PrivacyBinaryKey);
+                    Mng.SetV3AuthKey(_config.AuthenticationBinaryKey);
+                    Mng.SetV3PrivacyKey(_config.PrivacyBinaryKey);
                     Mng.SetV3AuthPassword(string.Empty); // 鍵設定で決めるため、パスワードはクリアする
                     Mng.SetV3PrivacyPassword(string.Empty); // 鍵設定で決めるため、パスワードはクリアする
                 }
@@ -217,7 +217,7 @@ namespace Library.Network.Snmp
                 await Mng.async2_wait();
                 // Index 0, because each request here carries a single binding.
                 var result = CreateMibResult(0, oid);
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
@@ -428,7 +428,7 @@ namespace Library.Network.Snmp
             {
                 var result = CreateMibResult(data.index, data.value);
                 // -102 and -104 return at once with the bindings read so far.
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
@@ -465,8 +465,7 @@ namespace Library.Network.Snmp
         public async Task<Tuple<int, List<OidData>>> GetEx(string address, string oid, int getType, int snmpVer)
         {
             var list = new List<string> { oid };
-            var ret = await GetEx(address, list, snmpVer, getType);
-            return ret;
+            return await GetEx(address, list, snmpVer, getType);
         }
 
         /// <summary>
@@ -479,11 +478,11 @@ namespace Library.Network.Snmp
             int ret;
             var error = new Dictionary<string, int>
             {
-                ["1.3.6.1.6.3.15.1.1.2.0"] = (int)ESnmpMibStatus.SecurityLevel,     //usmStatsNotInTimeWindows
-                ["1.3.6.1.6.3.15.1.1.4.0"] = (int)ESnmpMibStatus.EngineId,           //usmStatsUnknownEngineIDs
-                ["1.3.6.1.6.3.15.1.1.3.0"] = (int)ESnmpMibStatus.UserName,           //usmStatsUnknownUserNames
-                ["1.3.6.1.6.3.15.1.1.1.0"] = (int)ESnmpMibStatus.Unsupport,          //usmStatsUnsupportedSecLevels
-                ["1.3.6.1.6.3.15.1.1.5.0"] = (int)ESnmpMibStatus.Authentication     //usmStatsWrongDigests
+                [Snmpv3Constants.UsmStatsNotInTimeWindows] = (int)ESnmpMibStatus.SecurityLevel,
+                [Snmpv3Constants.UsmStatsUnknownEngineIDs] = (int)ESnmpMibStatus.EngineId,
+                [Snmpv3Constants.UsmStatsUnknownUserNames] = (int)ESnmpMibStatus.UserName,
+                [Snmpv3Constants.UsmStatsUnsupportedSecLevels] = (int)ESnmpMibStatus.Unsupport,
+                [Snmpv3Constants.UsmStatsWrongDigests] = (int)ESnmpMibStatus.Authentication
             };
             // Matching needs the exact OID, including the trailing ".0". When nothing matches,
             // FirstOrDefault yields a default pair whose Key is null.
@@ -701,13 +700,13 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// Blocking variant. RevTimeout is set from the config on each call, and a failed Load
+        /// Blocking variant. ReceiveTimeout is set from the config on each call, and a failed Load
         /// returns its code with a null list.
         /// </summary>
         private Tuple<int, List<OidData>> GetDataRealSync(string address, string oid, int getType = 0)
         {
             SnmpInit();
-            Mng.RevTimeout = _config.Timeout;
+            Mng.ReceiveTimeout = _config.Timeout;
             Mng.IpAddress = address;
             Mng.SetWant2GetVariableBindings(oid);
             var ret = Mng.Load(getType);
@@ -756,7 +755,7 @@ namespace Library.Network.Snmp
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
                 case SnmpConstants.Syntax.ObjectIdentifier:
-                    strValue = (data.Size == 4) ? string.Join(".", data.OstringByte) : data.Ostring;
+                    strValue = (data.Size == SnmpConst.SNMP_SIZE_SYNTAX_IPADDR) ? string.Join(".", data.OstringByte) : data.Ostring;
                     data.Ostring = strValue;
                     data.Status = (int)ESnmpMibStatus.Noraml;
                     break;
@@ -766,14 +765,14 @@ namespace Library.Network.Snmp
                     // hour and 6000 one minute. 9006100 gives "1 days 1h:1m:1s.", and hundredths
                     // below a second are dropped.
                     var tTicks = (uint)data.IntValue;
-                    var timeTicks = tTicks / 8640000;
+                    var days = tTicks / 8640000;
                     var tmpTicks = tTicks % 8640000;
                     var hours = tmpTicks / 360000;
                     tmpTicks = tmpTicks % 360000;
                     var mins = tmpTicks / 6000;
                     tmpTicks = tmpTicks % 6000;
                     var secs = tmpTicks / 100;
-                    strValue = $"{timeTicks} days {hours}h:{mins}m:{secs}s.";
+                    strValue = $"{days} days {hours}h:{mins}m:{secs}s.";
                     break;
                 case SnmpConstants.NoSuchObject:
                     data.Status = (int)ESnmpMibStatus.NoSuchObject;
@@ -1190,7 +1189,7 @@ namespace Library.Network.Snmp
             {
                 Mng.SetVariableBindings(x);
             });
-            var ret = await Mng.AsyncLoad(3);
+            var ret = await Mng.AsyncLoad(SnmpConstants.Operation.Set);
             if (ret != 0)
             {
                 return new Tuple<int, List<OidData>>(ret, null);
@@ -1198,7 +1197,7 @@ namespace Library.Network.Snmp
 
             await Mng.async2_wait();
             var result = CreateMibResult(oids[0].Oid);
-            if (result.Item1 == -102 || result.Item1 == -104)
+            if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
             {
                 return new Tuple<int, List<OidData>>(result.Item1, null);
             }
@@ -1239,7 +1238,7 @@ namespace Library.Network.Snmp
                 SnmpInit();
                 Mng.AsyncCallback = false;
                 Mng.SetVariableBindings(oid);
-                var n = await Mng.AsyncLoad(3);
+                var n = await Mng.AsyncLoad(SnmpConstants.Operation.Set);
                 if (n != 0)
                 {
                     mibResult.Add(new OidData { Oid = oid.Oid, Status = -1 });
@@ -1248,7 +1247,7 @@ namespace Library.Network.Snmp
 
                 await Mng.async2_wait();
                 var result = CreateMibResult(0, oid.Oid);
-                if (result.Item1 == -102 || result.Item1 == -104)
+                if (result.Item1 == (int)ESnmpMibStatus.SecurityLevel || result.Item1 == (int)ESnmpMibStatus.EngineId)
                 {
                     return new Tuple<int, List<OidData>>(result.Item1, mibResult);
                 }
@@ -1271,7 +1270,7 @@ namespace Library.Network.Snmp
         }
 
         #endregion "SetOneByOne"
-        #region "GetTreaData"
+        #region "GetTreeData"
 
         public async Task<Tuple<int, List<OidData>>> GetTreeData(string address, string startOid)
         {
@@ -1373,7 +1372,7 @@ namespace Library.Network.Snmp
             return new Tuple<int, List<OidData>>(retVal, mibresult);
         }
 
-        #endregion "GetTreaData"
+        #endregion "GetTreeData"
         #region "Broadcast"
 
         public List<AsyncOidData> BroadcastGet(string broadcast, List<string> oids)
@@ -1398,7 +1397,7 @@ namespace Library.Network.Snmp
             // Task.WaitAll blocks the calling thread until every send has finished.
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
                {
-                   var mng = new SnmpManager { RevTimeout = _config.Timeout };
+                   var mng = new SnmpManager { ReceiveTimeout = _config.Timeout };
                    mng.SetReadCommunity(_config.ReadCommunity);
                    oids.ForEach(x =>
                    {
@@ -1407,7 +1406,7 @@ namespace Library.Network.Snmp
                    mng.SpecifyNicIpAddress = ip.ToString();
                    // Timeout / 1000 truncates, so 2500 passes 2 and any value under 1000 passes 0.
                    // The send result is not checked, and every manager's replies are collected.
-                   var ret = mng.BroadCastLoad(broadcast, _config.Timeout / 1000);
+                   mng.BroadCastLoad(broadcast, _config.Timeout / 1000);
                    // The tasks run in parallel, so adds to the shared list are locked. Result
                    // order follows the order the tasks finish, not the input order.
                    lock (snmps)
@@ -1416,10 +1415,10 @@ namespace Library.Network.Snmp
                    }
                })).ToArray());
             var list = new List<AsyncOidData>();
-            foreach (var snmpTrap in snmps)
+            foreach (var mng in snmps)
             {
-                list.AddRange(snmpTrap.GetBroadCastAllValue());
-                snmpTrap.Dispose();
+                list.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
 
             return list;
@@ -1441,24 +1440,24 @@ namespace Library.Network.Snmp
             var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == AddressFamily.InterNetwork).ToList();
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
             {
-                var mng = new SnmpManager { RevTimeout = _config.Timeout };
+                var mng = new SnmpManager { ReceiveTimeout = _config.Timeout };
                 mng.SetWriteCommunity(_config.WriteCommunity);
                 oids.ForEach(x =>
                 {
                     mng.SetVariableBindings(x);
                 });
                 mng.SpecifyNicIpAddress = ip.ToString();
-                var ret = mng.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
+                mng.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
                 lock (snmps)
                 {
                     snmps.Add(mng);
                 }
             })).ToArray());
             var list = new List<AsyncOidData>();
-            foreach (var snmpTrap in snmps)
+            foreach (var mng in snmps)
             {
-                list.AddRange(snmpTrap.GetBroadCastAllValue());
-                snmpTrap.Dispose();
+                list.AddRange(mng.GetBroadCastAllValue());
+                mng.Dispose();
             }
 
             return list;

@@ -95,8 +95,8 @@ namespace Library.Network.Snmp
                 }
                 else
                 {
-                    mng.SetV3SuutAuthKey(_config.AuthenticationBinaryKey);
-                    mng.SetV3SuutPrivacyKey(_config.PrivacyBinaryKey);
+                    mng.SetV3AuthKey(_config.AuthenticationBinaryKey);
+                    mng.SetV3PrivacyKey(_config.PrivacyBinaryKey);
                     mng.SetV3AuthPassword(string.Empty);
                     mng.SetV3PrivacyPassword(string.Empty);
                 }
@@ -187,7 +187,7 @@ namespace Library.Network.Snmp
                     }
 
                     await p.async2_wait();
-                    var mibResultTuple = CreateMibResult((int)ReturnType.ERROR_STS_OK, oid, p);
+                    var mibResultTuple = CreateMibResult(0, oid, p);
 
                     // A time-window or authorization report aborts the whole batch. It returns the
                     // results gathered so far and skips the engine capture.
@@ -704,18 +704,18 @@ namespace Library.Network.Snmp
         {
             var snmpV3Error = new Dictionary<string, int>
             {
-                { "1.3.6.1.6.3.15.1.1.2.0", -102 },
-                { "1.3.6.1.6.3.15.1.1.4.0", -104 },
-                { "1.3.6.1.6.3.15.1.1.3.0", -103 },
-                { "1.3.6.1.6.3.15.1.1.1.0", -101 },
-                { "1.3.6.1.6.3.15.1.1.5.0", -105 },
+                { Snmpv3Constants.UsmStatsNotInTimeWindows, SnmpErrors.UsmStatsNotInTimeWindows },
+                { Snmpv3Constants.UsmStatsUnknownEngineIDs, SnmpErrors.UsmStatsUnknownEngineIDs },
+                { Snmpv3Constants.UsmStatsUnknownUserNames, SnmpErrors.UsmStatsUnknownUserNames },
+                { Snmpv3Constants.UsmStatsUnsupportedSecLevels, SnmpErrors.UsmStatsUnsupportedSecLevels },
+                { Snmpv3Constants.UsmStatsWrongDigests, SnmpErrors.UsmStatsWrongDigests },
             };
 
             var error = snmpV3Error.FirstOrDefault(x => x.Key == oid);
             // FirstOrDefault on a dictionary returns a pair with a null key when nothing matches,
             // which is how a miss is detected.
             if (error.Key == null)
-                return -99;
+                return SnmpErrors.InternalError;
 
             p.SetV3AuthData();
             return error.Value;
@@ -729,16 +729,16 @@ namespace Library.Network.Snmp
         {
             var ret = (int)ReturnType.ERROR_STS_OK;
             var oidList = new List<OidData>();
-            var snmpExceptionResult = new AsyncOidData();
+            var asyncData = new AsyncOidData();
 
             //Get Async Value
-            var iRet = p.GetAsyncValue(0, ref snmpExceptionResult);
+            var iRet = p.GetAsyncValue(0, ref asyncData);
             if (iRet == 0)
             {
-                if (snmpExceptionResult.ErrSts == (int)ReturnType.ERROR_STS_OK)
+                if (asyncData.ErrSts == (int)ReturnType.ERROR_STS_OK)
                 {
                     var i = 0;
-                    var data = snmpExceptionResult.GetValue(i);
+                    var data = asyncData.GetValue(i);
                     while (data != null)
                     {
                         // A report reply is judged by its first binding, and no results are
@@ -762,14 +762,14 @@ namespace Library.Network.Snmp
 
                         oidList.Add(data);
                         i++;
-                        data = snmpExceptionResult.GetValue(i);
+                        data = asyncData.GetValue(i);
                     }
                 }
                 else
                 {
-                    var data = new OidData { Oid = oid, Status = snmpExceptionResult.ErrSts };
+                    var data = new OidData { Oid = oid, Status = asyncData.ErrSts };
                     oidList.Add(data);
-                    ret = snmpExceptionResult.ErrSts;
+                    ret = asyncData.ErrSts;
                 }
             }
             else
@@ -972,14 +972,14 @@ namespace Library.Network.Snmp
         }
 
         /// <summary>
-        /// Blocking path: it uses RevTimeout and Load instead of the async send setup, and it reads
+        /// Blocking path: it uses ReceiveTimeout and Load instead of the async send setup, and it reads
         /// the reply through CreateMibResultSync.
         /// </summary>
         private Tuple<int, List<OidData>> GetDataRealSync(string address, string oid, int getType = 0)
         {
             using (var p = new SnmpManager())
             {
-                p.RevTimeout = _config.Timeout;
+                p.ReceiveTimeout = _config.Timeout;
                 p.VariableBindingsClear();
                 p.IpAddress = address;
                 p.SetWant2GetVariableBindings(oid);
@@ -1031,7 +1031,7 @@ namespace Library.Network.Snmp
                     break;
                 case SnmpConstants.Syntax.IpAddress:
                     {
-                        s = data.Size == 4 ? string.Join(".", data.OstringByte) : data.Ostring;
+                        s = data.Size == SnmpConst.SNMP_SIZE_SYNTAX_IPADDR ? string.Join(".", data.OstringByte) : data.Ostring;
                         data.Ostring = s;
                         data.Status = (int)ReturnType.ERROR_STS_OK;
                     }
@@ -1130,15 +1130,15 @@ namespace Library.Network.Snmp
         {
             var ret = (int)ReturnType.ERROR_STS_OK;
             var data = new OidData { Oid = oid };
-            var snmpExceptionResult = new AsyncOidData();
+            var asyncData = new AsyncOidData();
 
             //Get Async Value
-            var iRet = p.GetAsyncValue(0, ref snmpExceptionResult);
+            var iRet = p.GetAsyncValue(0, ref asyncData);
             if (iRet == 0)
             {
-                if (snmpExceptionResult.ErrSts == (int)ReturnType.ERROR_STS_OK)
+                if (asyncData.ErrSts == (int)ReturnType.ERROR_STS_OK)
                 {
-                    var ri = snmpExceptionResult.GetValue(id);
+                    var ri = asyncData.GetValue(id);
                     if (ri != null)
                     {
                         if (p.GetRcvOperation() == SnmpConstants.Operation.Report)
@@ -1172,8 +1172,8 @@ namespace Library.Network.Snmp
                 }
                 else
                 {
-                    data.Status = snmpExceptionResult.ErrSts;
-                    ret = snmpExceptionResult.ErrSts;
+                    data.Status = asyncData.ErrSts;
+                    ret = asyncData.ErrSts;
                 }
             }
             else
@@ -1639,7 +1639,7 @@ namespace Library.Network.Snmp
                     }
 
                     await p.async2_wait();
-                    var mibResultTuple = CreateMibResult((int)ReturnType.ERROR_STS_OK, oid.Oid, p);
+                    var mibResultTuple = CreateMibResult(0, oid.Oid, p);
 
                     if (mibResultTuple.Item1 == (int)ReturnType.REPORT_MESSAGE_NOT_IN_WINDOW_TIME ||
                         mibResultTuple.Item1 == (int)ReturnType.REPORT_AUTHORIZATION_ERROR)
@@ -1792,8 +1792,8 @@ namespace Library.Network.Snmp
         public List<AsyncOidData> BroadcastGet(List<string> broadcastList, List<string> oids)
         {
             var snmps = new List<SnmpManager>();
-            var dns = Dns.GetHostName();
-            var ipList = Dns.GetHostAddresses(dns).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
+            var hostName = Dns.GetHostName();
+            var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
 
             // One task runs for every pair of broadcast address and local IPv4 address. For
             // example, 2 broadcast addresses and 3 adapter addresses give 6 sends. Task.WaitAll
@@ -1804,13 +1804,13 @@ namespace Library.Network.Snmp
                                         // SnmpInit is not called here. Only the read community and
                                         // timeout come from the config, so the configured port,
                                         // version and v3 settings do not apply to broadcasts.
-                                        var snmp = new SnmpManager { RevTimeout = _config.Timeout };
+                                        var snmp = new SnmpManager { ReceiveTimeout = _config.Timeout };
                                         snmp.SetReadCommunity(_config.ReadCommunity);
                                         oids.ForEach(x => { snmp.SetWant2GetVariableBindings(x); });
                                         snmp.SpecifyNicIpAddress = ip.ToString();
                                         // Integer division: a Timeout of 2500 gives 2, and any
                                         // Timeout below 1000 gives 0.
-                                        var iRet = snmp.BroadCastLoad(broadcast, _config.Timeout / 1000);
+                                        snmp.BroadCastLoad(broadcast, _config.Timeout / 1000);
                                         // The tasks run in parallel and List<T> is not
                                         // thread-safe, so additions are locked. Managers are added
                                         // in the order they finish, which sets the order of the
@@ -1841,18 +1841,18 @@ namespace Library.Network.Snmp
         public List<AsyncOidData> BroadcastSet(IEnumerable<string> broadcastList, List<OidData> oids)
         {
             var snmps = new List<SnmpManager>();
-            var dns = Dns.GetHostName();
-            var ipList = Dns.GetHostAddresses(dns).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
+            var hostName = Dns.GetHostName();
+            var ipList = Dns.GetHostAddresses(hostName).Where(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToList();
 
             Task.WaitAll(broadcastList.SelectMany(broadcast => ipList, (broadcast, ip) => Task.Run(() =>
                                     {
                                         // As with BroadcastGet, only the write community and
                                         // timeout are taken from the config.
-                                        var snmp = new SnmpManager { RevTimeout = _config.Timeout };
+                                        var snmp = new SnmpManager { ReceiveTimeout = _config.Timeout };
                                         snmp.SetWriteCommunity(_config.WriteCommunity);
                                         oids.ForEach(x => { snmp.SetVariableBindings(x); });
                                         snmp.SpecifyNicIpAddress = ip.ToString();
-                                        var iRet = snmp.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
+                                        snmp.BroadCastLoadSet(broadcast, _config.Timeout / 1000);
                                         lock (snmps)
                                         {
                                             snmps.Add(snmp);
