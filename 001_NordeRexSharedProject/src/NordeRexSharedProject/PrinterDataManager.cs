@@ -554,12 +554,13 @@ namespace NordeRexSharedProject
                     var accessSucceeded = false;
                     Tuple<HttpErrorKind, string> base64Ret = null;
                     Tuple<ErrorCode, string> getIconRet;
-                    // Up to four icon requests run in a fixed order: color PNG, mono PNG, color
-                    // non-PNG, then mono non-PNG. The first one that returns a non-empty image
-                    // stops the rest.
+                    // Up to four icon requests run in a fixed order: the large and then the small
+                    // icon at the path the printer gives over SNMP, then the large and the small
+                    // icon at the fixed path. The first one that returns a non-empty image stops
+                    // the rest.
                     if (!accessSucceeded)
                     {
-                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, true, true);//color=true png=true
+                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, isLarge: true, isSnmp: true);
                         if (getIconRet.Item1 == ErrorCode.E00000 && !string.IsNullOrEmpty(getIconRet.Item2))
                         {
                             base64Ret = await getIconAsync(getIconRet.Item2);
@@ -572,7 +573,7 @@ namespace NordeRexSharedProject
                     }
                     if (!accessSucceeded)
                     {
-                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, false, true); //color=false png=true
+                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, isLarge: false, isSnmp: true);
                         if (getIconRet.Item1 == ErrorCode.E00000 && !string.IsNullOrEmpty(getIconRet.Item2))
                         {
                             base64Ret = await getIconAsync(getIconRet.Item2);
@@ -585,7 +586,7 @@ namespace NordeRexSharedProject
                     }
                     if (!accessSucceeded)
                     {
-                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, true, false); //color=true png=false
+                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, isLarge: true, isSnmp: false);
                         if (getIconRet.Item1 == ErrorCode.E00000 && !string.IsNullOrEmpty(getIconRet.Item2))
                         {
                             base64Ret = await getIconAsync(getIconRet.Item2);
@@ -598,7 +599,7 @@ namespace NordeRexSharedProject
                     }
                     if (!accessSucceeded)
                     {
-                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, false, false);//color=false png=false
+                        getIconRet = await deviceAccessUtil.GetIconUri(item.IPAddress, isLarge: false, isSnmp: false);
                         if (getIconRet.Item1 == ErrorCode.E00000 && !string.IsNullOrEmpty(getIconRet.Item2))
                         {
                             base64Ret = await getIconAsync(getIconRet.Item2);
