@@ -38,7 +38,7 @@ namespace Library.Network.Snmp {
         /// </summary>
         public OidData() {
             // Syntax starts at 5 so an entry that never has a tag assigned reads as null-typed.
-            Syntax = 5;
+            Syntax = SnmpConstants.Syntax.NullTag;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Library.Network.Snmp
 
         protected static int BerEncNull(MemoryStream pt)
         {
-            pt.WriteByte( 5);
+            pt.WriteByte(SnmpConstants.Syntax.NullTag);
             pt.WriteByte( 0);
             return 2;
         }
@@ -676,7 +676,7 @@ namespace Library.Network.Snmp
 
             /*Add 'Global Message' sequence tag.*/
 
-            len = BerEncTag(encPt, 0x30);
+            len = BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
             if (len == -1)
                 return SnmpErrors.EncodeError;
             /*Add 'Length' of 'Global Message'.*/
@@ -706,7 +706,7 @@ namespace Library.Network.Snmp
 
                 if (-1 == snmp.Operation)
                 {
-                    snmp.Operation = 2;
+                    snmp.Operation = SnmpConstants.Operation.GetResp;
                 }
             }
             else
@@ -768,7 +768,7 @@ namespace Library.Network.Snmp
 
             /*Add 'Variable Bindings Sequence' of 'PDU'.*/
 
-            len += BerEncTag(encPt, 0x30);
+            len += BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
             if (len == -1)
                 return SnmpErrors.EncodeError;
 
@@ -783,7 +783,7 @@ namespace Library.Network.Snmp
             {
                 /*Add 'Sequence'.*/
                 VariableBindings varBind = snmp.GetVariableBindings(i);
-                len += BerEncTag(encPt, 0x30);
+                len += BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
 
