@@ -534,8 +534,7 @@ namespace Library.Network.Snmp
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
                     case (byte)SnmpConstants.Syntax.Timeticks:
-                        var tmp32 = (uint)varBind.IntVal;
-                        len = BerEncUInteger32(tmpStr, tmp32, tag);
+                        len = BerEncUInteger32(tmpStr, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
@@ -816,8 +815,7 @@ namespace Library.Network.Snmp
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
                     case (byte)SnmpConstants.Syntax.Timeticks:
-                        uint tmp32 = (uint)varBind.IntVal;
-                        len += BerEncUInteger32(encPt, tmp32, tag);
+                        len += BerEncUInteger32(encPt, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
