@@ -19,7 +19,7 @@ namespace Library.Network.Snmp {
             var ch = pt.ToArray();
 
             // Low five bits all set mean a multi-byte tag, which is rejected.
-            if((0x1f & ch[pt.Position]) == 0x1f) {
+            if((SnmpConstants.NumMask & ch[pt.Position]) == SnmpConstants.NumMask) {
                 tag = 0;
                 return OidDecodeConst.BerErrDecode;
             }
@@ -335,7 +335,7 @@ namespace Library.Network.Snmp {
                     return OidDecodeConst.BerErrDecode;
                 }
                 // The PDU type is the context tag's low five bits.
-                snmp.RcvOperation = tag & 0x1f;
+                snmp.RcvOperation = tag & SnmpConstants.NumMask;
                 if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
@@ -461,7 +461,7 @@ namespace Library.Network.Snmp {
 
             // Only for these operation codes are the decoded values matched by position against
             // the bindings already sent.
-            if(snmp.RcvOperation == 2 || snmp.RcvOperation == 8) {
+            if(snmp.RcvOperation == SnmpConstants.Operation.GetResp || snmp.RcvOperation == SnmpConstants.Operation.Report) {
                 bindings = snmp.GetSendVariableBindingsAll();
             }
 
@@ -534,7 +534,7 @@ namespace Library.Network.Snmp {
 
                 switch(tag) {
                     // Tag 1 (BOOLEAN) is decoded as an integer.
-                    case 1:
+                    case SnmpConstants.Syntax.Boolean:
                     case SnmpConstants.Syntax.Integer:
                         if(BerDecInteger32(st, out int work1, len) != SnmpErrors.NoError) {
                             return -1;

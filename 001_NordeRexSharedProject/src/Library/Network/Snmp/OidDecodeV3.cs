@@ -119,7 +119,7 @@ namespace Library.Network.Snmp
                         return (int)SNMPSTS.SNMPSTS_ERROR;
                     }
                 }
-                else if ((flag & (0x01 | (byte)Snmpv3Constants.SnmpV3PrivFlag)) != 0)
+                else if ((flag & (Snmpv3Constants.SnmpV3AuthFlag | Snmpv3Constants.SnmpV3PrivFlag)) != 0)
                 {
                     // authFlag(0x01)またはprivFlagが立っている場合は認証パラメータが必須
                     return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -134,7 +134,7 @@ namespace Library.Network.Snmp
                     Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3PrivacyParameters, 0, 8);
                 }
 
-                if ((flag & (byte)Snmpv3Constants.SnmpV3PrivFlag) != 0)
+                if ((flag & Snmpv3Constants.SnmpV3PrivFlag) != 0)
                 {
                     if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                     if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -164,7 +164,7 @@ namespace Library.Network.Snmp
                 snmp.RcvV3ContextName = octStr.GetString();
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                snmp.RcvOperation = (byte)(tag & 0x1f);
+                snmp.RcvOperation = (byte)(tag & SnmpConstants.NumMask);
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
