@@ -267,10 +267,9 @@ namespace Library.Network.Snmp
                 cryptoDES.Key = des_key;
                 cryptoDES.IV = iv;
                 cryptoDES.Padding = PaddingMode.None;
-                DESCryptoServiceProvider des = cryptoDES;
                 byte[] buff = new byte[encPdu.Length - encPdu.Position];
                 Buffer.BlockCopy(encPdu.ToArray(), (int)(encPdu.Position), buff, 0, (int)(encPdu.Length - encPdu.Position));
-                ICryptoTransform ct = des.CreateDecryptor();
+                ICryptoTransform ct = cryptoDES.CreateDecryptor();
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
@@ -278,8 +277,8 @@ namespace Library.Network.Snmp
                 }
                 catch (Exception)
                 {
-                    des.Padding = PaddingMode.Zeros;
-                    ICryptoTransform ct2 = des.CreateDecryptor();
+                    cryptoDES.Padding = PaddingMode.Zeros;
+                    ICryptoTransform ct2 = cryptoDES.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
                     unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
                     ct2.Dispose();
@@ -424,10 +423,9 @@ namespace Library.Network.Snmp
                 tripleDes.IV = iv;
                 tripleDes.Mode = CipherMode.CBC;
                 tripleDes.Padding = PaddingMode.Zeros;
-                var des = tripleDes;
                 byte[] buff = new byte[encPdu.Length - encPdu.Position];
                 Buffer.BlockCopy(encPdu.ToArray(), (int)(encPdu.Position), buff, 0, (int)(encPdu.Length - encPdu.Position));
-                ICryptoTransform ct = des.CreateDecryptor();
+                ICryptoTransform ct = tripleDes.CreateDecryptor();
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
@@ -435,8 +433,8 @@ namespace Library.Network.Snmp
                 }
                 catch (Exception)
                 {
-                    des.Padding = PaddingMode.Zeros;
-                    ICryptoTransform ct2 = des.CreateDecryptor();
+                    tripleDes.Padding = PaddingMode.Zeros;
+                    ICryptoTransform ct2 = tripleDes.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
                     unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
                     ct2.Dispose();
