@@ -80,7 +80,7 @@ namespace Library.Network.Snmp
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3AuthEngineId, 0, (int)len);
+                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3AuthEngineId, 0, len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -155,7 +155,7 @@ namespace Library.Network.Snmp
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3ContextEngineId, 0, (int)len);
+                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3ContextEngineId, 0, len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -273,14 +273,14 @@ namespace Library.Network.Snmp
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                 }
                 catch (Exception)
                 {
                     cryptoDES.Padding = PaddingMode.Zeros;
                     ICryptoTransform ct2 = cryptoDES.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                     ct2.Dispose();
                 }
                 ct.Dispose();
@@ -429,14 +429,14 @@ namespace Library.Network.Snmp
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                 }
                 catch (Exception)
                 {
                     tripleDes.Padding = PaddingMode.Zeros;
                     ICryptoTransform ct2 = tripleDes.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                     ct2.Dispose();
                 }
                 ct.Dispose();
