@@ -23,7 +23,7 @@ namespace Library.Network.Snmp
 
             // Bit 0x02 of the message flags is the privacy flag; without it the packet is not
             // encrypted and no IV or salt is produced or consumed.
-            if ((snmp.V3GlobalDataMsgFlag & 0x02) == 0)
+            if ((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) == 0)
             {
                 return;
             }
@@ -175,7 +175,7 @@ namespace Library.Network.Snmp
                             // Every privacy protocol copies 32 bytes, so V3SuutPrivacyKey must be
                             // at least that long even when the derived key is shorter; MD5 yields
                             // 16 bytes and SHA-1 yields 20.
-                            key_len = 32;
+                            key_len = Snmpv3Constants.EncryptProtocol.Define.SnmpPrivKeyLen;
                             break;
                     }
                     System.Buffer.BlockCopy(snmp.V3SuutPrivacyKey, 0, keyPtr, 0, key_len);
@@ -254,7 +254,7 @@ namespace Library.Network.Snmp
         {
             // Bit 0x01 of the message flags is the authentication flag; without it the
             // authentication parameters are left as they are.
-            if ((v3GlobalDataMsgFlag & 0x01) == 0)
+            if ((v3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3AuthFlag) == 0)
             {
                 return;
             }
@@ -269,7 +269,7 @@ namespace Library.Network.Snmp
                     // Only the first 12 bytes of the MAC are kept. The field widths per protocol
                     // are 12, 12, 24, 32 and 48 bytes, and V3AuthParameters must hold at least
                     // that many.
-                    System.Buffer.BlockCopy(crypt_md5, 0, snmp.V3AuthParameters, 0, 12);
+                    System.Buffer.BlockCopy(crypt_md5, 0, snmp.V3AuthParameters, 0, Snmpv3Constants.AuthProtocol.Define.SnmpHmacMd5DigestLen);
                     hmacmd5.Clear();
                     break;
                 case Snmpv3Constants.AuthProtocol.SnmpSha1Protocol:
@@ -277,7 +277,7 @@ namespace Library.Network.Snmp
                     UsmGetKey(ref key_sha, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA1 hmacsha1 = new System.Security.Cryptography.HMACSHA1(key_sha);
                     byte[] crypt_sha = hmacsha1.ComputeHash(data);
-                    System.Buffer.BlockCopy(crypt_sha, 0, snmp.V3AuthParameters, 0, 12);
+                    System.Buffer.BlockCopy(crypt_sha, 0, snmp.V3AuthParameters, 0, Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha1DigestLen);
                     hmacsha1.Clear();
                     break;
                 case Snmpv3Constants.AuthProtocol.SnmpSha256Protocol:
@@ -285,7 +285,7 @@ namespace Library.Network.Snmp
                     UsmGetKey(ref key_sha256, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA256 hmacsha256 = new System.Security.Cryptography.HMACSHA256(key_sha256);
                     byte[] sha256_container = hmacsha256.ComputeHash(data);
-                    System.Buffer.BlockCopy(sha256_container, 0, snmp.V3AuthParameters, 0, 24);
+                    System.Buffer.BlockCopy(sha256_container, 0, snmp.V3AuthParameters, 0, Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256DigestLen);
                     hmacsha256.Clear();
                     break;
                 case Snmpv3Constants.AuthProtocol.SnmpSha384Protocol:
@@ -293,7 +293,7 @@ namespace Library.Network.Snmp
                     UsmGetKey(ref key_sha384, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA384 hmacsha384 = new System.Security.Cryptography.HMACSHA384(key_sha384);
                     byte[] sha384_container = hmacsha384.ComputeHash(data);
-                    System.Buffer.BlockCopy(sha384_container, 0, snmp.V3AuthParameters, 0, 32);
+                    System.Buffer.BlockCopy(sha384_container, 0, snmp.V3AuthParameters, 0, Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384DigestLen);
                     hmacsha384.Clear();
                     break;
                 case Snmpv3Constants.AuthProtocol.SnmpSha512Protocol:
@@ -301,7 +301,7 @@ namespace Library.Network.Snmp
                     UsmGetKey(ref key_sha512, Snmpv3Constants.SnmpAuthKey, snmp);
                     System.Security.Cryptography.HMACSHA512 hmacsha512 = new System.Security.Cryptography.HMACSHA512(key_sha512);
                     byte[] sha512_container = hmacsha512.ComputeHash(data);
-                    System.Buffer.BlockCopy(sha512_container, 0, snmp.V3AuthParameters, 0, 48);
+                    System.Buffer.BlockCopy(sha512_container, 0, snmp.V3AuthParameters, 0, Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512DigestLen);
                     hmacsha512.Clear();
                     break;
                 default:
