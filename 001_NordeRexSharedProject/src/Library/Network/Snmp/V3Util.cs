@@ -28,8 +28,7 @@ namespace Library.Network.Snmp
                 return;
             }
 
-            int v3_privacy_proto = snmp.V3PrivacyProto;
-            switch (v3_privacy_proto)
+            switch (snmp.V3PrivacyProto)
             {
                 case Snmpv3Constants.EncryptProtocol.SnmpDesProtocol:
                     // The first 4 bytes are the engine boots in network byte order;
@@ -164,8 +163,7 @@ namespace Library.Network.Snmp
 
                 case Snmpv3Constants.SnmpPrivKey:
 
-                    int v3_privacy_proto = snmp.V3PrivacyProto;
-                    switch (v3_privacy_proto)
+                    switch (snmp.V3PrivacyProto)
                     {
                         case Snmpv3Constants.EncryptProtocol.SnmpDesProtocol:
                         case Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol:
@@ -383,10 +381,9 @@ namespace Library.Network.Snmp
             // refilled, continuing from the running index j.
             if (SNMP_REFERENCE_DATA_LEN % pwdLen == 0)
             {
-                byte[] target = reference;
                 for (i = 0; i * pwdLen < SNMP_REFERENCE_DATA_LEN; ++i)
                 {
-                    System.Buffer.BlockCopy(pwdPtr, 0, target, i * pwdLen, pwdLen);
+                    System.Buffer.BlockCopy(pwdPtr, 0, reference, i * pwdLen, pwdLen);
                 }
             }
             // calculation
