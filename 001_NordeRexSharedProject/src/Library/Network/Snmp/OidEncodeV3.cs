@@ -39,14 +39,14 @@ namespace Library.Network.Snmp
             // bytes for auth protocols 3, 4 and 5. It is zero-filled and must match the length of
             // the real parameters, or the signed bytes and the sent bytes would differ in their
             // length fields.
-            byte[]      tmpPkt = new byte[12];
+            byte[]      tmpPkt = new byte[Snmpv3Constants.SnmpAuthParsLen];
 
-            if(snmp.V3AuthProto == 3)
-                tmpPkt = new byte[24];
-            else if(snmp.V3AuthProto == 4)
-                tmpPkt = new byte[32];
-            else if(snmp.V3AuthProto == 5)
-                tmpPkt = new byte[48];
+            if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha256Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256DigestLen];
+            else if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha384Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384DigestLen];
+            else if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha512Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512DigestLen];
 
             // Each binding is encoded twice. The first pass writes into encBuf only to learn the
             // content length, then throws those bytes away. The second pass writes the SEQUENCE
@@ -186,7 +186,7 @@ namespace Library.Network.Snmp
 
             // For operation 5 the two integers after the request ID carry NonRepeaters and
             // MaxRepetitions in place of the error status and error index.
-            if(snmp.Operation == 5)
+            if(snmp.Operation == SnmpConstants.Operation.GetBulk)
             {
                 pduLength += BerEncInteger(encBufInt, snmp.NonRepeaters, 2);
                 if (pduLength == -1) return ERR;
@@ -237,7 +237,7 @@ namespace Library.Network.Snmp
             encBufInt = new MemoryStream();
             // Flag bit 2 marks privacy. The scoped PDU is encrypted and the ciphertext is wrapped
             // as an OCTET STRING in gBCE1D1. Without this bit, gBCE0 is sent in plain form.
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 encrypt_scoped_pdu(gBCE0, gBCE1, snmp);
 
@@ -265,7 +265,7 @@ namespace Library.Network.Snmp
             encIDsum += BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 1) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3AuthFlag) > 0)
             {
                 encIDsum += BerEncString(encBufInt, tmpPkt, SnmpConstants.Syntax.OctetString);
                 if (encIDsum == -1) return ERR;
@@ -330,7 +330,7 @@ namespace Library.Network.Snmp
             encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
             if (encLength == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 // The outer length counts version, header data, security parameters and whichever
                 // body is sent: encrypted or plain.
@@ -352,7 +352,7 @@ namespace Library.Network.Snmp
 
             gBCE.Write(gBCE2D1D1.ToArray(), 0, (int)gBCE2D1D1.Length);
             gBCE.Write(gBCE2D1.ToArray(), 0, (int)gBCE2D1.Length);
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 gBCE.Write(gBCE1D1.ToArray(), 0, (int)gBCE1D1.Length);
             }
@@ -369,7 +369,7 @@ namespace Library.Network.Snmp
             encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
             if (encLength == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 snmpLength = (int)(encBufInt.Length + gBCE2D1D1.Length + gBCE2D1.Length + gBCE1D1.Length);
             }
@@ -435,7 +435,7 @@ namespace Library.Network.Snmp
             encPt.Write(gBCE2D1.ToArray(), 0, (int)gBCE2D1.Length);
 
             // The body chosen here must be the same one whose length went into snmpLength above.
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 encPt.Write(gBCE1D1.ToArray(), 0, (int)gBCE1D1.Length);
             }
@@ -464,15 +464,15 @@ namespace Library.Network.Snmp
 
             int encLength = 0;
 
-            if (snmp.V3PrivacyProto == 0 || snmp.V3PrivacyProto == 255)
+            if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpNoProtocol || snmp.V3PrivacyProto == Snmpv3Constants.SnmpInvalidProtocol)
                 return encLength;
             
-            if(snmp.V3PrivacyProto == 1) // DES
+            if(snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpDesProtocol) // DES
             {
                 iv = new byte[8];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, desKey, 0, 8);
             
@@ -489,12 +489,12 @@ namespace Library.Network.Snmp
                     encLength = outBuffer.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 2) // AES128
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAesProtocol) // AES128
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, aesKey, 0, 16);
             
@@ -511,12 +511,12 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 3) // AES192
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol) // AES192
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey, 0, 24);
             
@@ -531,12 +531,12 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 4) // AES256
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol) // AES256
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey2, 0, 32);
             
@@ -551,7 +551,7 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 5) // 3DES
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol) // 3DES
             {
                 // 3DES uses CBC with no library padding. Input that is not a multiple of 8 is
                 // zero-filled up to the next multiple, so 13 bytes become 16, while 16 stay 16.
@@ -559,7 +559,7 @@ namespace Library.Network.Snmp
                 V3Util.GenerateIv(ref iv, snmp);
                 bitKey = new byte[24];
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey, 0, 24);
 
@@ -658,7 +658,7 @@ namespace Library.Network.Snmp
             if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMsgid++, 2) == -1) return ERR;
             if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, 2) == -1) return ERR;
 
-            flagData[0] = 4;
+            flagData[0] = Snmpv3Constants.SnmpV3ReptFlag;
             if (OidEncode.BerEncString(gBCE0D0, flagData, SnmpConstants.Syntax.OctetString) == -1) return ERR;
             if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, 2) == -1) return ERR;
 
