@@ -64,24 +64,24 @@ namespace Library.Network.Snmp
                 byte syntax = (byte)vb.Syntax;
                 switch(syntax)
                 {
-                    case 1:
-                    case 2:
+                    case SnmpConstants.Syntax.Boolean:
+                    case SnmpConstants.Syntax.Integer:
                         encLength1 += BerEncInteger(encBuf, (int)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case 65:
-                    case 66:
-                    case 67:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         encLength1 += BerEncUInteger32(encBuf, (uint)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case 70:
+                    case SnmpConstants.Syntax.Counter64:
                         encLength1 += BerEncUInteger64(encBuf, (ulong)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
                     case SnmpConstants.Syntax.OctetString:
                     case SnmpConstants.Syntax.IpAddress:
-                    case 68:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                         encLength1 += BerEncOctetString(encBuf, vb.OctetString, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -91,7 +91,7 @@ namespace Library.Network.Snmp
                         break;
                     // Syntaxes 3 and 69 write no value at all, so the binding holds only its
                     // instance OID.
-                    case 3:
+                    case (byte)BerTags.BitString:
                     case 69:
                         break;
                     case SnmpConstants.Syntax.NullTag:
@@ -99,9 +99,9 @@ namespace Library.Network.Snmp
                         if (encLength1 == -1) return ERR;
                         break;
                     // Syntaxes 128 to 130 write an exception marker in place of a value.
-                    case 128:
-                    case 129:
-                    case 130:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.EndofMibView:
                         encLength1 += BerEncException(encBuf, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -125,24 +125,24 @@ namespace Library.Network.Snmp
                 syntax = (byte)vb.Syntax;
                 switch (syntax)
                 {
-                    case 1:
-                    case 2:
+                    case SnmpConstants.Syntax.Boolean:
+                    case SnmpConstants.Syntax.Integer:
                         no += BerEncInteger(encBufInt, (int)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case 65:
-                    case 66:
-                    case 67:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         no += BerEncUInteger32(encBufInt, (uint)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case 70:
+                    case SnmpConstants.Syntax.Counter64:
                         no += BerEncUInteger64(encBufInt, (ulong)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
                     case SnmpConstants.Syntax.OctetString:
                     case SnmpConstants.Syntax.IpAddress:
-                    case 68:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                         no += BerEncOctetString(encBufInt, vb.OctetString, syntax);
                         if (no == -1) return ERR;
                         break;
@@ -154,12 +154,12 @@ namespace Library.Network.Snmp
                         no += BerEncNull(encBufInt);
                         if (no == -1) return ERR;
                         break;
-                    case 3:
+                    case (byte)BerTags.BitString:
                     case 69:
                         break;
-                    case 128:
-                    case 129:
-                    case 130:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.EndofMibView:
                         no += BerEncException(encBufInt, syntax);
                         if (no == -1) return ERR;
                         break;

@@ -57,17 +57,17 @@ namespace Library.Network.Snmp
                         cha_ptr[strno] = byte.Parse(ss);
                     }
                     break;
-                case 2:
-                case 65:
-                case 66:
-                case 67:
+                case SnmpConstants.Syntax.Integer:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
+                case SnmpConstants.Syntax.Timeticks:
                 // Only these integer syntaxes copy IntValue. Syntax 1 is left unset here.
-                case 70: IntVal = data.IntValue;		break;
-                case 3:
+                case SnmpConstants.Syntax.Counter64: IntVal = data.IntValue;		break;
+                case (int)BerTags.BitString:
                 case SnmpConstants.Syntax.NullTag:
-                case 68:
+                case SnmpConstants.Syntax.SnmpOpaque:
                 case 69:
-                case 130:					break;
+                case SnmpConstants.EndofMibView:					break;
                 default:					break;
             }
             return true;
@@ -110,11 +110,11 @@ namespace Library.Network.Snmp
                         data.OstringByte = RetStr.ToArray();
                     }
                     break;
-                case 2:
-                case 65:
-                case 66:
-                case 67:
-                case 70:
+                case SnmpConstants.Syntax.Integer:
+                case SnmpConstants.Syntax.Counter:
+                case SnmpConstants.Syntax.Gauge:
+                case SnmpConstants.Syntax.Timeticks:
+                case SnmpConstants.Syntax.Counter64:
                     data.IntValue = RetIntVal;
                     data.Ostring = string.Empty;
                     break;
@@ -123,9 +123,9 @@ namespace Library.Network.Snmp
                     // Size is the length of the dotted OID text.
                     data.Size = data.Ostring.Length;
                     break;
-                case 3:			break;
+                case (int)BerTags.BitString:			break;
                 case SnmpConstants.Syntax.NullTag:		break;
-                case 68:		break;
+                case SnmpConstants.Syntax.SnmpOpaque:		break;
                 case 69:	break;
                 default:
                     break;
