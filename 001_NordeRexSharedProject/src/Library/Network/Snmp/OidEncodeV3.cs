@@ -9,7 +9,7 @@ namespace Library.Network.Snmp
     /// </summary>
     internal class OidEncodeV3 : OidEncode
     {
-        private new const int ERR = 5;
+        private const int ERR = 5;
 
         public static int BerEncodeV3(SnmpBase snmp,MemoryStream encPt)
         {
