@@ -97,9 +97,8 @@ namespace Library.Network.Snmp {
                 Length = s.Length / 2;
                 _elem = new byte[Length];
                 for(int i = 0; i < Length; i++) {
-                    string temp = s.Substring(i * 2, 2);
                     // Throws FormatException on a non-hex pair.
-                    _elem[i] = Convert.ToByte(temp, 16);
+                    _elem[i] = Convert.ToByte(s.Substring(i * 2, 2), 16);
                 }
             }
             // Clears the text so GetString does not return text from an earlier call.

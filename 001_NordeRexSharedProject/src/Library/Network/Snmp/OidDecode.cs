@@ -127,7 +127,6 @@ namespace Library.Network.Snmp {
         /// <returns>=0:正常 =5:異常</returns>
         protected static int BerDecString(MemoryStream pt, ref OctStr octstr, ushort len) {
             var ch = pt.ToArray();
-            string temp;
 
             if(len == 0) {
                 // An empty string still resets the buffer so no bytes from earlier remain.
@@ -140,8 +139,7 @@ namespace Library.Network.Snmp {
             var pchTemp = octstr.ToArray();
             System.Buffer.BlockCopy(ch, (int) pt.Position, pchTemp, 0, len);
             // Non-ASCII bytes become '?' in the text; the raw bytes are kept in the buffer.
-            temp = Encoding.ASCII.GetString(pchTemp);
-            octstr.SetStringWithoutBuffer(temp.Substring(0, len));
+            octstr.SetStringWithoutBuffer(Encoding.ASCII.GetString(pchTemp).Substring(0, len));
             pt.Position += len;
             return SnmpErrors.NoError;
         }

@@ -80,8 +80,7 @@ namespace Library.Network.Snmp
                             end++;
                             pos = data.Ostring.IndexOf('.', beg);
                         }
-                        var tmpStr2 = data.Ostring.Substring(beg);
-                        buf[end] = byte.Parse(tmpStr2);
+                        buf[end] = byte.Parse(data.Ostring.Substring(beg));
                     }
                     break;
                 case SnmpConstants.Syntax.Integer:
