@@ -164,7 +164,7 @@ namespace Library.Network.Snmp
                 snmp.RcvV3ContextName = octStr.GetString();
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                snmp.RcvOperation = (byte)(tag & SnmpConstants.NumMask);
+                snmp.RcvOperation = tag & SnmpConstants.NumMask;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
