@@ -534,14 +534,14 @@ namespace Library.Network.Snmp {
                     // Tag 1 (BOOLEAN) is decoded as an integer.
                     case SnmpConstants.Syntax.Boolean:
                     case SnmpConstants.Syntax.Integer:
-                        if(BerDecInteger32(st, out int work1, len) != SnmpErrors.NoError) {
+                        if(BerDecInteger32(st, out int intValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work1; // Int32
+                            childData.IntValue = intValue; // Int32
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work1; // Int32
+                            varBinding.RcvIntVal = intValue; // Int32
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;
@@ -549,27 +549,27 @@ namespace Library.Network.Snmp {
                     case SnmpConstants.Syntax.Counter:
                     case SnmpConstants.Syntax.Gauge:
                     case SnmpConstants.Syntax.Timeticks:
-                        if(BerDecUInteger32(st, out var work2, len) != SnmpErrors.NoError) {
+                        if(BerDecUInteger32(st, out var uintValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work2; // uint32
+                            childData.IntValue = uintValue; // uint32
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work2; // uint32
+                            varBinding.RcvIntVal = uintValue; // uint32
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;
 
                     case SnmpConstants.Syntax.Counter64:
-                        if(BerDecUInteger64(st, out ulong work3, len) != SnmpErrors.NoError) {
+                        if(BerDecUInteger64(st, out ulong ulongValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work3; // uint64
+                            childData.IntValue = ulongValue; // uint64
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work3; // uint64
+                            varBinding.RcvIntVal = ulongValue; // uint64
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;
