@@ -593,7 +593,7 @@ namespace Library.Network.Snmp
         /// and boots and time are 0. The flag byte is 4, which means no auth and no privacy bits,
         /// so nothing is signed or encrypted.
         /// </summary>
-        public static int BerEncodev3Report(SnmpBase snmp,MemoryStream encPt)
+        public static int BerEncodeV3Report(SnmpBase snmp,MemoryStream encPt)
         {
             byte[] flagData = new byte[1];
             byte[] zeroOct = {};

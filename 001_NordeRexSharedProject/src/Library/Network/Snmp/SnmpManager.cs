@@ -1588,7 +1588,7 @@ namespace Library.Network.Snmp
             MemoryStream send = new MemoryStream();
             // This is a report request whose only purpose is to obtain the engine IDs, boots and
             // time copied at the end.
-            var reval = OidEncodeV3.BerEncodev3Report(_snmp, send);
+            var reval = OidEncodeV3.BerEncodeV3Report(_snmp, send);
             if (reval!=SnmpErrors.NoError)
                 return SnmpErrors.EncodeError;
 
