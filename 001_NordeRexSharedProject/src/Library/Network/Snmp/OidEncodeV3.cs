@@ -181,23 +181,23 @@ namespace Library.Network.Snmp
             encBufInt = new MemoryStream();
 
             // encBufInt now holds the three integers that come before the binding list in the PDU.
-            pduLength += BerEncInteger(encBufInt, snmp.RequestId, 2);
+            pduLength += BerEncInteger(encBufInt, snmp.RequestId, SnmpConstants.Syntax.Integer);
             if (pduLength == -1) return ERR;
 
             // For operation 5 the two integers after the request ID carry NonRepeaters and
             // MaxRepetitions in place of the error status and error index.
             if(snmp.Operation == SnmpConstants.Operation.GetBulk)
             {
-                pduLength += BerEncInteger(encBufInt, snmp.NonRepeaters, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.NonRepeaters, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
-                pduLength += BerEncInteger(encBufInt, snmp.MaxRepetitions, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.MaxRepetitions, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
             }
             else
             {
-                pduLength += BerEncInteger(encBufInt, snmp.ErrSts, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.ErrSts, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
-                pduLength += BerEncInteger(encBufInt, snmp.ErrIdx, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.ErrIdx, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
             }
 
@@ -256,10 +256,10 @@ namespace Library.Network.Snmp
             encIDsum += BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
+            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
-            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
+            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineTime, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
             encIDsum += BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
@@ -300,10 +300,10 @@ namespace Library.Network.Snmp
             gBCE2D1BCE1.Close();
 
             // Header data, in order: msgID, maxSize, one flag byte and security model.
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMsgid, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMsgid, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMaxSize, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMaxSize, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
             // The flag byte is reused as a one-byte OCTET STRING.
@@ -311,7 +311,7 @@ namespace Library.Network.Snmp
             globalLength	+= BerEncString(encBufInt, zeroArray, SnmpConstants.Syntax.OctetString);
             if (globalLength == -1) return ERR;
 
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataSecurityModel, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataSecurityModel, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
             encLength = BerEncTag(gBCE2D1D1, SnmpConstants.Syntax.Sequence);
@@ -327,7 +327,7 @@ namespace Library.Network.Snmp
             // This whole message, built in gBCE, is used only as HMAC input while it still holds
             // the zero placeholder. The message is then built again into encPt. GenerateHmac must
             // run before the rebuild below.
-            encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
+            encLength += BerEncInteger(encBufInt, snmp.Ver, SnmpConstants.Syntax.Integer);
             if (encLength == -1) return ERR;
 
             if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
@@ -366,7 +366,7 @@ namespace Library.Network.Snmp
 
             // encBufInt was emptied after the first build, so the version is encoded again for the
             // final output.
-            encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
+            encLength += BerEncInteger(encBufInt, snmp.Ver, SnmpConstants.Syntax.Integer);
             if (encLength == -1) return ERR;
 
             if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
@@ -397,10 +397,10 @@ namespace Library.Network.Snmp
             encIDsum	+= BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
+            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
+            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineTime, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
             encIDsum	+= BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
@@ -610,9 +610,9 @@ namespace Library.Network.Snmp
             // unit holds an empty binding-list SEQUENCE (length 0). It is counted in the PDU
             // length and appended after the PDU integers.
             if (OidEncode.BerEncLen(unit, 0) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.RequestId, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrSts, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrIdx, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.RequestId, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrSts, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrIdx, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             if (OidEncode.BerEncTag(buf, (byte)(0xA0 | snmp.Operation)) == -1) return ERR;
             if (OidEncode.BerEncLen(buf, (int)gBCE0D0.Length + (int)unit.Length) == -1) return ERR;
@@ -634,8 +634,8 @@ namespace Library.Network.Snmp
             gBCE0D0 = new MemoryStream();
 
             if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, 0, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, 0, SnmpConstants.Syntax.Integer) == -1) return ERR;
             if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3UserName, SnmpConstants.Syntax.OctetString) == -1) return ERR;
 
             if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
@@ -655,12 +655,12 @@ namespace Library.Network.Snmp
             gBCE2D1BCE1.Close();
 
             //V3情報
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMsgid++, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMsgid++, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             flagData[0] = Snmpv3Constants.SnmpV3ReptFlag;
             if (OidEncode.BerEncString(gBCE0D0, flagData, SnmpConstants.Syntax.OctetString) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             if (OidEncode.BerEncTag(gBCE, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE, (int)gBCE0D0.Length) == -1) return ERR;
@@ -670,7 +670,7 @@ namespace Library.Network.Snmp
             gBCE0D0 = new MemoryStream();
 
             //バージョン
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.Ver, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.Ver, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             //全長
             int totalLength = (int)(gBCE0D0.Length + gBCE.Length + gBCE2D1.Length + gBCE0.Length);
