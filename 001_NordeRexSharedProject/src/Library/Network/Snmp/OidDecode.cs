@@ -19,7 +19,7 @@ namespace Library.Network.Snmp {
             var ch = pt.ToArray();
 
             // Low five bits all set mean a multi-byte tag, which is rejected.
-            if((0x1f & ch[pt.Position]) == 0x1f) {
+            if((SnmpConstants.NumMask & ch[pt.Position]) == SnmpConstants.NumMask) {
                 tag = 0;
                 return OidDecodeConst.BerErrDecode;
             }
@@ -127,7 +127,6 @@ namespace Library.Network.Snmp {
         /// <returns>=0:正常 =5:異常</returns>
         protected static int BerDecString(MemoryStream pt, ref OctStr octstr, ushort len) {
             var ch = pt.ToArray();
-            string temp;
 
             if(len == 0) {
                 // An empty string still resets the buffer so no bytes from earlier remain.
@@ -140,8 +139,7 @@ namespace Library.Network.Snmp {
             var pchTemp = octstr.ToArray();
             System.Buffer.BlockCopy(ch, (int) pt.Position, pchTemp, 0, len);
             // Non-ASCII bytes become '?' in the text; the raw bytes are kept in the buffer.
-            temp = Encoding.ASCII.GetString(pchTemp);
-            octstr.SetStringWithoutBuffer(temp.Substring(0, len));
+            octstr.SetStringWithoutBuffer(Encoding.ASCII.GetString(pchTemp).Substring(0, len));
             pt.Position += len;
             return SnmpErrors.NoError;
         }
@@ -335,7 +333,7 @@ namespace Library.Network.Snmp {
                     return OidDecodeConst.BerErrDecode;
                 }
                 // The PDU type is the context tag's low five bits.
-                snmp.RcvOperation = tag & 0x1f;
+                snmp.RcvOperation = tag & SnmpConstants.NumMask;
                 if(BerDecLen(st, out len) != SnmpErrors.NoError) {
                     return OidDecodeConst.BerErrDecode;
                 }
@@ -461,7 +459,7 @@ namespace Library.Network.Snmp {
 
             // Only for these operation codes are the decoded values matched by position against
             // the bindings already sent.
-            if(snmp.RcvOperation == 2 || snmp.RcvOperation == 8) {
+            if(snmp.RcvOperation == SnmpConstants.Operation.GetResp || snmp.RcvOperation == SnmpConstants.Operation.Report) {
                 bindings = snmp.GetSendVariableBindingsAll();
             }
 
@@ -534,16 +532,16 @@ namespace Library.Network.Snmp {
 
                 switch(tag) {
                     // Tag 1 (BOOLEAN) is decoded as an integer.
-                    case 1:
+                    case SnmpConstants.Syntax.Boolean:
                     case SnmpConstants.Syntax.Integer:
-                        if(BerDecInteger32(st, out int work1, len) != SnmpErrors.NoError) {
+                        if(BerDecInteger32(st, out int intValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work1; // Int32
+                            childData.IntValue = intValue; // Int32
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work1; // Int32
+                            varBinding.RcvIntVal = intValue; // Int32
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;
@@ -551,27 +549,27 @@ namespace Library.Network.Snmp {
                     case SnmpConstants.Syntax.Counter:
                     case SnmpConstants.Syntax.Gauge:
                     case SnmpConstants.Syntax.Timeticks:
-                        if(BerDecUInteger32(st, out var work2, len) != SnmpErrors.NoError) {
+                        if(BerDecUInteger32(st, out var uintValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work2; // uint32
+                            childData.IntValue = uintValue; // uint32
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work2; // uint32
+                            varBinding.RcvIntVal = uintValue; // uint32
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;
 
                     case SnmpConstants.Syntax.Counter64:
-                        if(BerDecUInteger64(st, out ulong work3, len) != SnmpErrors.NoError) {
+                        if(BerDecUInteger64(st, out ulong ulongValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
                         if(flag) {
-                            childData.IntValue = work3; // uint64
+                            childData.IntValue = ulongValue; // uint64
                             data.Add(childData);
                         } else {
-                            varBinding.RcvIntVal = work3; // uint64
+                            varBinding.RcvIntVal = ulongValue; // uint64
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
                         }
                         break;

@@ -80,7 +80,7 @@ namespace Library.Network.Snmp
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3AuthEngineId, 0, (int)len);
+                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3AuthEngineId, 0, len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.Integer)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -119,7 +119,7 @@ namespace Library.Network.Snmp
                         return (int)SNMPSTS.SNMPSTS_ERROR;
                     }
                 }
-                else if ((flag & (0x01 | (byte)Snmpv3Constants.SnmpV3PrivFlag)) != 0)
+                else if ((flag & (Snmpv3Constants.SnmpV3AuthFlag | Snmpv3Constants.SnmpV3PrivFlag)) != 0)
                 {
                     // authFlag(0x01)またはprivFlagが立っている場合は認証パラメータが必須
                     return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -134,7 +134,7 @@ namespace Library.Network.Snmp
                     Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3PrivacyParameters, 0, 8);
                 }
 
-                if ((flag & (byte)Snmpv3Constants.SnmpV3PrivFlag) != 0)
+                if ((flag & Snmpv3Constants.SnmpV3PrivFlag) != 0)
                 {
                     if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                     if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -155,7 +155,7 @@ namespace Library.Network.Snmp
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (BerDecString(snmpStream, ref octStr, len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3ContextEngineId, 0, (int)len);
+                Buffer.BlockCopy(octStr.ToArray(), 0, snmp.RcvV3ContextEngineId, 0, len);
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
                 if (tag != (SnmpConstants.Uniclass | SnmpConstants.AsnPrimitive | SnmpConstants.Syntax.OctetString)) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -164,7 +164,7 @@ namespace Library.Network.Snmp
                 snmp.RcvV3ContextName = octStr.GetString();
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
-                snmp.RcvOperation = (byte)(tag & 0x1f);
+                snmp.RcvOperation = tag & SnmpConstants.NumMask;
                 if (BerDecLen(snmpStream, out len) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
 
                 if (BerDecTag(snmpStream, out tag) != 0) return (int)SNMPSTS.SNMPSTS_ERROR;
@@ -267,21 +267,20 @@ namespace Library.Network.Snmp
                 cryptoDES.Key = des_key;
                 cryptoDES.IV = iv;
                 cryptoDES.Padding = PaddingMode.None;
-                DESCryptoServiceProvider des = cryptoDES;
                 byte[] buff = new byte[encPdu.Length - encPdu.Position];
                 Buffer.BlockCopy(encPdu.ToArray(), (int)(encPdu.Position), buff, 0, (int)(encPdu.Length - encPdu.Position));
-                ICryptoTransform ct = des.CreateDecryptor();
+                ICryptoTransform ct = cryptoDES.CreateDecryptor();
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                 }
                 catch (Exception)
                 {
-                    des.Padding = PaddingMode.Zeros;
-                    ICryptoTransform ct2 = des.CreateDecryptor();
+                    cryptoDES.Padding = PaddingMode.Zeros;
+                    ICryptoTransform ct2 = cryptoDES.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                     ct2.Dispose();
                 }
                 ct.Dispose();
@@ -424,21 +423,20 @@ namespace Library.Network.Snmp
                 tripleDes.IV = iv;
                 tripleDes.Mode = CipherMode.CBC;
                 tripleDes.Padding = PaddingMode.Zeros;
-                var des = tripleDes;
                 byte[] buff = new byte[encPdu.Length - encPdu.Position];
                 Buffer.BlockCopy(encPdu.ToArray(), (int)(encPdu.Position), buff, 0, (int)(encPdu.Length - encPdu.Position));
-                ICryptoTransform ct = des.CreateDecryptor();
+                ICryptoTransform ct = tripleDes.CreateDecryptor();
                 try
                 {
                     var buffTemp = ct.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                 }
                 catch (Exception)
                 {
-                    des.Padding = PaddingMode.Zeros;
-                    ICryptoTransform ct2 = des.CreateDecryptor();
+                    tripleDes.Padding = PaddingMode.Zeros;
+                    ICryptoTransform ct2 = tripleDes.CreateDecryptor();
                     var buffTemp = ct2.TransformFinalBlock(buff, 0, buff.Length);
-                    unencPdu.Write(buffTemp, 0, (int)buffTemp.Length);
+                    unencPdu.Write(buffTemp, 0, buffTemp.Length);
                     ct2.Dispose();
                 }
                 ct.Dispose();

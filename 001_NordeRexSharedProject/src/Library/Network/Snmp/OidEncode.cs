@@ -15,7 +15,7 @@ namespace Library.Network.Snmp
 
         protected static int BerEncNull(MemoryStream pt)
         {
-            pt.WriteByte( 5);
+            pt.WriteByte(SnmpConstants.Syntax.NullTag);
             pt.WriteByte( 0);
             return 2;
         }
@@ -534,8 +534,7 @@ namespace Library.Network.Snmp
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
                     case (byte)SnmpConstants.Syntax.Timeticks:
-                        var tmp32 = (uint)varBind.IntVal;
-                        len = BerEncUInteger32(tmpStr, tmp32, tag);
+                        len = BerEncUInteger32(tmpStr, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
@@ -676,7 +675,7 @@ namespace Library.Network.Snmp
 
             /*Add 'Global Message' sequence tag.*/
 
-            len = BerEncTag(encPt, 0x30);
+            len = BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
             if (len == -1)
                 return SnmpErrors.EncodeError;
             /*Add 'Length' of 'Global Message'.*/
@@ -706,7 +705,7 @@ namespace Library.Network.Snmp
 
                 if (-1 == snmp.Operation)
                 {
-                    snmp.Operation = 2;
+                    snmp.Operation = SnmpConstants.Operation.GetResp;
                 }
             }
             else
@@ -768,7 +767,7 @@ namespace Library.Network.Snmp
 
             /*Add 'Variable Bindings Sequence' of 'PDU'.*/
 
-            len += BerEncTag(encPt, 0x30);
+            len += BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
             if (len == -1)
                 return SnmpErrors.EncodeError;
 
@@ -783,7 +782,7 @@ namespace Library.Network.Snmp
             {
                 /*Add 'Sequence'.*/
                 VariableBindings varBind = snmp.GetVariableBindings(i);
-                len += BerEncTag(encPt, 0x30);
+                len += BerEncTag(encPt, SnmpConstants.Syntax.Sequence);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
 
@@ -816,8 +815,7 @@ namespace Library.Network.Snmp
                     case (byte)SnmpConstants.Syntax.Counter:
                     case (byte)SnmpConstants.Syntax.Gauge:
                     case (byte)SnmpConstants.Syntax.Timeticks:
-                        uint tmp32 = (uint)varBind.IntVal;
-                        len += BerEncUInteger32(encPt, tmp32, tag);
+                        len += BerEncUInteger32(encPt, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;

@@ -9,7 +9,7 @@ namespace Library.Network.Snmp
     /// </summary>
     internal class OidEncodeV3 : OidEncode
     {
-        private new const int ERR = 5;
+        private const int ERR = 5;
 
         public static int BerEncodeV3(SnmpBase snmp,MemoryStream encPt)
         {
@@ -39,14 +39,14 @@ namespace Library.Network.Snmp
             // bytes for auth protocols 3, 4 and 5. It is zero-filled and must match the length of
             // the real parameters, or the signed bytes and the sent bytes would differ in their
             // length fields.
-            byte[]      tmpPkt = new byte[12];
+            byte[]      tmpPkt = new byte[Snmpv3Constants.SnmpAuthParsLen];
 
-            if(snmp.V3AuthProto == 3)
-                tmpPkt = new byte[24];
-            else if(snmp.V3AuthProto == 4)
-                tmpPkt = new byte[32];
-            else if(snmp.V3AuthProto == 5)
-                tmpPkt = new byte[48];
+            if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha256Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha256DigestLen];
+            else if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha384Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha384DigestLen];
+            else if(snmp.V3AuthProto == Snmpv3Constants.AuthProtocol.SnmpSha512Protocol)
+                tmpPkt = new byte[Snmpv3Constants.AuthProtocol.Define.SnmpHmacSha512DigestLen];
 
             // Each binding is encoded twice. The first pass writes into encBuf only to learn the
             // content length, then throws those bytes away. The second pass writes the SEQUENCE
@@ -64,24 +64,24 @@ namespace Library.Network.Snmp
                 byte syntax = (byte)vb.Syntax;
                 switch(syntax)
                 {
-                    case 1:
-                    case 2:
+                    case SnmpConstants.Syntax.Boolean:
+                    case SnmpConstants.Syntax.Integer:
                         encLength1 += BerEncInteger(encBuf, (int)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case 65:
-                    case 66:
-                    case 67:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         encLength1 += BerEncUInteger32(encBuf, (uint)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
-                    case 70:
+                    case SnmpConstants.Syntax.Counter64:
                         encLength1 += BerEncUInteger64(encBuf, (ulong)vb.IntVal, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
                     case SnmpConstants.Syntax.OctetString:
                     case SnmpConstants.Syntax.IpAddress:
-                    case 68:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                         encLength1 += BerEncOctetString(encBuf, vb.OctetString, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -91,7 +91,7 @@ namespace Library.Network.Snmp
                         break;
                     // Syntaxes 3 and 69 write no value at all, so the binding holds only its
                     // instance OID.
-                    case 3:
+                    case (byte)BerTags.BitString:
                     case 69:
                         break;
                     case SnmpConstants.Syntax.NullTag:
@@ -99,9 +99,9 @@ namespace Library.Network.Snmp
                         if (encLength1 == -1) return ERR;
                         break;
                     // Syntaxes 128 to 130 write an exception marker in place of a value.
-                    case 128:
-                    case 129:
-                    case 130:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.EndofMibView:
                         encLength1 += BerEncException(encBuf, syntax);
                         if (encLength1 == -1) return ERR;
                         break;
@@ -125,24 +125,24 @@ namespace Library.Network.Snmp
                 syntax = (byte)vb.Syntax;
                 switch (syntax)
                 {
-                    case 1:
-                    case 2:
+                    case SnmpConstants.Syntax.Boolean:
+                    case SnmpConstants.Syntax.Integer:
                         no += BerEncInteger(encBufInt, (int)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case 65:
-                    case 66:
-                    case 67:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         no += BerEncUInteger32(encBufInt, (uint)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
-                    case 70:
+                    case SnmpConstants.Syntax.Counter64:
                         no += BerEncUInteger64(encBufInt, (ulong)vb.IntVal, syntax);
                         if (no == -1) return ERR;
                         break;
                     case SnmpConstants.Syntax.OctetString:
                     case SnmpConstants.Syntax.IpAddress:
-                    case 68:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                         no += BerEncOctetString(encBufInt, vb.OctetString, syntax);
                         if (no == -1) return ERR;
                         break;
@@ -154,12 +154,12 @@ namespace Library.Network.Snmp
                         no += BerEncNull(encBufInt);
                         if (no == -1) return ERR;
                         break;
-                    case 3:
+                    case (byte)BerTags.BitString:
                     case 69:
                         break;
-                    case 128:
-                    case 129:
-                    case 130:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.EndofMibView:
                         no += BerEncException(encBufInt, syntax);
                         if (no == -1) return ERR;
                         break;
@@ -181,23 +181,23 @@ namespace Library.Network.Snmp
             encBufInt = new MemoryStream();
 
             // encBufInt now holds the three integers that come before the binding list in the PDU.
-            pduLength += BerEncInteger(encBufInt, snmp.RequestId, 2);
+            pduLength += BerEncInteger(encBufInt, snmp.RequestId, SnmpConstants.Syntax.Integer);
             if (pduLength == -1) return ERR;
 
             // For operation 5 the two integers after the request ID carry NonRepeaters and
             // MaxRepetitions in place of the error status and error index.
-            if(snmp.Operation == 5)
+            if(snmp.Operation == SnmpConstants.Operation.GetBulk)
             {
-                pduLength += BerEncInteger(encBufInt, snmp.NonRepeaters, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.NonRepeaters, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
-                pduLength += BerEncInteger(encBufInt, snmp.MaxRepetitions, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.MaxRepetitions, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
             }
             else
             {
-                pduLength += BerEncInteger(encBufInt, snmp.ErrSts, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.ErrSts, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
-                pduLength += BerEncInteger(encBufInt, snmp.ErrIdx, 2);
+                pduLength += BerEncInteger(encBufInt, snmp.ErrIdx, SnmpConstants.Syntax.Integer);
                 if (pduLength == -1) return ERR;
             }
 
@@ -237,7 +237,7 @@ namespace Library.Network.Snmp
             encBufInt = new MemoryStream();
             // Flag bit 2 marks privacy. The scoped PDU is encrypted and the ciphertext is wrapped
             // as an OCTET STRING in gBCE1D1. Without this bit, gBCE0 is sent in plain form.
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 encrypt_scoped_pdu(gBCE0, gBCE1, snmp);
 
@@ -256,16 +256,16 @@ namespace Library.Network.Snmp
             encIDsum += BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
+            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
-            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
+            encIDsum += BerEncInteger(encBufInt, snmp.V3AuthEngineTime, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
             encIDsum += BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 1) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3AuthFlag) > 0)
             {
                 encIDsum += BerEncString(encBufInt, tmpPkt, SnmpConstants.Syntax.OctetString);
                 if (encIDsum == -1) return ERR;
@@ -300,10 +300,10 @@ namespace Library.Network.Snmp
             gBCE2D1BCE1.Close();
 
             // Header data, in order: msgID, maxSize, one flag byte and security model.
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMsgid, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMsgid, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMaxSize, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataMaxSize, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
             // The flag byte is reused as a one-byte OCTET STRING.
@@ -311,7 +311,7 @@ namespace Library.Network.Snmp
             globalLength	+= BerEncString(encBufInt, zeroArray, SnmpConstants.Syntax.OctetString);
             if (globalLength == -1) return ERR;
 
-            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataSecurityModel, 2);
+            globalLength += BerEncInteger(encBufInt, snmp.V3GlobalDataSecurityModel, SnmpConstants.Syntax.Integer);
             if (globalLength == -1) return ERR;
 
             encLength = BerEncTag(gBCE2D1D1, SnmpConstants.Syntax.Sequence);
@@ -327,10 +327,10 @@ namespace Library.Network.Snmp
             // This whole message, built in gBCE, is used only as HMAC input while it still holds
             // the zero placeholder. The message is then built again into encPt. GenerateHmac must
             // run before the rebuild below.
-            encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
+            encLength += BerEncInteger(encBufInt, snmp.Ver, SnmpConstants.Syntax.Integer);
             if (encLength == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 // The outer length counts version, header data, security parameters and whichever
                 // body is sent: encrypted or plain.
@@ -352,7 +352,7 @@ namespace Library.Network.Snmp
 
             gBCE.Write(gBCE2D1D1.ToArray(), 0, (int)gBCE2D1D1.Length);
             gBCE.Write(gBCE2D1.ToArray(), 0, (int)gBCE2D1.Length);
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 gBCE.Write(gBCE1D1.ToArray(), 0, (int)gBCE1D1.Length);
             }
@@ -366,10 +366,10 @@ namespace Library.Network.Snmp
 
             // encBufInt was emptied after the first build, so the version is encoded again for the
             // final output.
-            encLength += BerEncInteger(encBufInt, snmp.Ver, 2);
+            encLength += BerEncInteger(encBufInt, snmp.Ver, SnmpConstants.Syntax.Integer);
             if (encLength == -1) return ERR;
 
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 snmpLength = (int)(encBufInt.Length + gBCE2D1D1.Length + gBCE2D1.Length + gBCE1D1.Length);
             }
@@ -397,10 +397,10 @@ namespace Library.Network.Snmp
             encIDsum	+= BerEncString(encBufInt, snmp.V3AuthEngineId, SnmpConstants.Syntax.OctetString);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, 2);
+            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineBoots, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
-            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineTime, 2);
+            encIDsum	+= BerEncInteger(encBufInt, snmp.V3AuthEngineTime, SnmpConstants.Syntax.Integer);
             if (encIDsum == -1) return ERR;
 
             encIDsum	+= BerEncOctetString(encBufInt, snmp.V3UserName, SnmpConstants.Syntax.OctetString);
@@ -435,7 +435,7 @@ namespace Library.Network.Snmp
             encPt.Write(gBCE2D1.ToArray(), 0, (int)gBCE2D1.Length);
 
             // The body chosen here must be the same one whose length went into snmpLength above.
-            if((snmp.V3GlobalDataMsgFlag & 2) > 0)
+            if((snmp.V3GlobalDataMsgFlag & Snmpv3Constants.SnmpV3PrivFlag) > 0)
             {
                 encPt.Write(gBCE1D1.ToArray(), 0, (int)gBCE1D1.Length);
             }
@@ -464,15 +464,15 @@ namespace Library.Network.Snmp
 
             int encLength = 0;
 
-            if (snmp.V3PrivacyProto == 0 || snmp.V3PrivacyProto == 255)
+            if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpNoProtocol || snmp.V3PrivacyProto == Snmpv3Constants.SnmpInvalidProtocol)
                 return encLength;
             
-            if(snmp.V3PrivacyProto == 1) // DES
+            if(snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpDesProtocol) // DES
             {
                 iv = new byte[8];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, desKey, 0, 8);
             
@@ -489,12 +489,12 @@ namespace Library.Network.Snmp
                     encLength = outBuffer.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 2) // AES128
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAesProtocol) // AES128
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, aesKey, 0, 16);
             
@@ -511,12 +511,12 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 3) // AES192
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes192Protocol) // AES192
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey, 0, 24);
             
@@ -531,12 +531,12 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 4) // AES256
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpAes256Protocol) // AES256
             {
                 iv = new byte[16];
                 V3Util.GenerateIv(ref iv, snmp);
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey2, 0, 32);
             
@@ -551,7 +551,7 @@ namespace Library.Network.Snmp
                     encLength = arrayEncrypt.Length;
                 }
             }
-            else if (snmp.V3PrivacyProto == 5) // 3DES
+            else if (snmp.V3PrivacyProto == Snmpv3Constants.EncryptProtocol.SnmpTripleDesProtocol) // 3DES
             {
                 // 3DES uses CBC with no library padding. Input that is not a multiple of 8 is
                 // zero-filled up to the next multiple, so 13 bytes become 16, while 16 stay 16.
@@ -559,7 +559,7 @@ namespace Library.Network.Snmp
                 V3Util.GenerateIv(ref iv, snmp);
                 bitKey = new byte[24];
                 pass = new byte[32];
-                V3Util.UsmGetKey(ref pass, 2, snmp);
+                V3Util.UsmGetKey(ref pass, Snmpv3Constants.SnmpPrivKey, snmp);
 
                 Buffer.BlockCopy(pass, 0, bitKey, 0, 24);
 
@@ -593,7 +593,7 @@ namespace Library.Network.Snmp
         /// and boots and time are 0. The flag byte is 4, which means no auth and no privacy bits,
         /// so nothing is signed or encrypted.
         /// </summary>
-        public static int BerEncodev3Report(SnmpBase snmp,MemoryStream encPt)
+        public static int BerEncodeV3Report(SnmpBase snmp,MemoryStream encPt)
         {
             byte[] flagData = new byte[1];
             byte[] zeroOct = {};
@@ -610,9 +610,9 @@ namespace Library.Network.Snmp
             // unit holds an empty binding-list SEQUENCE (length 0). It is counted in the PDU
             // length and appended after the PDU integers.
             if (OidEncode.BerEncLen(unit, 0) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.RequestId, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrSts, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrIdx, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.RequestId, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrSts, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.ErrIdx, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             if (OidEncode.BerEncTag(buf, (byte)(0xA0 | snmp.Operation)) == -1) return ERR;
             if (OidEncode.BerEncLen(buf, (int)gBCE0D0.Length + (int)unit.Length) == -1) return ERR;
@@ -634,8 +634,8 @@ namespace Library.Network.Snmp
             gBCE0D0 = new MemoryStream();
 
             if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, 0, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, 0, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, 0, SnmpConstants.Syntax.Integer) == -1) return ERR;
             if (OidEncode.BerEncOctetString(gBCE0D0, snmp.V3UserName, SnmpConstants.Syntax.OctetString) == -1) return ERR;
 
             if (OidEncode.BerEncString(gBCE0D0, zeroOct, SnmpConstants.Syntax.OctetString) == -1) return ERR;
@@ -655,12 +655,12 @@ namespace Library.Network.Snmp
             gBCE2D1BCE1.Close();
 
             //V3情報
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMsgid++, 2) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMsgid++, SnmpConstants.Syntax.Integer) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataMaxSize, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
-            flagData[0] = 4;
+            flagData[0] = Snmpv3Constants.SnmpV3ReptFlag;
             if (OidEncode.BerEncString(gBCE0D0, flagData, SnmpConstants.Syntax.OctetString) == -1) return ERR;
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.V3GlobalDataSecurityModel, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             if (OidEncode.BerEncTag(gBCE, SnmpConstants.Syntax.Sequence) == -1) return ERR;
             if (OidEncode.BerEncLen(gBCE, (int)gBCE0D0.Length) == -1) return ERR;
@@ -670,7 +670,7 @@ namespace Library.Network.Snmp
             gBCE0D0 = new MemoryStream();
 
             //バージョン
-            if (OidEncode.BerEncInteger(gBCE0D0, snmp.Ver, 2) == -1) return ERR;
+            if (OidEncode.BerEncInteger(gBCE0D0, snmp.Ver, SnmpConstants.Syntax.Integer) == -1) return ERR;
 
             //全長
             int totalLength = (int)(gBCE0D0.Length + gBCE.Length + gBCE2D1.Length + gBCE0.Length);
