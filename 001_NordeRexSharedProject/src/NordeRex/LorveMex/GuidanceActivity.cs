@@ -25,7 +25,7 @@ namespace NordeRex.LorveMex
     /// </summary>
 
     [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
-    public class GuidanceActivity : BaseActivity, IGudanceCallback
+    public class GuidanceActivity : BaseActivity, IGuidanceCallback
     {
         #region Activity methods
 
@@ -127,16 +127,16 @@ namespace NordeRex.LorveMex
         /// </summary>
         public class GuideWifiFragment : Android.Support.V4.App.Fragment
         {
-            private IGudanceCallback mCallback;
+            private IGuidanceCallback mCallback;
 
             public override void OnAttach(Context context)
             {
                 base.OnAttach(context);
-                // The callback is only set when the host implements IGudanceCallback; otherwise
+                // The callback is only set when the host implements IGuidanceCallback; otherwise
                 // the button taps do nothing.
-                if (context is IGudanceCallback)
+                if (context is IGuidanceCallback)
                 {
-                    mCallback = (IGudanceCallback)context;
+                    mCallback = (IGuidanceCallback)context;
                 }
             }
 

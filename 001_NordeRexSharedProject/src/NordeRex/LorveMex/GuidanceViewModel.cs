@@ -16,7 +16,7 @@ namespace NordeRex.LorveMex
         wifi = 2,
     }
 
-    public interface IGudanceCallback
+    public interface IGuidanceCallback
     {
         void GotoPrevPage(GuidePageType type);
         void GotoNextPage(GuidePageType type);

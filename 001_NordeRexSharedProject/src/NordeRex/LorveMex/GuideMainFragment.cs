@@ -28,7 +28,7 @@ namespace NordeRex.LorveMex
         /// </summary>
         private bool mFromGuidance = false;
 
-        private IGudanceCallback mCallback;
+        private IGuidanceCallback mCallback;
 
         public GuideMainFragment()
         {
@@ -51,9 +51,9 @@ namespace NordeRex.LorveMex
         public override void OnAttach(Context context)
         {
             base.OnAttach(context);
-            if (context is IGudanceCallback)
+            if (context is IGuidanceCallback)
             {
-                mCallback = (IGudanceCallback)context;
+                mCallback = (IGuidanceCallback)context;
             }
         }
 
@@ -96,7 +96,7 @@ namespace NordeRex.LorveMex
             // Next is hidden outside the guide, where there is no following page to go to.
             nextpageButton.Visibility = mFromGuidance ? ViewStates.Visible : ViewStates.Gone;
             nextpageButton.Click += (o, e) => {
-                // mCallback is null once detached or when the host is not IGudanceCallback, so
+                // mCallback is null once detached or when the host is not IGuidanceCallback, so
                 // taps then do nothing.
                 if (mCallback != null)
                 {

@@ -38,7 +38,7 @@ namespace NordeRex.LorveMex
         /// </summary>
         private bool mFromGuide = false;
 
-        private IGudanceCallback mCallback;
+        private IGuidanceCallback mCallback;
 
         private Android.Widget.Switch switchOffer;
         private RelativeLayout layout_loading;
@@ -71,9 +71,9 @@ namespace NordeRex.LorveMex
         public override void OnAttach(Context context)
         {
             base.OnAttach(context);
-            if (context is IGudanceCallback)
+            if (context is IGuidanceCallback)
             {
-                mCallback = (IGudanceCallback)context;
+                mCallback = (IGuidanceCallback)context;
             }
         }
 
