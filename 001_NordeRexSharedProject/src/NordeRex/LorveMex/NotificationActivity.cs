@@ -52,9 +52,9 @@ namespace NordeRex.LorveMex
 
                 // Item2 holds the parse error; any non-null error finishes this screen with no
                 // MainActivity start.
-                var jsonObjInk = NordeRex.Resources.JsonHelper.GetObjectFromJsonString<JsonNotificationData>(json);
+                var jsonResult = NordeRex.Resources.JsonHelper.GetObjectFromJsonString<JsonNotificationData>(json);
                 // プッシュメッセージの解析に失敗した場合は処理を抜ける
-                if (jsonObjInk.Item2 != null)
+                if (jsonResult.Item2 != null)
                 {
                     Finish();
                     return;
