@@ -83,8 +83,7 @@ namespace NordeRex.LorveMex
 
         public bool IsNetworkAvailable()
         {
-            var data = InnerIsNetworkAvailable();
-            return data.Item1;
+            return InnerIsNetworkAvailable().Item1;
         }
 
         public bool IsWLANAvailable()

@@ -183,8 +183,7 @@ namespace NordeRex.LorveMex.Services
                 // there is none.
                 if (packageName.Equals(context.PackageName))
                 {
-                    String className = resolveInfo.ActivityInfo.Name;
-                    return className;
+                    return resolveInfo.ActivityInfo.Name;
                 }
 
             }

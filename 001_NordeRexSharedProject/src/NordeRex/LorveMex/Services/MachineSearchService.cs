@@ -297,13 +297,11 @@ namespace NordeRex.LorveMex.Services
                 return null;
             }
 
-            var deviceInfo = new DeviceData
+            return new DeviceData
             {
                 Address = ip,
                 MachineName = CommonUtils.GetModelNameWithoutBrother(name)
             };
-
-            return deviceInfo;
         }
 
         /// <summary>
