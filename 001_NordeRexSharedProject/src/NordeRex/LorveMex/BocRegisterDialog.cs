@@ -133,7 +133,6 @@ namespace NordeRex.LorveMex
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            LayoutInflater inflater = Activity.LayoutInflater;
             mContentView = LayoutInflater.From(Activity).Inflate(Resource.Layout.boc_register_dialog, null);
 
             buttonContinue = mContentView.FindViewById<Button>(Resource.Id.ButtonContinue);

@@ -75,7 +75,6 @@ namespace NordeRex.LorveMex
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            LayoutInflater inflater = Activity.LayoutInflater;
             mContentView = LayoutInflater.From(Activity).Inflate(Resource.Layout.copy_discount_layout, null);
 
             buttonCloseCoupon = mContentView.FindViewById<ImageButton>(Resource.Id.ButtonCloseCoupon);

@@ -141,7 +141,6 @@ namespace NordeRex.LorveMex
 			#region event method
 			void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)
 			{
-				ListView listView = sender as ListView;
 				// Positions map straight to mData because the list has no header views; adding one
 				// would shift every index.
 				InfMainSettingType settingType = infoAdapter.getItem(e.Position);
