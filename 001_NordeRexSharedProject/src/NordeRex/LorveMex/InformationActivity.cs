@@ -358,7 +358,7 @@ namespace NordeRex.LorveMex
 					var itemType = GetItemViewType(position);
 					// Converts the int view type back to the enum. The space case stays reachable
 					// only if a setting maps to Space.
-					switch ((InfMainGetItemType)Enum.ToObject(typeof(InfMainGetItemType), itemType))
+					switch ((InfMainGetItemType)itemType)
 					{
 					case InfMainGetItemType.Row:
 						return getRowView(position, convertView, parent);
