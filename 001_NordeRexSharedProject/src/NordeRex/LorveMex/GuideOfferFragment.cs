@@ -151,8 +151,8 @@ namespace NordeRex.LorveMex
                 layout_loading.Visibility = ViewStates.Gone;
 
                 // オファー受信スイッチのラベル
-                var textRecieveOfferOfButton = view.FindViewById<TextView>(Resource.Id.textviewRecieveOffer);
-                textRecieveOfferOfButton.Text = NordeRex.Resources.Strings.Resources.RS_RECEIVE_OFFER;
+                var textReceiveOffer = view.FindViewById<TextView>(Resource.Id.textviewRecieveOffer);
+                textReceiveOffer.Text = NordeRex.Resources.Strings.Resources.RS_RECEIVE_OFFER;
 
                 switchOffer = view.FindViewById<Android.Widget.Switch>(Resource.Id.switchOffer);
                 switchOffer.Checked = StorageDataDao.GetAgreementValue(AgreementTypes.push_notification);
