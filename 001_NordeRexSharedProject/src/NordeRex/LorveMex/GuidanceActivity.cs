@@ -156,13 +156,13 @@ namespace NordeRex.LorveMex
                 var textExplanation = view.FindViewById<TextView>(Resource.Id.textviewExplanation);
                 textExplanation.Text = NordeRex.Resources.Strings.Resources.RS_CONNECT_EXPLANATION_MESSAGE;
 
-                var btnNow = view.FindViewById<Button>(Resource.Id.buttonNextPage);
-                btnNow.Text = NordeRex.Resources.Strings.Resources.RS_SEARCH;
-                btnNow.Click += (o, e) => {
+                var searchButton = view.FindViewById<Button>(Resource.Id.buttonNextPage);
+                searchButton.Text = NordeRex.Resources.Strings.Resources.RS_SEARCH;
+                searchButton.Click += (o, e) => {
                     // The button is disabled on the first tap so a double tap can't mark the guide
                     // done and call Finish twice; it is never re-enabled because the activity
                     // ends.
-                    btnNow.Enabled = false;
+                    searchButton.Enabled = false;
                     AnalyticsService.Instance.LogEventWithVersion(AnalyticsServiceBase.EventId_Connect_Search_Click);
 
                     if (mCallback != null)
