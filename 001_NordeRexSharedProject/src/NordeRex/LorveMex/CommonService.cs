@@ -125,16 +125,16 @@ namespace NordeRex.LorveMex
                 url_end = url_start + item.Key.Length;
                 if (url_start != -1)
                 {
-                    var span1 = new MyClickableSpan();
+                    var clickableSpan = new MyClickableSpan();
                     // The lambda holds this map entry, so each span opens its own URL.
-                    span1.Click += v =>
+                    clickableSpan.Click += v =>
                     {
 
                         ShowURL(context, item.Value);
                     };
                     // InclusiveInclusive makes text typed at either end of the span become part of
                     // the link.
-                    spannableString.SetSpan(span1, url_start, url_end, SpanTypes.InclusiveInclusive);
+                    spannableString.SetSpan(clickableSpan, url_start, url_end, SpanTypes.InclusiveInclusive);
                 }
             }
             return spannableString;
@@ -161,10 +161,10 @@ namespace NordeRex.LorveMex
             /// Holds the activity and callback type for later; both fields are private and have no
             /// readers in this class.
             /// </summary>
-            public QueueItem(Activity a, CallbackTypes c)
+            public QueueItem(Activity activity, CallbackTypes callbackType)
             {
-                this.waitingActivity = a;
-                this.callbackType = c;
+                this.waitingActivity = activity;
+                this.callbackType = callbackType;
             }
         };
     }
