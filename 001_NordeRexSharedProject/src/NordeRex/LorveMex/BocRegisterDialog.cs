@@ -172,7 +172,7 @@ namespace NordeRex.LorveMex
         /// <returns>ダイアログクラス</returns>
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var mBuilder = new AlertDialog.Builder(Activity);
+            var builder = new AlertDialog.Builder(Activity);
 
             //画面外タップを無効にする
             this.Cancelable = false;
@@ -242,8 +242,8 @@ namespace NordeRex.LorveMex
                 }
             };
 
-            mBuilder.SetView(mContentView);
-            return mBuilder.Create();
+            builder.SetView(mContentView);
+            return builder.Create();
         }
 
         /// <summary>

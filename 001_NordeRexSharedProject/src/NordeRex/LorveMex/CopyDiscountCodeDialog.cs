@@ -107,7 +107,7 @@ namespace NordeRex.LorveMex
         /// <returns>ダイアログクラス</returns>
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var mBuilder = new AlertDialog.Builder(Activity);
+            var builder = new AlertDialog.Builder(Activity);
             buttonCopyDiscountCode.Text = StringResources.BUTTON_TITLE_COPY_DISCOUNT;
             textCouponTitle.Text = CouponManager.GetCouponTitle(couponId);
             textCouponMessage.Text = CouponManager.GetCouponMessage(couponId);
@@ -139,8 +139,8 @@ namespace NordeRex.LorveMex
             };
             imageViewHowToUse.SetImageResource(getHowToUseResourceId());
 
-            mBuilder.SetView(mContentView);
-            return mBuilder.Create();
+            builder.SetView(mContentView);
+            return builder.Create();
         }
 
         /// <summary>
