@@ -45,10 +45,10 @@ namespace NordeRex.LorveMex
             // and are passed on unchanged.
             if (Intent.Extras != null)
             {
-                json = Intent.GetStringExtra("FromPrinter");
-                notificationType = Intent.GetStringExtra("NotificationType");
-                notificationTitle = Intent.GetStringExtra("NotificationTitle");
-                notificationMessage = Intent.GetStringExtra("NotificationMessage");
+                json = Intent.GetStringExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_DATA);
+                notificationType = Intent.GetStringExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_TYPE);
+                notificationTitle = Intent.GetStringExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_TITLE);
+                notificationMessage = Intent.GetStringExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_MESSAGE);
 
                 // Item2 holds the parse error; any non-null error finishes this screen with no
                 // MainActivity start.
@@ -61,13 +61,13 @@ namespace NordeRex.LorveMex
                 }
                 switch (notificationType)
                 {
-                    case "consumablesLow":
+                    case EBFirebaseMessagingService.NOTIFICATION_TYPE_INK:
                         // Logging and the notified time are updated before the dialog checks
                         // below, so they happen even when the notification is then ignored.
                         AnalyticsService.Instance.LogEvent(AnalyticsServiceBase.EventId_NotificationClick, getFirebaseSendDataInk(json));
                         NotificationTimeManager.UpdateNotificatedTime(NotificationTimeManager.NotificationType.Ink);
                         break;
-                    case "coupon":
+                    case EBFirebaseMessagingService.NOTIFICATION_TYPE_COUPON:
                         AnalyticsService.Instance.LogEvent(AnalyticsServiceBase.EventId_CouponClick, getFirebaseSendDataCoupon(json));
                         NotificationTimeManager.UpdateNotificatedTime(NotificationTimeManager.NotificationType.Coupon);
 
@@ -111,10 +111,10 @@ namespace NordeRex.LorveMex
             {
                 var intent = new Intent(this, typeof(MainActivity));
                 // 引数、通知タイプを追加で渡す。
-                intent.PutExtra("FromPrinter", json);
-                intent.PutExtra("NotificationType", notificationType);
-                intent.PutExtra("NotificationTitle", notificationTitle);
-                intent.PutExtra("NotificationMessage", notificationMessage);
+                intent.PutExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_DATA, json);
+                intent.PutExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_TYPE, notificationType);
+                intent.PutExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_TITLE, notificationTitle);
+                intent.PutExtra(EBFirebaseMessagingService.KEY_LOCAL_NOTIFICATION_MESSAGE, notificationMessage);
 
                 StartActivity(intent);
             }
