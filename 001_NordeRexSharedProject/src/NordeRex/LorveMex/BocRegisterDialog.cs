@@ -322,7 +322,7 @@ namespace NordeRex.LorveMex
         /// <summary>
         /// BOC登録完了時の処理
         /// </summary>
-        /// <param name="result">BOCResultColleectionオブジェクト</param>
+        /// <param name="result">登録結果のエラーコード</param>
         public void RegistrationFinished(ErrorCode result)
         {
             switch (result)

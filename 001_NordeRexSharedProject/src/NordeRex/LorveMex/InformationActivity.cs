@@ -211,8 +211,8 @@ namespace NordeRex.LorveMex
 						break;
 					}
 
-				// Header rows are disabled by IsEnabled and never reach here; Row_OFFER and the
-				// others not listed fall through with no action.
+				// Header rows are disabled by IsEnabled and never reach here; any row not listed
+				// falls through with no action.
 				default:
 					break;
 				}
