@@ -32,21 +32,21 @@ namespace NordeRex.LorveMex
                 return;
             }
 
-            var alertadd = new AlertDialog.Builder(context, Resource.Style.AlertDialogStyle);
-            alertadd.SetTitle(title);
-            alertadd.SetMessage(message);
+            var builder = new AlertDialog.Builder(context, Resource.Style.AlertDialogStyle);
+            builder.SetTitle(title);
+            builder.SetMessage(message);
             // Non-cancellable, so the dialog closes only through its buttons.
-            alertadd.SetCancelable(false);
+            builder.SetCancelable(false);
             if( OKAction != null )
             {
-                alertadd.SetPositiveButton(OKTitle, OKAction);
+                builder.SetPositiveButton(OKTitle, OKAction);
             } else
             {
                 // An empty handler still gives the button a listener; the dialog closes after any
                 // button press.
-                alertadd.SetPositiveButton(OKTitle, (o, e) => { });
+                builder.SetPositiveButton(OKTitle, (o, e) => { });
             }
-            messageDialog = alertadd.Show();
+            messageDialog = builder.Show();
         }
 
         public static void ShowMessage(Context context, string title, string message, string OKTitle, EventHandler<DialogClickEventArgs> OKAction, string CancelTitle, EventHandler<DialogClickEventArgs> CancelAction)
@@ -56,30 +56,30 @@ namespace NordeRex.LorveMex
                 return;
             }
 
-            var alertadd = new AlertDialog.Builder(context, Resource.Style.AlertDialogStyle);
-            alertadd.SetTitle(title);
-            alertadd.SetMessage(message);
-            alertadd.SetCancelable(false);
+            var builder = new AlertDialog.Builder(context, Resource.Style.AlertDialogStyle);
+            builder.SetTitle(title);
+            builder.SetMessage(message);
+            builder.SetCancelable(false);
             if (OKAction != null)
             {
-                alertadd.SetPositiveButton(OKTitle, OKAction);
+                builder.SetPositiveButton(OKTitle, OKAction);
             }
             else
             {
-                alertadd.SetPositiveButton(OKTitle, (o, e) => { });
+                builder.SetPositiveButton(OKTitle, (o, e) => { });
             }
 
             if (CancelAction != null)
             {
-                alertadd.SetNegativeButton(CancelTitle, CancelAction);
+                builder.SetNegativeButton(CancelTitle, CancelAction);
             }
             else
             {
-                alertadd.SetNegativeButton(CancelTitle, (o, e) => { });
+                builder.SetNegativeButton(CancelTitle, (o, e) => { });
             }
             // The field keeps the last dialog even after dismissal; checks must use IsShowing, not
             // null.
-            messageDialog = alertadd.Show();
+            messageDialog = builder.Show();
         }
 
         /// <summary>
