@@ -152,7 +152,7 @@ namespace NordeRex.LorveMex.Services
                 snmpList = snmpManager.GetBroadCastAllValue();
             }
 
-            return new Tuple<ErrorCode, List<AsyncOidData>>(ret == 0 ? ErrorCode.E00000 : ErrorCode.E00105, snmpList);
+            return new Tuple<ErrorCode, List<AsyncOidData>>(ret == SnmpErrors.NoError ? ErrorCode.E00000 : ErrorCode.E00105, snmpList);
         }
 
         void startTCPSearch()
