@@ -133,7 +133,6 @@ namespace NordeRex.LorveMex
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            LayoutInflater inflater = Activity.LayoutInflater;
             mContentView = LayoutInflater.From(Activity).Inflate(Resource.Layout.boc_register_dialog, null);
 
             buttonContinue = mContentView.FindViewById<Button>(Resource.Id.ButtonContinue);
@@ -173,7 +172,7 @@ namespace NordeRex.LorveMex
         /// <returns>ダイアログクラス</returns>
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var mBuilder = new AlertDialog.Builder(Activity);
+            var builder = new AlertDialog.Builder(Activity);
 
             //画面外タップを無効にする
             this.Cancelable = false;
@@ -243,8 +242,8 @@ namespace NordeRex.LorveMex
                 }
             };
 
-            mBuilder.SetView(mContentView);
-            return mBuilder.Create();
+            builder.SetView(mContentView);
+            return builder.Create();
         }
 
         /// <summary>
@@ -323,7 +322,7 @@ namespace NordeRex.LorveMex
         /// <summary>
         /// BOC登録完了時の処理
         /// </summary>
-        /// <param name="result">BOCResultColleectionオブジェクト</param>
+        /// <param name="result">登録結果のエラーコード</param>
         public void RegistrationFinished(ErrorCode result)
         {
             switch (result)

@@ -75,7 +75,6 @@ namespace NordeRex.LorveMex
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            LayoutInflater inflater = Activity.LayoutInflater;
             mContentView = LayoutInflater.From(Activity).Inflate(Resource.Layout.copy_discount_layout, null);
 
             buttonCloseCoupon = mContentView.FindViewById<ImageButton>(Resource.Id.ButtonCloseCoupon);
@@ -108,7 +107,7 @@ namespace NordeRex.LorveMex
         /// <returns>ダイアログクラス</returns>
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var mBuilder = new AlertDialog.Builder(Activity);
+            var builder = new AlertDialog.Builder(Activity);
             buttonCopyDiscountCode.Text = StringResources.BUTTON_TITLE_COPY_DISCOUNT;
             textCouponTitle.Text = CouponManager.GetCouponTitle(couponId);
             textCouponMessage.Text = CouponManager.GetCouponMessage(couponId);
@@ -140,8 +139,8 @@ namespace NordeRex.LorveMex
             };
             imageViewHowToUse.SetImageResource(getHowToUseResourceId());
 
-            mBuilder.SetView(mContentView);
-            return mBuilder.Create();
+            builder.SetView(mContentView);
+            return builder.Create();
         }
 
         /// <summary>

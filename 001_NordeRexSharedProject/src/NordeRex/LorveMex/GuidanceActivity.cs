@@ -25,7 +25,7 @@ namespace NordeRex.LorveMex
     /// </summary>
 
     [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
-    public class GuidanceActivity : BaseActivity, IGudanceCallback
+    public class GuidanceActivity : BaseActivity, IGuidanceCallback
     {
         #region Activity methods
 
@@ -127,16 +127,16 @@ namespace NordeRex.LorveMex
         /// </summary>
         public class GuideWifiFragment : Android.Support.V4.App.Fragment
         {
-            private IGudanceCallback mCallback;
+            private IGuidanceCallback mCallback;
 
             public override void OnAttach(Context context)
             {
                 base.OnAttach(context);
-                // The callback is only set when the host implements IGudanceCallback; otherwise
+                // The callback is only set when the host implements IGuidanceCallback; otherwise
                 // the button taps do nothing.
-                if (context is IGudanceCallback)
+                if (context is IGuidanceCallback)
                 {
-                    mCallback = (IGudanceCallback)context;
+                    mCallback = (IGuidanceCallback)context;
                 }
             }
 
@@ -156,13 +156,13 @@ namespace NordeRex.LorveMex
                 var textExplanation = view.FindViewById<TextView>(Resource.Id.textviewExplanation);
                 textExplanation.Text = NordeRex.Resources.Strings.Resources.RS_CONNECT_EXPLANATION_MESSAGE;
 
-                var btnNow = view.FindViewById<Button>(Resource.Id.buttonNextPage);
-                btnNow.Text = NordeRex.Resources.Strings.Resources.RS_SEARCH;
-                btnNow.Click += (o, e) => {
+                var searchButton = view.FindViewById<Button>(Resource.Id.buttonNextPage);
+                searchButton.Text = NordeRex.Resources.Strings.Resources.RS_SEARCH;
+                searchButton.Click += (o, e) => {
                     // The button is disabled on the first tap so a double tap can't mark the guide
                     // done and call Finish twice; it is never re-enabled because the activity
                     // ends.
-                    btnNow.Enabled = false;
+                    searchButton.Enabled = false;
                     AnalyticsService.Instance.LogEventWithVersion(AnalyticsServiceBase.EventId_Connect_Search_Click);
 
                     if (mCallback != null)

@@ -38,7 +38,7 @@ namespace NordeRex.LorveMex
         /// </summary>
         private bool mFromGuide = false;
 
-        private IGudanceCallback mCallback;
+        private IGuidanceCallback mCallback;
 
         private Android.Widget.Switch switchOffer;
         private RelativeLayout layout_loading;
@@ -71,9 +71,9 @@ namespace NordeRex.LorveMex
         public override void OnAttach(Context context)
         {
             base.OnAttach(context);
-            if (context is IGudanceCallback)
+            if (context is IGuidanceCallback)
             {
-                mCallback = (IGudanceCallback)context;
+                mCallback = (IGuidanceCallback)context;
             }
         }
 
@@ -151,8 +151,8 @@ namespace NordeRex.LorveMex
                 layout_loading.Visibility = ViewStates.Gone;
 
                 // オファー受信スイッチのラベル
-                var textRecieveOfferOfButton = view.FindViewById<TextView>(Resource.Id.textviewRecieveOffer);
-                textRecieveOfferOfButton.Text = NordeRex.Resources.Strings.Resources.RS_RECEIVE_OFFER;
+                var textReceiveOffer = view.FindViewById<TextView>(Resource.Id.textviewRecieveOffer);
+                textReceiveOffer.Text = NordeRex.Resources.Strings.Resources.RS_RECEIVE_OFFER;
 
                 switchOffer = view.FindViewById<Android.Widget.Switch>(Resource.Id.switchOffer);
                 switchOffer.Checked = StorageDataDao.GetAgreementValue(AgreementTypes.push_notification);

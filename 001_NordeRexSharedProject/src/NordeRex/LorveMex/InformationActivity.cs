@@ -141,7 +141,6 @@ namespace NordeRex.LorveMex
 			#region event method
 			void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)
 			{
-				ListView listView = sender as ListView;
 				// Positions map straight to mData because the list has no header views; adding one
 				// would shift every index.
 				InfMainSettingType settingType = infoAdapter.getItem(e.Position);
@@ -212,8 +211,8 @@ namespace NordeRex.LorveMex
 						break;
 					}
 
-				// Header rows are disabled by IsEnabled and never reach here; Row_OFFER and the
-				// others not listed fall through with no action.
+				// Header rows are disabled by IsEnabled and never reach here; any row not listed
+				// falls through with no action.
 				default:
 					break;
 				}
@@ -359,7 +358,7 @@ namespace NordeRex.LorveMex
 					var itemType = GetItemViewType(position);
 					// Converts the int view type back to the enum. The space case stays reachable
 					// only if a setting maps to Space.
-					switch ((InfMainGetItemType)Enum.ToObject(typeof(InfMainGetItemType), itemType))
+					switch ((InfMainGetItemType)itemType)
 					{
 					case InfMainGetItemType.Row:
 						return getRowView(position, convertView, parent);
