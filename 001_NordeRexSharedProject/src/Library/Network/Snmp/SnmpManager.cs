@@ -101,7 +101,7 @@ namespace Library.Network.Snmp
         {
             // The receive timeout is in milliseconds. An empty SpecifyNicIpAddress fails TryParse,
             // so sockets are left unbound.
-            ReceiveTimeout              = 2000;
+            ReceiveTimeout          = 2000;
             AsyncCallback           = false;
             SpecifyNicIpAddress     = string.Empty;
 
