@@ -66,7 +66,7 @@ namespace Library.Network.Snmp
         /// <summary>
         /// SNMPエージェントへ要求送信完了用のタスクのメンバー
         /// </summary>
-        private TaskCompletionSource<bool> _asyncCompletion = new TaskCompletionSource<bool>();
+        private TaskCompletionSource<bool> _async2Completion = new TaskCompletionSource<bool>();
 
         #region プロパティ
         /// <summary>
@@ -83,11 +83,11 @@ namespace Library.Network.Snmp
         /// <summary>
         /// 応答待ちのSNMP要求の件数
         /// </summary>
-        int _asyncSendCount;
+        int _async2SendCount;
         /// <summary>
         /// This is created by Async2SendInit and shared by all requests of one AsyncLoad batch.
         /// </summary>
-        Timer _asyncWaitTimer;
+        Timer _async2WaitTimer;
         /// <summary>
         /// 非同期受信用のUdpClientハンドル
         /// </summary>
@@ -107,7 +107,7 @@ namespace Library.Network.Snmp
 
             _snmp                  = new SnmpBase();
             _asyncList             = new List<AsyncOidData>();
-            _asyncSendCount        = 0;
+            _async2SendCount        = 0;
         }
 
         /// <summary>
@@ -1267,7 +1267,7 @@ namespace Library.Network.Snmp
         public async Task async2_wait() {
             // This completes when the count of pending requests reaches zero: each is counted down
             // by its reply, or after the wait timer has closed the ones still unanswered.
-            await _asyncCompletion.Task;
+            await _async2Completion.Task;
         }
         /// <summary>
         /// ノンブロッキングAPIのSNMPプロトコルの要求完了の応答受け取り制御用タスクを再定義します。
@@ -1280,8 +1280,8 @@ namespace Library.Network.Snmp
             ReceiveAsync2Event      = Async2CompletionEvent;                               // ReceiveAsync2Eventの初期化
             // A TaskCompletionSource can complete only once, so each batch starts with a new one.
             // Its continuations run on the pool, not inside the reply callback that completes it.
-            _asyncCompletion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
-            _asyncSendCount         = 0;                                      // SNMP送信カウント変数の初期化
+            _async2Completion        = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);       // Task変数の初期化
+            _async2SendCount         = 0;                                      // SNMP送信カウント変数の初期化
             
             NewTimer(waitTime);                                                 // タイマー割り込みのタイマーオブジェクトの作成
 
@@ -1295,7 +1295,7 @@ namespace Library.Network.Snmp
         private void Async2CompletionEvent(Object sender, EventArgs e)
         {
             // This releases every caller awaiting async2_wait. It runs on a socket callback thread.
-            _asyncCompletion.TrySetResult(true);
+            _async2Completion.TrySetResult(true);
         }
 
         /// <summary>
@@ -1306,7 +1306,7 @@ namespace Library.Network.Snmp
         private void NewTimer(int waitTime)
         {
             // タイマオブジェクトを作成
-            _asyncWaitTimer = new Timer
+            _async2WaitTimer = new Timer
             {
                 Enabled = false,    // 停止状態で作成する
                 AutoReset = false,  // 時間経過時に一度だけ実行する
@@ -1314,7 +1314,7 @@ namespace Library.Network.Snmp
             };
 
             // タイマ割り込み先のメソットを定義する
-            _asyncWaitTimer.Elapsed += OnTimerEvent;
+            _async2WaitTimer.Elapsed += OnTimerEvent;
         }
 
         /// <summary>
@@ -1324,7 +1324,7 @@ namespace Library.Network.Snmp
         /// <param name="e"></param>
         private void OnTimerEvent(Object source, ElapsedEventArgs e)
         {
-            _asyncWaitTimer.Stop();
+            _async2WaitTimer.Stop();
             // The timer is one-shot (AutoReset false) and only fires if the reply callbacks have
             // not stopped it by bringing the count to zero. The Elapsed handlers that
             // AsyncSnmpManager adds then close the clients of the requests still unanswered, and
@@ -1419,16 +1419,16 @@ namespace Library.Network.Snmp
             lock (_asyncList)
             {
                 // A request sent after all earlier ones were answered waits on a new task.
-                if (_asyncSendCount++ == 0 && _asyncCompletion.Task.IsCompleted)
-                    _asyncCompletion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                if (_async2SendCount++ == 0 && _async2Completion.Task.IsCompleted)
+                    _async2Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
             // Async2SendInit must run before AsyncLoad, because the timer started here is only
             // created there. The count is raised only after a successful send, so the callback
             // never decrements a request it was not counted for. When the wait time ends, this
             // request's client is closed, which ends its receive.
             var udp = _udp;
-            _asyncWaitTimer.Elapsed += (sender, e) => udp.Close();
-            _asyncWaitTimer.Start();
+            _async2WaitTimer.Elapsed += (sender, e) => udp.Close();
+            _async2WaitTimer.Start();
             try
             {
                 // The client goes in as the state object so the callback closes the socket of this
@@ -1440,7 +1440,7 @@ namespace Library.Network.Snmp
                 // This undoes the increment above when receiving could not start. The timer has
                 // already been started by this point.
                 lock (_asyncList)
-                    _asyncSendCount--;   // 送信回数を一つ減らす
+                    _async2SendCount--;   // 送信回数を一つ減らす
                 udp.Close();
                 return SnmpErrors.ConnectionError;
             }
@@ -1506,10 +1506,10 @@ namespace Library.Network.Snmp
                 // BeginReceive that was started takes exactly one off the pending count. When the
                 // count reaches zero, the wait timer is stopped and ReceiveAsync2Event is raised,
                 // which after Async2SendInit completes the task awaited in async2_wait.
-                _asyncSendCount--;   // 送信回数を一つ減らす
-                if (_asyncSendCount == 0)
+                _async2SendCount--;   // 送信回数を一つ減らす
+                if (_async2SendCount == 0)
                 {
-                    _asyncWaitTimer.Stop();
+                    _async2WaitTimer.Stop();
                     ReceiveAsync2UpdateProgress();
                 }
                 System.Threading.Monitor.Exit(_asyncList);
