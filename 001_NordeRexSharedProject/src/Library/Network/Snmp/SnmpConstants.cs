@@ -54,7 +54,7 @@ namespace Library.Network.Snmp
 			public const int NoAccess = 0x06;
 			public const int WrongType = 0x07;
 			public const int WrongLength = 0x08;
-			public const int WrongEcoding = 0x09;
+			public const int WrongEncoding = 0x09;
 			public const int WrongValue = 0x0A;
 			public const int NoCreation = 0x0B;
 			public const int InconsistentValue = 0x0C;
@@ -65,7 +65,7 @@ namespace Library.Network.Snmp
 			/// There is no entry for 0x10, so the numbering is not continuous.
 			/// </summary>
 			public const int NotWritable = 0x11;
-			public const int Inconsistentname = 0x12;
+			public const int InconsistentName = 0x12;
 		}
 
 		public  static class Operation
