@@ -44,13 +44,13 @@ namespace Library.Network.Snmp
             }
             else if (len < 256)
             {
-                pt.WriteByte((byte)129);
+                pt.WriteByte(129);
                 pt.WriteByte((byte)len);
                 addLen = 2;
             }
             else
             {
-                pt.WriteByte((byte)130);
+                pt.WriteByte(130);
                 pt.WriteByte((byte)(len >> 8));
                 pt.WriteByte((byte)len);
                 addLen = 3;
@@ -66,12 +66,12 @@ namespace Library.Network.Snmp
 
             string[] numbers = oid.Split('.');
 
-            pt.WriteByte((byte)SnmpConstants.Syntax.ObjectIdentifier);
+            pt.WriteByte(SnmpConstants.Syntax.ObjectIdentifier);
             /*oid = 0 zum Erstellen eines Dummy Varbinds im GetBulk Request Packet.*/
             if (string.Equals(oid, "0"))
             {
-                pt.WriteByte((byte)1);
-                pt.WriteByte((byte)0);
+                pt.WriteByte(1);
+                pt.WriteByte(0);
                 return 3;
             }
 
@@ -525,38 +525,38 @@ namespace Library.Network.Snmp
                 tag = (byte)varBind.Syntax;
                 switch (tag)
                 {
-                    case (byte)SnmpConstants.Syntax.Integer:
+                    case SnmpConstants.Syntax.Integer:
                     case (byte)BerTags.Enum:
                         len = BerEncInteger(tmpStr, (int)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.Counter:
-                    case (byte)SnmpConstants.Syntax.Gauge:
-                    case (byte)SnmpConstants.Syntax.Timeticks:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         len = BerEncUInteger32(tmpStr, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.Counter64:
+                    case SnmpConstants.Syntax.Counter64:
                         len = BerEncUInteger64(tmpStr, (ulong)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.OctetString:
-                    case (byte)SnmpConstants.Syntax.IpAddress:
-                    case (byte)SnmpConstants.Syntax.SnmpOpaque:
+                    case SnmpConstants.Syntax.OctetString:
+                    case SnmpConstants.Syntax.IpAddress:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len = BerEncOctetString(tmpStr, varBind.OctetString, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.ObjectIdentifier:
+                    case SnmpConstants.Syntax.ObjectIdentifier:
                         len = BerEncOid(tmpStr, varBind.ValueOid);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.NullTag:
+                    case SnmpConstants.Syntax.NullTag:
                         len = BerEncNull(tmpStr);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
@@ -566,9 +566,9 @@ namespace Library.Network.Snmp
                         break;
                     case (byte)BerTags.Unsigned32:
                         break;
-                    case (byte)SnmpConstants.NoSuchInstance:
-                    case (byte)SnmpConstants.NoSuchObject:
-                    case (byte)SnmpConstants.EndofMibView:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.EndofMibView:
                         len = BerEncException(tmpStr, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
@@ -643,7 +643,7 @@ namespace Library.Network.Snmp
             {
                 /*Set WriteCommunity*/
 
-                len = BerEncOctetString(tmpStr, snmp.WriteCommunity, (byte)SnmpConstants.Syntax.OctetString);
+                len = BerEncOctetString(tmpStr, snmp.WriteCommunity, SnmpConstants.Syntax.OctetString);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
             }
@@ -651,7 +651,7 @@ namespace Library.Network.Snmp
             {
                 /*Set ReadCommunity*/
 
-                len = BerEncOctetString(tmpStr, snmp.ReadCommunity, (byte)SnmpConstants.Syntax.OctetString);
+                len = BerEncOctetString(tmpStr, snmp.ReadCommunity, SnmpConstants.Syntax.OctetString);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
             }
@@ -698,7 +698,7 @@ namespace Library.Network.Snmp
                 /* Add Set WriteCommunity.
                  */
 
-                len += BerEncOctetString(encPt, snmp.WriteCommunity, (byte)SnmpConstants.Syntax.OctetString);
+                len += BerEncOctetString(encPt, snmp.WriteCommunity, SnmpConstants.Syntax.OctetString);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
                 /*Wenn die Operation nicht definiert ist, Operation = GetResponse.*/
@@ -712,7 +712,7 @@ namespace Library.Network.Snmp
             {
                 /*Set ReadCommunity*/
 
-                len += BerEncOctetString(encPt, snmp.ReadCommunity, (byte)SnmpConstants.Syntax.OctetString);
+                len += BerEncOctetString(encPt, snmp.ReadCommunity, SnmpConstants.Syntax.OctetString);
                 if (len == -1)
                     return SnmpErrors.EncodeError;
             }
@@ -806,45 +806,45 @@ namespace Library.Network.Snmp
                     case ((byte)BerTags.Ber):
                     case ((byte)BerTags.Unsigned32):
                         continue;
-                    case (byte)SnmpConstants.Syntax.Integer:
+                    case SnmpConstants.Syntax.Integer:
                     case (byte)BerTags.Enum:
                         len += BerEncInteger(encPt, (int)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.Counter:
-                    case (byte)SnmpConstants.Syntax.Gauge:
-                    case (byte)SnmpConstants.Syntax.Timeticks:
+                    case SnmpConstants.Syntax.Counter:
+                    case SnmpConstants.Syntax.Gauge:
+                    case SnmpConstants.Syntax.Timeticks:
                         len += BerEncUInteger32(encPt, (uint)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.Counter64:
+                    case SnmpConstants.Syntax.Counter64:
                         len += BerEncUInteger64(encPt, (ulong)varBind.IntVal, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.OctetString:
-                    case (byte)SnmpConstants.Syntax.IpAddress:
-                    case (byte)SnmpConstants.Syntax.SnmpOpaque:
+                    case SnmpConstants.Syntax.OctetString:
+                    case SnmpConstants.Syntax.IpAddress:
+                    case SnmpConstants.Syntax.SnmpOpaque:
                     case (byte)BerTags.BitString:
                         len += BerEncOctetString(encPt, varBind.OctetString, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.ObjectIdentifier:
+                    case SnmpConstants.Syntax.ObjectIdentifier:
                         len += BerEncOid(encPt, varBind.ValueOid);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.Syntax.NullTag:
+                    case SnmpConstants.Syntax.NullTag:
                         len += BerEncNull(encPt);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
                         break;
-                    case (byte)SnmpConstants.NoSuchInstance:
-                    case (byte)SnmpConstants.NoSuchObject:
-                    case (byte)SnmpConstants.EndofMibView:
+                    case SnmpConstants.NoSuchInstance:
+                    case SnmpConstants.NoSuchObject:
+                    case SnmpConstants.EndofMibView:
                         len += BerEncException(encPt, tag);
                         if (len == -1)
                             return SnmpErrors.EncodeError;
