@@ -40,7 +40,7 @@ namespace Library.Network.Snmp
         /// 3 makes the next call try v3 first when both versions are enabled; any other value makes
         /// it start with v1.
         /// </summary>
-        private static int _priorityVersion = 0;
+        private static int _priorityVersion = SnmpConstants.Version.V1;
 
         private static int _v3AuthEngineBoots;
 
@@ -115,12 +115,12 @@ namespace Library.Network.Snmp
             Mng.Async2SendInit(_config.Timeout);
 
             // SNMPパケットセット
-            if ((_config.SnmpVer == 0) || (_config.SnmpVer == 1))
+            if ((_config.SnmpVer == SnmpConstants.Version.V1) || (_config.SnmpVer == SnmpConstants.Version.V2C))
             {
                 Mng.SetWriteCommunity(_config.WriteCommunity);
                 Mng.SetReadCommunity(_config.ReadCommunity);
             }
-            else if (_config.SnmpVer == 3)
+            else if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 Mng.SetV3AuthProto(_config.V3AuthProto);
                 if (_config.KeyType == SnmpConfig.SnmpV3KeyType.Password)
@@ -144,8 +144,8 @@ namespace Library.Network.Snmp
                 Mng.SetV3GlobalDataMsgFlag(7);
             }
 
-            // Repetition settings go only to versions 1 and 3.
-            if ((_config.SnmpVer == 1) || (_config.SnmpVer == 3))
+            // Repetition settings go only to SNMPv2c and v3.
+            if ((_config.SnmpVer == SnmpConstants.Version.V2C) || (_config.SnmpVer == SnmpConstants.Version.V3))
             {
                 Mng.SetMaxRepetition(_config.MaxRepetitions);
                 Mng.SetNonRepeaters(_config.NonRepeaters);
@@ -232,7 +232,7 @@ namespace Library.Network.Snmp
             }
 
             // Engine data is saved once, after all OIDs, from the last reply.
-            if (_config.SnmpVer == 3)
+            if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 //Snmp V3のengine id情報取得
                 GetSnmpV3EngineInfo();
@@ -259,11 +259,11 @@ namespace Library.Network.Snmp
                 // v3 goes first only when both versions are enabled and the last answer came over
                 // v3; in every other case v1 is tried first. A result of -1 means no answer and
                 // moves on to the other version, so one pass can send two requests.
-                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == 3))
+                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
                 {
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
                         switch (ret.Item1)
                         {
@@ -285,7 +285,7 @@ namespace Library.Network.Snmp
                                 // the Syntax codes from CreateMibResult.
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
                                 }
 
@@ -297,11 +297,11 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
                         }
 
@@ -314,11 +314,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
                         }
 
@@ -327,7 +327,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
                         switch (ret.Item1)
                         {
@@ -342,7 +342,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
                                 }
 
@@ -441,7 +441,7 @@ namespace Library.Network.Snmp
                 mibResult.Add(result.Item2);
             }
 
-            if (_config.SnmpVer == 3)
+            if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 //Snmp V3のengine id情報取得
                 GetSnmpV3EngineInfo();
@@ -571,11 +571,11 @@ namespace Library.Network.Snmp
             var retVal = -99;
             do
             {
-                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == 3))
+                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
                 {
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = GetDataRealSync(address, oid, getType);
                         switch (ret.Item1)
                         {
@@ -590,7 +590,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
@@ -602,11 +602,11 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = GetDataRealSync(address, oid, getType);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
@@ -619,11 +619,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = GetDataRealSync(address, oid, getType);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
@@ -632,7 +632,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = GetDataRealSync(address, oid, getType);
                         switch (ret.Item1)
                         {
@@ -647,7 +647,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
@@ -716,7 +716,7 @@ namespace Library.Network.Snmp
             }
 
             var retVal = CreateMibResultSync(oid);
-            if (_config.SnmpVer == 3)
+            if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 //Snmp V3のengine id情報取得
                 GetSnmpV3EngineInfo();
@@ -915,11 +915,11 @@ namespace Library.Network.Snmp
             var list = new List<OidData> { oid };
             do
             {
-                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == 3))
+                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
                 {
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await SetDataReal(address, list);
                         switch (ret.Item1)
                         {
@@ -934,7 +934,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
@@ -946,11 +946,11 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, list);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
@@ -963,11 +963,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, list);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
 
@@ -976,7 +976,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await SetDataReal(address, list);
                         switch (ret.Item1)
                         {
@@ -991,7 +991,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                                 }
 
@@ -1049,11 +1049,11 @@ namespace Library.Network.Snmp
             var retVal = -99;
             do
             {
-                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == 3))
+                if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
                 {
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await SetDataReal(address, oids);
                         switch (ret.Item1)
                         {
@@ -1068,7 +1068,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
                                 }
 
@@ -1080,11 +1080,11 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, oids);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
                         }
 
@@ -1097,11 +1097,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, oids);
                         if (ret.Item1 != -1)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
                         }
 
@@ -1110,7 +1110,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var ret = await SetDataReal(address, oids);
                         switch (ret.Item1)
                         {
@@ -1125,7 +1125,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (ret.Item1 != -1)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
                                 }
 
@@ -1207,7 +1207,7 @@ namespace Library.Network.Snmp
                 ret = result.Item1;
             }
 
-            if (_config.SnmpVer == 3)
+            if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 //Snmp V3のengine id情報取得
                 GetSnmpV3EngineInfo();
@@ -1260,7 +1260,7 @@ namespace Library.Network.Snmp
                 mibResult.Add(result.Item2);
             }
 
-            if (_config.SnmpVer == 3)
+            if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 //Snmp V3のengine id情報取得
                 GetSnmpV3EngineInfo();
@@ -1290,7 +1290,7 @@ namespace Library.Network.Snmp
                 // until the passes run out.
                 while (true)
                 {
-                    if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == 3))
+                    if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
                     {
                         if (_config.Snmpv3Enable)
                         {
@@ -1301,7 +1301,7 @@ namespace Library.Network.Snmp
 
                             if (ret.Item1 != -1)
                             {
-                                _priorityVersion = 3;
+                                _priorityVersion = SnmpConstants.Version.V3;
                                 break;
                             }
                         }
@@ -1311,7 +1311,7 @@ namespace Library.Network.Snmp
                             ret = await Get(address, nextOid, 1);
                             if (ret.Item1 != -1)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 break;
                             }
                         }
@@ -1325,7 +1325,7 @@ namespace Library.Network.Snmp
                             ret = await Get(address, nextOid, 1);
                             if (ret.Item1 != -1)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 break;
                             }
                         }
@@ -1339,7 +1339,7 @@ namespace Library.Network.Snmp
 
                             if (ret.Item1 != -1)
                             {
-                                _priorityVersion = 3;
+                                _priorityVersion = SnmpConstants.Version.V3;
                                 break;
                             }
                         }

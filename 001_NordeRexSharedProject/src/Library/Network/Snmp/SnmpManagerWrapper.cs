@@ -79,12 +79,12 @@ namespace Library.Network.Snmp
             mng.SetVer(_config.SnmpVer);
             // Versions 0 and 1 use community strings, and 3 uses the user-based settings. Any
             // other value sets neither.
-            if (_config.SnmpVer == 0 || _config.SnmpVer == 1)
+            if (_config.SnmpVer == SnmpConstants.Version.V1 || _config.SnmpVer == SnmpConstants.Version.V2C)
             {
                 mng.SetWriteCommunity(_config.WriteCommunity);
                 mng.SetReadCommunity(_config.ReadCommunity);
             }
-            else if (_config.SnmpVer == 3)
+            else if (_config.SnmpVer == SnmpConstants.Version.V3)
             {
                 mng.SetV3AuthProto(_config.V3AuthProto);
 
@@ -108,8 +108,8 @@ namespace Library.Network.Snmp
                 mng.SetV3GlobalDataMsgFlag(7); // authentication and encryption is necessary.
             }
 
-            // Bulk parameters are set only for versions 1 and 3.
-            if (_config.SnmpVer == 1 || _config.SnmpVer == 3)
+            // Bulk parameters are set only for SNMPv2c and v3.
+            if (_config.SnmpVer == SnmpConstants.Version.V2C || _config.SnmpVer == SnmpConstants.Version.V3)
             {
                 mng.SetMaxRepetition(_config.MaxRepetitions);
                 mng.SetNonRepeaters(_config.NonRepeaters);
@@ -204,7 +204,7 @@ namespace Library.Network.Snmp
                 }
 
                 // Engine state is captured once, from the last reply, after all OIDs are done.
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -226,11 +226,11 @@ namespace Library.Network.Snmp
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                 {
-                    if (_priorityVersion == 3)
+                    if (_priorityVersion == SnmpConstants.Version.V3)
                     {
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await GetDataOnePacketReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -257,7 +257,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return tuple;
                                     }
                                     break;
@@ -269,11 +269,11 @@ namespace Library.Network.Snmp
                         // v3 failure of that kind falls back to version 0 within the same round.
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await GetDataOnePacketReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return tuple;
                             }
                             ret = tuple.Item1;
@@ -285,18 +285,18 @@ namespace Library.Network.Snmp
                         // Until a v3 attempt succeeds, version 0 goes first.
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await GetDataOnePacketReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return tuple;
                             }
                             ret = tuple.Item1;
                         }
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await GetDataOnePacketReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -315,7 +315,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return tuple;
                                     }
                                     break;
@@ -332,11 +332,11 @@ namespace Library.Network.Snmp
                     // out.
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var tuple = await GetDataOnePacketReal(address, oids);
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return tuple;
                         }
                         ret = tuple.Item1;
@@ -344,7 +344,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var tuple = await GetDataOnePacketReal(address, oids);
                         switch (tuple.Item1)
                         {
@@ -363,7 +363,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return tuple;
                                 }
                                 break;
@@ -465,7 +465,7 @@ namespace Library.Network.Snmp
                     mibResult.Add(mibResultTuple.Item2);
                 }
 
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -482,11 +482,11 @@ namespace Library.Network.Snmp
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                 {
-                    if (_priorityVersion == 3)
+                    if (_priorityVersion == SnmpConstants.Version.V3)
                     {
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await GetDataReal(address, oid, getType);
                             switch (tuple.Item1)
                             {
@@ -505,7 +505,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -515,11 +515,11 @@ namespace Library.Network.Snmp
 
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await GetDataReal(address, oid, getType);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
@@ -531,18 +531,18 @@ namespace Library.Network.Snmp
                     {
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await GetDataReal(address, oid, getType);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await GetDataReal(address, oid, getType);
                             switch (tuple.Item1)
                             {
@@ -561,7 +561,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -575,11 +575,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var tuple = await GetDataReal(address, oid, getType);
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
@@ -587,7 +587,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var tuple = await GetDataReal(address, oid, getType);
                         switch (tuple.Item1)
                         {
@@ -606,7 +606,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
@@ -688,7 +688,7 @@ namespace Library.Network.Snmp
                     return new Tuple<int, List<OidData>>(-1, null);
                 }
 
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -796,11 +796,11 @@ namespace Library.Network.Snmp
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                 {
-                    if (_priorityVersion == 3)
+                    if (_priorityVersion == SnmpConstants.Version.V3)
                     {
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = GetDataRealSync(address, oid, getType);
                             switch (tuple.Item1)
                             {
@@ -819,7 +819,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -829,11 +829,11 @@ namespace Library.Network.Snmp
 
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = GetDataRealSync(address, oid, getType);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
@@ -845,18 +845,18 @@ namespace Library.Network.Snmp
                     {
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = GetDataRealSync(address, oid, getType);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = GetDataRealSync(address, oid, getType);
                             switch (tuple.Item1)
                             {
@@ -875,7 +875,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -889,11 +889,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var tuple = GetDataRealSync(address, oid, getType);
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
@@ -901,7 +901,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var tuple = GetDataRealSync(address, oid, getType);
                         switch (tuple.Item1)
                         {
@@ -920,7 +920,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
@@ -991,7 +991,7 @@ namespace Library.Network.Snmp
                 }
 
                 var mibResultTuple = CreateMibResultSync(p, oid);
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -1201,11 +1201,11 @@ namespace Library.Network.Snmp
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                 {
-                    if (_priorityVersion == 3)
+                    if (_priorityVersion == SnmpConstants.Version.V3)
                     {
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await SetDataReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -1224,7 +1224,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -1233,11 +1233,11 @@ namespace Library.Network.Snmp
                         }
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await SetDataReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
@@ -1248,18 +1248,18 @@ namespace Library.Network.Snmp
                     {
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await SetDataReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                             }
                             ret = tuple.Item1;
                         }
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await SetDataReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -1278,7 +1278,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                     }
                                     break;
@@ -1292,11 +1292,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var tuple = await SetDataReal(address, oids);
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                         }
                         ret = tuple.Item1;
@@ -1304,7 +1304,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var tuple = await SetDataReal(address, oids);
                         switch (tuple.Item1)
                         {
@@ -1323,7 +1323,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(tuple.Item1, tuple.Item2?[0]);
                                 }
                                 break;
@@ -1390,11 +1390,11 @@ namespace Library.Network.Snmp
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                 {
-                    if (_priorityVersion == 3)
+                    if (_priorityVersion == SnmpConstants.Version.V3)
                     {
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await SetDataReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -1413,7 +1413,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return tuple;
                                     }
                                     break;
@@ -1422,11 +1422,11 @@ namespace Library.Network.Snmp
                         }
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await SetDataReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return tuple;
                             }
                             ret = tuple.Item1;
@@ -1437,18 +1437,18 @@ namespace Library.Network.Snmp
                     {
                         if (_config.Snmpv1Enable)
                         {
-                            _config.SnmpVer = 0;
+                            _config.SnmpVer = SnmpConstants.Version.V1;
                             var tuple = await SetDataReal(address, oids);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 return tuple;
                             }
                             ret = tuple.Item1;
                         }
                         if (_config.Snmpv3Enable)
                         {
-                            _config.SnmpVer = 3;
+                            _config.SnmpVer = SnmpConstants.Version.V3;
                             var tuple = await SetDataReal(address, oids);
                             switch (tuple.Item1)
                             {
@@ -1467,7 +1467,7 @@ namespace Library.Network.Snmp
                                 default:
                                     if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                     {
-                                        _priorityVersion = 3;
+                                        _priorityVersion = SnmpConstants.Version.V3;
                                         return tuple;
                                     }
                                     break;
@@ -1481,11 +1481,11 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable)
                     {
-                        _config.SnmpVer = 0;
+                        _config.SnmpVer = SnmpConstants.Version.V1;
                         var tuple = await SetDataReal(address, oids);
                         if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                         {
-                            _priorityVersion = 0;
+                            _priorityVersion = SnmpConstants.Version.V1;
                             return tuple;
                         }
                         ret = tuple.Item1;
@@ -1493,7 +1493,7 @@ namespace Library.Network.Snmp
 
                     if (_config.Snmpv3Enable)
                     {
-                        _config.SnmpVer = 3;
+                        _config.SnmpVer = SnmpConstants.Version.V3;
                         var tuple = await SetDataReal(address, oids);
                         switch (tuple.Item1)
                         {
@@ -1512,7 +1512,7 @@ namespace Library.Network.Snmp
                             default:
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     return tuple;
                                 }
                                 break;
@@ -1596,7 +1596,7 @@ namespace Library.Network.Snmp
                 if (mibResultTuple.Item1 != (int)ReturnType.ERROR_STS_OK)
                     ret = mibResultTuple.Item1;
 
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -1651,7 +1651,7 @@ namespace Library.Network.Snmp
                     mibResult.Add(mibResultTuple.Item2);
                 }
 
-                if (_config.SnmpVer == 3)
+                if (_config.SnmpVer == SnmpConstants.Version.V3)
                 {
                     GetSnmpV3EngineInfo(p);
                 }
@@ -1678,7 +1678,7 @@ namespace Library.Network.Snmp
                 {
                     if (_config.Snmpv1Enable && _config.Snmpv3Enable)
                     {
-                        if (_priorityVersion == 3)
+                        if (_priorityVersion == SnmpConstants.Version.V3)
                         {
                             if (_config.Snmpv3Enable)
                             {
@@ -1686,7 +1686,7 @@ namespace Library.Network.Snmp
                                     tuple = await Get(address, nextOid, 1);
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     break;
                                 }
                             }
@@ -1696,7 +1696,7 @@ namespace Library.Network.Snmp
                                 tuple = await Get(address, nextOid, 1);
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 0;
+                                    _priorityVersion = SnmpConstants.Version.V1;
                                     break;
                                 }
                             }
@@ -1710,7 +1710,7 @@ namespace Library.Network.Snmp
                                 tuple = await Get(address, nextOid, 1);
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 0;
+                                    _priorityVersion = SnmpConstants.Version.V1;
                                     break;
                                 }
                             }
@@ -1720,7 +1720,7 @@ namespace Library.Network.Snmp
                                     tuple = await Get(address, nextOid, 1);
                                 if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                                 {
-                                    _priorityVersion = 3;
+                                    _priorityVersion = SnmpConstants.Version.V3;
                                     break;
                                 }
                             }
@@ -1734,7 +1734,7 @@ namespace Library.Network.Snmp
                             tuple = await Get(address, nextOid, 1);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 0;
+                                _priorityVersion = SnmpConstants.Version.V1;
                                 break;
                             }
                         }
@@ -1745,7 +1745,7 @@ namespace Library.Network.Snmp
                                 tuple = await Get(address, nextOid, 1);
                             if (tuple.Item1 != (int)ReturnType.ERROR_VALUE)
                             {
-                                _priorityVersion = 3;
+                                _priorityVersion = SnmpConstants.Version.V3;
                                 break;
                             }
                         }
