@@ -210,7 +210,7 @@ namespace Library.Network.Snmp
                 var n = await Mng.AsyncLoad(getType);
                 if (n != 0)
                 {
-                    mibResult.Add(new OidData { Oid = oid, Status = -1 });
+                    mibResult.Add(new OidData { Oid = oid, Status = SnmpErrors.ConnectionError });
                     continue;
                 }
 
@@ -250,7 +250,7 @@ namespace Library.Network.Snmp
             var count = 0;
             // Stays -99 only when neither version is enabled; then nothing is sent and -99 comes
             // back with an empty list.
-            var retVal = -99;
+            var retVal = SnmpErrors.InternalError;
             var mibResult = new List<OidData>();
             // The body always runs once, so Retransmits of 0 or 1 both give one pass, and N gives
             // N passes.
@@ -283,7 +283,7 @@ namespace Library.Network.Snmp
                                 // Any result other than -1 counts as an answer and fixes the
                                 // version for later calls. That includes SNMP error statuses and
                                 // the Syntax codes from CreateMibResult.
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
@@ -299,7 +299,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
@@ -316,7 +316,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await GetDataOnePacketReal(address, oidList, getType);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
@@ -340,7 +340,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, List<OidData>>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
@@ -385,7 +385,7 @@ namespace Library.Network.Snmp
                     case (int)ESnmpMibStatus.Unsupport:
                         return new Tuple<int, List<OidData>>(ret.Item1, null);
                     default:
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             return ret;
                         }
@@ -553,8 +553,8 @@ namespace Library.Network.Snmp
             else
             {
                 // Reading slot 0 failed; -1 makes the callers treat it as no answer.
-                var oidData = new OidData { Oid = oid, Status = -1 };
-                retVal = -1;
+                var oidData = new OidData { Oid = oid, Status = SnmpErrors.ConnectionError };
+                retVal = SnmpErrors.ConnectionError;
                 mibResult.Add(oidData);
             }
 
@@ -568,7 +568,7 @@ namespace Library.Network.Snmp
         public Tuple<int, OidData> GetSync(string address, string oid, int getType = 0)
         {
             var count = 0;
-            var retVal = -99;
+            var retVal = SnmpErrors.InternalError;
             do
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
@@ -588,7 +588,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, OidData>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -604,7 +604,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = GetDataRealSync(address, oid, getType);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -621,7 +621,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = GetDataRealSync(address, oid, getType);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -645,7 +645,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, OidData>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -684,7 +684,7 @@ namespace Library.Network.Snmp
                     case (int)ESnmpMibStatus.Unsupport:
                         return new Tuple<int, List<OidData>>(ret.Item1, null);
                     default:
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             return ret;
                         }
@@ -885,8 +885,8 @@ namespace Library.Network.Snmp
                     }
                     else
                     {
-                        retVal = -1;
-                        mibResult.Status = -1;
+                        retVal = SnmpErrors.ConnectionError;
+                        mibResult.Status = SnmpErrors.ConnectionError;
                     }
                 }
                 else
@@ -897,8 +897,8 @@ namespace Library.Network.Snmp
             }
             else
             {
-                retVal = -1;
-                mibResult.Status = -1;
+                retVal = SnmpErrors.ConnectionError;
+                mibResult.Status = SnmpErrors.ConnectionError;
             }
 
             return new Tuple<int, OidData>(retVal, mibResult);
@@ -911,7 +911,7 @@ namespace Library.Network.Snmp
         public async Task<Tuple<int, OidData>> Set(string address, OidData oid)
         {
             var count = 0;
-            var retVal = -99;
+            var retVal = SnmpErrors.InternalError;
             var list = new List<OidData> { oid };
             do
             {
@@ -932,7 +932,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, OidData>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -948,7 +948,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, list);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -965,7 +965,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, list);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -989,7 +989,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, OidData>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
@@ -1028,7 +1028,7 @@ namespace Library.Network.Snmp
                     case (int)ESnmpMibStatus.Unsupport:
                         return new Tuple<int, OidData>(ret.Item1, null);
                     default:
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             return new Tuple<int, OidData>(ret.Item1, ret.Item2?[0]);
                         }
@@ -1046,7 +1046,7 @@ namespace Library.Network.Snmp
         public async Task<Tuple<int, List<OidData>>> Set(string address, List<OidData> oids)
         {
             var count = 0;
-            var retVal = -99;
+            var retVal = SnmpErrors.InternalError;
             do
             {
                 if (_config.Snmpv1Enable && _config.Snmpv3Enable && (_priorityVersion == SnmpConstants.Version.V3))
@@ -1066,7 +1066,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, List<OidData>>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
@@ -1082,7 +1082,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, oids);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
@@ -1099,7 +1099,7 @@ namespace Library.Network.Snmp
                     {
                         _config.SnmpVer = SnmpConstants.Version.V1;
                         var ret = await SetDataReal(address, oids);
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             _priorityVersion = SnmpConstants.Version.V1;
                             return ret;
@@ -1123,7 +1123,7 @@ namespace Library.Network.Snmp
                             case (int)ESnmpMibStatus.Unsupport:
                                 return new Tuple<int, List<OidData>>(ret.Item1, null);
                             default:
-                                if (ret.Item1 != -1)
+                                if (ret.Item1 != SnmpErrors.ConnectionError)
                                 {
                                     _priorityVersion = SnmpConstants.Version.V3;
                                     return ret;
@@ -1161,7 +1161,7 @@ namespace Library.Network.Snmp
                     case (int)ESnmpMibStatus.Unsupport:
                         return new Tuple<int, List<OidData>>(ret.Item1, null);
                     default:
-                        if (ret.Item1 != -1)
+                        if (ret.Item1 != SnmpErrors.ConnectionError)
                         {
                             return ret;
                         }
@@ -1241,7 +1241,7 @@ namespace Library.Network.Snmp
                 var n = await Mng.AsyncLoad(SnmpConstants.Operation.Set);
                 if (n != 0)
                 {
-                    mibResult.Add(new OidData { Oid = oid.Oid, Status = -1 });
+                    mibResult.Add(new OidData { Oid = oid.Oid, Status = SnmpErrors.ConnectionError });
                     continue;
                 }
 
@@ -1285,7 +1285,7 @@ namespace Library.Network.Snmp
             {
                 // Starts as -1 with no data at each step, so a v3 attempt without bulk, which sends
                 // nothing, counts as no answer instead of reusing the previous step's reply.
-                var ret = new Tuple<int, OidData>(-1, null);
+                var ret = new Tuple<int, OidData>(SnmpErrors.ConnectionError, null);
                 // Retries one step until some version answers with a result other than -1, or
                 // until the passes run out.
                 while (true)
@@ -1299,7 +1299,7 @@ namespace Library.Network.Snmp
                                 ret = await Get(address, nextOid, 1);
                             }
 
-                            if (ret.Item1 != -1)
+                            if (ret.Item1 != SnmpErrors.ConnectionError)
                             {
                                 _priorityVersion = SnmpConstants.Version.V3;
                                 break;
@@ -1309,7 +1309,7 @@ namespace Library.Network.Snmp
                         if (_config.Snmpv1Enable)
                         {
                             ret = await Get(address, nextOid, 1);
-                            if (ret.Item1 != -1)
+                            if (ret.Item1 != SnmpErrors.ConnectionError)
                             {
                                 _priorityVersion = SnmpConstants.Version.V1;
                                 break;
@@ -1323,7 +1323,7 @@ namespace Library.Network.Snmp
                         if (_config.Snmpv1Enable)
                         {
                             ret = await Get(address, nextOid, 1);
-                            if (ret.Item1 != -1)
+                            if (ret.Item1 != SnmpErrors.ConnectionError)
                             {
                                 _priorityVersion = SnmpConstants.Version.V1;
                                 break;
@@ -1337,7 +1337,7 @@ namespace Library.Network.Snmp
                                 ret = await Get(address, nextOid, 1);
                             }
 
-                            if (ret.Item1 != -1)
+                            if (ret.Item1 != SnmpErrors.ConnectionError)
                             {
                                 _priorityVersion = SnmpConstants.Version.V3;
                                 break;
