@@ -275,7 +275,7 @@ namespace Library.Network.Snmp {
         public static int BerDecode(SnmpBase snmp, AsyncOidData data, byte[] pt) {
             // A non-null data selects the asynchronous path; with null, results go into snmp.
             var st = new MemoryStream(pt);
-            var flag = data != null;
+            var isAsync = data != null;
 
             try {
                 byte tag;
@@ -380,7 +380,7 @@ namespace Library.Network.Snmp {
                     snmp.RcvNonRepeaters = (int) work;
                 }
                 else {
-                    if(flag) {
+                    if(isAsync) {
                         data.ErrSts = (int) work;
                     } else {
                         snmp.ErrSts = (int) work;
@@ -410,7 +410,7 @@ namespace Library.Network.Snmp {
                     snmp.RcvMaxRepetitions = (int) work;
                 }
                 else {
-                    if(flag) {
+                    if(isAsync) {
                         data.ErrIdx = (int) work;
                     } else {
                         snmp.ErrIdx = (int) work;
@@ -435,7 +435,7 @@ namespace Library.Network.Snmp {
                     return OidDecodeConst.BerErrDecode;
                 }
                 // Set again here although GetInstance sets the same count on success.
-                if(!flag) {
+                if(!isAsync) {
                     snmp.RcvVariableBindingsCount = res;
                 }
             } catch(System.Exception) {
@@ -453,7 +453,7 @@ namespace Library.Network.Snmp {
         /// <returns>読み込んだバインド変数の数 -1:異常</returns>
         protected static int GetInstance(SnmpBase snmp, AsyncOidData data, MemoryStream st) {
             var i = 0;
-            var flag = data != null; // trueは非同期
+            var isAsync = data != null; // trueは非同期
             bool manageFlag = false;
             List<VariableBindings> bindings = null;
 
@@ -507,7 +507,7 @@ namespace Library.Network.Snmp {
                 ) {
                     return -1;
                 }
-                if(flag) {
+                if(isAsync) {
                     childData.Oid = oid;
                 }
                 else { 
@@ -518,7 +518,7 @@ namespace Library.Network.Snmp {
                 if(BerDecTag(st, out tag) != SnmpErrors.NoError) {
                     return -1;
                 }
-                if(flag) {
+                if(isAsync) {
                     childData.Syntax = tag;
                 }
                 else {
@@ -537,7 +537,7 @@ namespace Library.Network.Snmp {
                         if(BerDecInteger32(st, out int intValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
-                        if(flag) {
+                        if(isAsync) {
                             childData.IntValue = intValue; // Int32
                             data.Add(childData);
                         } else {
@@ -552,7 +552,7 @@ namespace Library.Network.Snmp {
                         if(BerDecUInteger32(st, out var uintValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
-                        if(flag) {
+                        if(isAsync) {
                             childData.IntValue = uintValue; // uint32
                             data.Add(childData);
                         } else {
@@ -565,7 +565,7 @@ namespace Library.Network.Snmp {
                         if(BerDecUInteger64(st, out ulong ulongValue, len) != SnmpErrors.NoError) {
                             return -1;
                         }
-                        if(flag) {
+                        if(isAsync) {
                             childData.IntValue = ulongValue; // uint64
                             data.Add(childData);
                         } else {
@@ -583,7 +583,7 @@ namespace Library.Network.Snmp {
                            SnmpErrors.NoError) {
                             return -1;
                         }
-                        if(flag) {
+                        if(isAsync) {
                             childData.Size = varBinding.RcvOctetString.Length;
                             childData.Ostring = varBinding.RcvOctetString.GetString();
                             childData.OstringByte = varBinding.RcvOctetString.ToArray();
@@ -597,7 +597,7 @@ namespace Library.Network.Snmp {
                         if(BerDecOid(st, out oid, len) != SnmpErrors.NoError) {
                             return -1;
                         }
-                        if(flag) {
+                        if(isAsync) {
                             childData.Ostring = oid;
                             childData.Size = childData.Ostring.Length;
                             data.Add(childData);
@@ -610,7 +610,7 @@ namespace Library.Network.Snmp {
                     // Null and exception markers carry no content; the length is not consumed,
                     // which is fine when it is zero.
                     case SnmpConstants.Syntax.NullTag:
-                        if(flag) {
+                        if(isAsync) {
                             data.Add(childData);
                         } else {
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
@@ -620,7 +620,7 @@ namespace Library.Network.Snmp {
                     case SnmpConstants.NoSuchObject:
                     case SnmpConstants.NoSuchInstance:
                     case SnmpConstants.EndofMibView:
-                        if(flag) {
+                        if(isAsync) {
                             data.Add(childData);
                         } else {
                             if(manageFlag) snmp.SetVariableBindingsDirect(varBinding);
@@ -630,7 +630,7 @@ namespace Library.Network.Snmp {
                 i++;
             }
 
-            if(!flag) {
+            if(!isAsync) {
                 snmp.RcvVariableBindingsCount = i;
             }
             return i;
