@@ -685,7 +685,7 @@ namespace Library.Network.Snmp
                 if (mibResultTuple == null)
                 {
                     // Returns -1 with no data if CreateMibResult gives null.
-                    return new Tuple<int, List<OidData>>(-1, null);
+                    return new Tuple<int, List<OidData>>((int)ReturnType.ERROR_VALUE, null);
                 }
 
                 if (_config.SnmpVer == SnmpConstants.Version.V3)
